@@ -264,9 +264,9 @@ public class Booster : MonoBehaviour
             for (int i = 0; i < m_level.level.cards.Length; i++)
             {
                 // This relies on the StateCard order keeping every coloured lock and key between
-                // LockBlue and KeyYellow.
+                // KeyGreen and LockBlue.
                 if (m_level.level.cards[i].state == StateCard.Lock || m_level.level.cards[i].state == StateCard.Key ||
-                    (m_level.level.cards[i].state >= StateCard.LockBlue && m_level.level.cards[i].state <= StateCard.KeyYellow))
+                    (m_level.level.cards[i].state >= StateCard.KeyGreen && m_level.level.cards[i].state <= StateCard.LockBlue))
                 {
                     switch (m_level.level.cards[i].state)
                     {

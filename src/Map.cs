@@ -736,6 +736,10 @@ public class Map : MonoBehaviour
             }
             st.transform.localPosition = ship;
             st.transform.localScale = new Vector3(1f, 1f, 1f);
+            // Choosing a point picks its level and opens the start-level window, whose play
+            // button raises "StartLevelWindow(Clone)" (BeginLevel).
+            int level = start_level + i;
+            EventDelegate.Add(st.GetComponent<UIButton>().onClick, delegate { m_level.CurrentLevel = level; analytics.LevelSelection(level); GM.AddWindow(wndStartLevel, false); });
 
             // This must match ResizeContainer exactly, or the points will not fit the container
             // height.

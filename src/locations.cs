@@ -492,6 +492,14 @@ public class Locations : MonoBehaviour {
 		analytics.FriendsInvitation();
 	}
 
+	// A location's button: the map of that location opens in place of this screen.
+	public void OpenLocation(int location){
+		SocialManager.Instance.SaveLocation(location);
+		analytics.LevelsBlockSelection(location.ToString());
+		gameObject.SetActive(false);
+		wndMap.SetActive(true);
+	}
+
 	public void WheelFortuneButton(){
 		GameManager.Instance.AddWindow(wndFortuneWheel, false);
 		// Display an offer of a wheel of fortune

@@ -1,0 +1,171 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Text;
+using StandIn;
+using UnityEngine;
+
+/// <summary>
+///     The start: does Unity's part and no more. Builds the scene, starts the game server
+///     stand-in (unless --server names one), runs frames and reads the player's typed lines:
+///     click NAME, hover NAME [off], key escape, wait SECONDS, show, quit.
+/// </summary>
+public static class Program
+{
+    public static int Main(string[] args)
+    {
+        HostSettings settings = new HostSettings();
+        settings.prefsFile = "solitaire-prefs.txt";
+        settings.levelsFile = Path.Combine(AppContext.BaseDirectory, "Levels.json");
+        object server = null;
+        for (int i = 0; i < args.Length; i++)
+        {
+            switch (args[i])
+            {
+                case "--server": settings.serverHost = args[++i]; break;
+                case "--prefs": settings.prefsFile = args[++i]; break;
+                case "--offline": Engine.reachability = NetworkReachability.NotReachable; break;
+                case "--quiet": Engine.logToConsole = false; break;
+                case "--facebook": settings.facebookId = args[++i]; break;
+                default:
+                    Console.Error.WriteLine("unknown option " + args[i]);
+                    return 2;
+            }
+        }
+        if (Array.IndexOf(args, "--server") < 0)
+        {
+
+        }
+
+        Start(settings);
+        Engine.Run(3f);
+        Console.WriteLine("ready: click NAME, hover NAME [off], key escape, wait SECONDS, show, quit");
+        string line;
+        while (!Engine.QuitRequested && (line = Console.ReadLine()) != null)
+        {
+            line = line.Trim();
+            if (line == "quit") break;
+            if (line.Length > 0) Console.WriteLine(Command(line));
+        }
+        Engine.SavePrefs();
+        
+        return 0;
+    }
+
+    /// <summary>
+    ///     A new engine scene with the game in it, the Facebook stand-in's user set.
+    /// </summary>
+    public static GameScene Start(HostSettings settings)
+    {
+        Engine.Reset(settings.prefsFile);
+        Facebook.Unity.FacebookStandIn.Reset();
+        Facebook.Unity.FacebookStandIn.SetUser(settings.facebookId, settings.facebookFirstName, settings.facebookLastName, "");
+        return GameScene.Build(settings);
+    }
+
+    /// <summary>
+    ///     One typed line; the game runs on for a moment after it, as it would under a player.
+    /// </summary>
+    public static string Command(string line)
+    {
+        string[] parts = line.Split(new[] { ' ' }, 2);
+        string arg = parts.Length > 1 ? parts[1].Trim() : "";
+        switch (parts[0])
+        {
+            case "click":
+            {
+                GameObject go = FindObject(arg);
+                if (go == null) return "no such object: " + arg;
+                bool clicked = Engine.Click(go);
+                Engine.Run(0.6f);
+                return clicked ? "clicked " + arg : arg + " takes no click";
+            }
+            case "hover":
+            {
+                bool over = !arg.EndsWith(" off");
+                string name = over ? arg : arg.Substring(0, arg.Length - 4);
+                GameObject go = FindObject(name);
+                if (go == null) return "no such object: " + name;
+                Engine.Hover(go, over);
+                Engine.Run(0.4f);
+                return (over ? "hovering " : "left ") + name;
+            }
+            case "key":
+                if (arg != "escape") return "keys: escape";
+                Engine.Press(KeyCode.Escape);
+                Engine.Run(0.6f);
+                return "pressed escape";
+            case "wait":
+            {
+                float seconds;
+                if (!float.TryParse(arg, NumberStyles.Float, CultureInfo.InvariantCulture, out seconds)) return "wait SECONDS";
+                Engine.Run(seconds);
+                return "waited " + arg + " s";
+            }
+            case "show":
+                return Show();
+            default:
+                return "commands: click NAME, hover NAME [off], key escape, wait SECONDS, show, quit";
+        }
+    }
+
+    // An active object by name or path; NAME#k picks the k-th active object of that name.
+    public static GameObject FindObject(string name)
+    {
+        int k = 1;
+        int hash = name.LastIndexOf('#');
+        if (hash > 0 && int.TryParse(name.Substring(hash + 1), out k)) name = name.Substring(0, hash);
+        else k = 1;
+        if (k == 1 || name.Contains("/")) return GameObject.Find(name);
+        foreach (GameObject root in Engine.Roots)
+            foreach (Transform t in root.GetComponentsInChildren<Transform>(false))
+                if (t.name == name && --k == 0) return t.gameObject;
+        return null;
+    }
+
+    /// <summary>
+    ///     The active windows under "UI Root", each with its labels, sprites and buttons.
+    /// </summary>
+    public static string Show()
+    {
+        StringBuilder sb = new StringBuilder();
+        GameObject root = GameObject.Find("UI Root");
+        foreach (Transform window in root.transform)
+        {
+            if (!window.gameObject.activeInHierarchy) continue;
+            int before = sb.Length;
+            sb.Append("[").Append(window.name).Append("]\n");
+            int header = sb.Length;
+            Describe(window, 1, sb);
+            if (sb.Length == header && window.name != "StartGameWindow") sb.Length = before;
+        }
+        return sb.ToString().TrimEnd();
+    }
+
+    static void Describe(Transform t, int depth, StringBuilder sb)
+    {
+        foreach (Transform child in t)
+        {
+            GameObject go = child.gameObject;
+            if (!go.activeInHierarchy) continue;
+            string what = Describe(go);
+            if (what != null) sb.Append(' ', depth * 2).Append(what).Append('\n');
+            Describe(child, what != null ? depth + 1 : depth, sb);
+        }
+    }
+
+    static string Describe(GameObject go)
+    {
+        UILabel label = go.GetComponent<UILabel>();
+        UISprite sprite = go.GetComponent<UISprite>();
+        UIButton button = go.GetComponent<UIButton>();
+        UIWidget widget = go.GetComponent<UIWidget>();
+        if (widget != null && widget.alpha == 0f) return null;
+        if (label != null) return go.name + ": \"" + label.text + "\"";
+        if (button != null) return go.name + (button.isEnabled ? " (button)" : " (disabled)") + (sprite != null ? " [" + sprite.spriteName + "]" : "");
+        if (sprite != null && go.GetComponent<Card>() == null && !string.IsNullOrEmpty(sprite.spriteName)) return go.name + " [" + sprite.spriteName + "]";
+        if (go.GetComponent<Card>() != null) return go.name + " [" + sprite.spriteName + "]";
+        return null;
+    }
+}

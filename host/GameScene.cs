@@ -205,7 +205,7 @@ public class GameScene
         buyLifeButton.AddComponent<BuyLife>().wndShopGold = shopGold;
         prefabs["BuyLifeWindow"] = buyLife;
 
-        winner = Window("WinnerWindow");
+        winner = Window("WinnerWindow", true);
         prefabs["WinnerWindow"] = winner;
 
         winnerCalculation = Window("EndLevelWindow", true);

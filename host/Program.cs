@@ -18,7 +18,7 @@ public static class Program
         HostSettings settings = new HostSettings();
         settings.prefsFile = "solitaire-prefs.txt";
         settings.levelsFile = Path.Combine(AppContext.BaseDirectory, "Levels.json");
-        object server = null;
+        GameServer.Server server = null;
         for (int i = 0; i < args.Length; i++)
         {
             switch (args[i])
@@ -35,11 +35,14 @@ public static class Program
         }
         if (Array.IndexOf(args, "--server") < 0)
         {
-
+            server = new GameServer.Server(new GameServer.ServerOptions { Port = 0 });
+            server.Start();
+            settings.serverHost = "127.0.0.1:" + server.Port;
+            Console.WriteLine("game server stand-in on " + settings.serverHost);
         }
 
         Start(settings);
-        Engine.Run(3f);
+        WaitForLogin();
         Console.WriteLine("ready: click NAME, hover NAME [off], key escape, wait SECONDS, show, quit");
         string line;
         while (!Engine.QuitRequested && (line = Console.ReadLine()) != null)
@@ -49,7 +52,7 @@ public static class Program
             if (line.Length > 0) Console.WriteLine(Command(line));
         }
         Engine.SavePrefs();
-        
+        if (server != null) server.Stop();
         return 0;
     }
 
@@ -62,6 +65,14 @@ public static class Program
         Facebook.Unity.FacebookStandIn.Reset();
         Facebook.Unity.FacebookStandIn.SetUser(settings.facebookId, settings.facebookFirstName, settings.facebookLastName, "");
         return GameScene.Build(settings);
+    }
+
+    // The menu shows while the player logs in; the host lets the log-in finish (10 s at most).
+    public static void WaitForLogin()
+    {
+        Engine.Run(2f);
+        for (int i = 0; i < 300 && !NetworkApi.Instance.IsLoggedIn; i++) Engine.Frame();
+        Engine.Run(0.5f);
     }
 
     /// <summary>

@@ -215,6 +215,7 @@ public class Level : MonoBehaviour
 		GameManager.Instance.source = "Game";
 		EventManager.StartListening("EndLevelWindow(Clone)", new UnityAction(WinnerWindow));
 		EventManager.StartListening("ExitWindow(Clone)", new UnityAction(OpenLoseWindow));
+		EventManager.StartListening(wndWinner.name + "(Clone)", new UnityAction(OpenMap));
 		InitLevel();
 	}
 	
@@ -222,6 +223,7 @@ public class Level : MonoBehaviour
 	{
 		EventManager.StopListening("EndLevelWindow(Clone)", new UnityAction(WinnerWindow));
 		EventManager.StopListening("ExitWindow(Clone)", new UnityAction(OpenLoseWindow));
+		EventManager.StopListening(wndWinner.name + "(Clone)", new UnityAction(OpenMap));
 	}
 	
 	public void InitLevel()
@@ -1833,6 +1835,11 @@ public class Level : MonoBehaviour
 	
 	public void WinnerWindow()
 	{
+		// The level's best result is kept, locally and on the server, before the next level is
+		// picked from the stars.
+		SocialManager.Instance.stars[CurLevel] = Mathf.Max(SocialManager.Instance.stars[CurLevel], GetStars());
+		SocialManager.Instance.points[CurLevel] = Mathf.Max(SocialManager.Instance.points[CurLevel], Score);
+		SocialManager.Instance.UpdateData(CurrentLevel, SocialManager.Instance.stars[CurLevel], SocialManager.Instance.points[CurLevel]);
 		bool mark = false;
 		for(int i = 0; i < SocialManager.Instance.stars.Length; i++)
 		{
@@ -2031,6 +2038,12 @@ public class Level : MonoBehaviour
 	private void OpenLoseWindow()
 	{
 		this.ExitLevel(0);
+	}
+	
+	// The winner window, once closed, leads back to the map, as the lose window does.
+	private void OpenMap()
+	{
+		wndMap.SetActive(true);
 	}
 	
 	private void OpenActionPanel()

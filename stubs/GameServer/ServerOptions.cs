@@ -50,7 +50,7 @@ namespace GameServer
 
     public sealed class ServerOptions
     {
-        // 0 picks a free port.
+        // 0 picks a free port. The command line's default is DefaultPort.
         public int Port;
         // Null: the engine stand-in's Application.version.
         public string Version;
@@ -65,15 +65,20 @@ namespace GameServer
         // Where each request is written; null for none.
         public TextWriter Log;
 
-        public const string Usage = "GameServer [--port N] [--version V] [--secret S] [--gold N] [--offer code,type,koef,seconds] [--block id]";
+        // The port of the host's default serverHost (HostSettings), "127.0.0.1:5080".
+        public const int DefaultPort = 5080;
+
+        public const string Usage = "GameServer [--port N (default 5080, 0 = a free one)] [--version V] [--secret S] [--gold N] [--offer code,type,koef,seconds] [--block id]";
 
         /// <summary>
-        ///     --port N, --version V, --secret S (the app secret of auth_key), --gold N,
-        ///     --offer code,type,koef,seconds (twice for both slots), --block id (repeatable).
+        ///     --port N (default DefaultPort), --version V, --secret S (the app secret of auth_key),
+        ///     --gold N, --offer code,type,koef,seconds (twice for both slots), --block id
+        ///     (repeatable).
         /// </summary>
         public static ServerOptions Parse(string[] args)
         {
             ServerOptions o = new ServerOptions();
+            o.Port = DefaultPort;
             for (int i = 0; i < args.Length; i++)
             {
                 if (i + 1 >= args.Length)

@@ -118,6 +118,14 @@ namespace UnityEngine
             object target;
             if (d.Target != null && map.TryGetValue(d.Target, out target))
                 return Delegate.CreateDelegate(d.GetType(), target, d.Method);
+            // A lambda's captured objects are pointed at the copy in the same way.
+            if (d.Target != null && d.Target.GetType().GetCustomAttribute<CompilerGeneratedAttribute>() != null)
+            {
+                target = RuntimeHelpers.GetUninitializedObject(d.Target.GetType());
+                foreach (FieldInfo f in d.Target.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
+                    f.SetValue(target, Clone(f.GetValue(d.Target), map, 1));
+                return Delegate.CreateDelegate(d.GetType(), target, d.Method);
+            }
             return d;
         }
     }

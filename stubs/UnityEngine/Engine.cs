@@ -11,9 +11,11 @@ namespace StandIn
         internal static bool quitRequested;
         static readonly HashSet<KeyCode> pressed = new HashSet<KeyCode>();
 
-        // A new, empty scene at time 0; prefs from the file named (in memory only with none).
+        // A new, empty scene at time 0; prefs from the file named (in memory only with none). The
+        // old scene is unloaded as Unity does: its scripts get OnDisable and OnDestroy.
         public static void Reset(string prefsFile = null)
         {
+            foreach (GameObject root in Scene.roots.ToArray()) Scene.DestroyNow(root);
             Scene.Clear();
             Resources.assets.Clear();
             Debug.errors.Clear();

@@ -46,6 +46,14 @@ namespace UnityEngine
         }
 
         public bool isDone { get { Finish(); return finished; } }
+
+        // Frames run faster than the clock here, so a coroutine waiting on a request holds its
+        // frame until the answer comes (at most ms): the answer arrives a frame after the request.
+        internal bool WaitDone(int ms)
+        {
+            try { request.Wait(ms); } catch (AggregateException) { }
+            return isDone;
+        }
         public string error { get { Finish(); return failure; } }
         public byte[] bytes { get { Finish(); return data ?? new byte[0]; } }
         public string text { get { return Encoding.UTF8.GetString(bytes); } }
@@ -73,9 +81,14 @@ namespace UnityEngine
             reply = new System.Net.NetworkInformation.Ping().SendPingAsync(address, 1000);
         }
 
+        // Polled once a frame; each poll gives the answer a moment of real time to come.
         public bool isDone
         {
-            get { return reply.IsCompleted && !reply.IsFaulted && reply.Result.Status == System.Net.NetworkInformation.IPStatus.Success; }
+            get
+            {
+                try { reply.Wait(50); } catch (AggregateException) { }
+                return reply.IsCompleted && !reply.IsFaulted && reply.Result.Status == System.Net.NetworkInformation.IPStatus.Success;
+            }
         }
 
         public int time { get { return isDone ? (int)reply.Result.RoundtripTime : -1; } }

@@ -116,7 +116,7 @@ namespace UnityEngine
             if (w is WaitForEndOfFrame) return false;
             if (c.yieldFrame >= Time.frameCount) return false;
             if (w is WaitForSeconds) return Time.time >= c.resumeAt;
-            if (w is WWW) return ((WWW)w).isDone;
+            if (w is WWW) return ((WWW)w).WaitDone(15000);
             if (w is Coroutine) return ((Coroutine)w).done;
             return true;
         }

@@ -156,6 +156,7 @@ public class GameScene
         level.wndMap = mapWindow;
         level.wndLocations = locationsPanel;
         mapWindow.GetComponent<Map>().wndLevel = levelWindow;
+        locationsPanel.GetComponent<Locations>().wndStart = startWindow;
 
         GameObject servicesMessage = Window("ServicesMessageWindow");
         GameObject msg = Obj("Message", servicesMessage);
@@ -179,7 +180,6 @@ public class GameScene
         manager.title = "Solitaire";
         manager.imageUrl = settings.protocol + "://" + settings.serverHost + "/images/icon.png";
         manager.email = "support@example.com";
-        startWindow.SetActive(true);
     }
 
     GameObject shopGold, buyLife, rateUs, winner, winnerCalculation, lose, continueLevel, exitLevel,

@@ -64,14 +64,19 @@ public static class Program
         Engine.Reset(settings.prefsFile);
         Facebook.Unity.FacebookStandIn.Reset();
         Facebook.Unity.FacebookStandIn.SetUser(settings.facebookId, settings.facebookFirstName, settings.facebookLastName, "");
-        return GameScene.Build(settings);
+        scene = GameScene.Build(settings);
+        return scene;
     }
 
-    // The menu shows while the player logs in; the host lets the log-in finish (10 s at most).
+    static GameScene scene;
+
+    // The log-in (10 s at most) comes before the menu, as a loading screen would, so that the
+    // menu shows with the player's saved settings.
     public static void WaitForLogin()
     {
         Engine.Run(2f);
         for (int i = 0; i < 300 && !NetworkApi.Instance.IsLoggedIn; i++) Engine.Frame();
+        scene.startWindow.SetActive(true);
         Engine.Run(0.5f);
     }
 

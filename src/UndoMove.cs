@@ -131,7 +131,7 @@ public class UndoMove : MonoBehaviour
             return;
 
         if (SM.gold >= SM.undo_move_price)
-            SM.GoldData("buy_undo");
+            SM.GoldData("buy_undo_move");
         else
             GameManager.Instance.AddWindow(wndShopGold, true);
     }
@@ -143,8 +143,8 @@ public class UndoMove : MonoBehaviour
 
     IEnumerator TakeBack()
     {
-        // The answer may come while a card made since is still moving.
-        while (IsMoving())
+        // The answer may come while a card played since is still moving.
+        while (IsMoving() && !m_level.winnerFlag)
             yield return null;
 
         if (moves.Count == 0 || m_level.winnerFlag)
@@ -342,7 +342,7 @@ public class UndoMove : MonoBehaviour
                 {
                     drop.GetComponent<TweenScale>().ResetToBeginning();
                     drop.GetComponent<TweenScale>().enabled = false;
-                    drop.transform.localScale = Vector3.one;
+                    drop.transform.localScale = new Vector2(1f, 1f);
                     GameObject.Find("dropTrack_" + i).GetComponent<UISprite>().alpha = L.dropTrack.GetComponent<UISprite>().alpha;
                 }
                 break;
@@ -503,6 +503,8 @@ public class UndoMove : MonoBehaviour
 
     static bool IsMoving(GameObject obj)
     {
+        if (obj == null)
+            return false;
         if (obj.GetComponent<Card>().rotateCard)
             return true;
         foreach (UITweener tween in obj.GetComponents<UITweener>())

@@ -73,8 +73,15 @@ namespace UnityEngine
     public class AudioSource : Behaviour
     {
         public AudioClip clip;
-        public float volume = 1f;
+        float level = 1f;
         public bool loop;
+
+        // As Unity: kept between 0 and 1.
+        public float volume
+        {
+            get { return level; }
+            set { level = Mathf.Clamp01(value); }
+        }
         public bool mute;
         public bool isPlaying { get; private set; }
 

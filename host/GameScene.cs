@@ -146,7 +146,7 @@ public class GameScene
         uiRoot = Obj("UI Root", null);
         Obj("CardsMoveEffect", uiRoot);
 
-        BuildPrefabs();
+        BuildPrefabs(sm);
         BuildLevel(settings);
         BuildMap();
         BuildLocations();
@@ -185,9 +185,10 @@ public class GameScene
     GameObject shopGold, buyLife, rateUs, winner, winnerCalculation, lose, continueLevel, exitLevel,
         spinWheel, reward, buyMagicCard, bonus, action, actionBeginner, giveGold, startLevel;
 
-    void BuildPrefabs()
+    void BuildPrefabs(SocialManager sm)
     {
-        // The gold shop: one button per store lot; BuyButton7 is the ad removal.
+        // The gold shop: one button per store lot, its price printed on it as on the art;
+        // BuyButton7 is the ad removal.
         shopGold = Window("ShopGoldWindow");
         for (int i = 0; i < 12; i++)
         {
@@ -197,6 +198,7 @@ public class GameScene
             buy.video_btn_packs = true;
             b.AddComponent<Animator>();
             Label("GoldLabel", b);
+            Label("PriceLabel", b, "$ " + sm.itemsPriceGooglePlay[i].ToString(System.Globalization.CultureInfo.InvariantCulture));
         }
         prefabs["ShopGoldWindow"] = shopGold;
 
@@ -225,8 +227,8 @@ public class GameScene
         Label("InfoLoseDescription", lose);
         Label("BestResult", lose);
         loseLevel.againButton = Button("AgainButton", lose, loseLevel.ExitWindow);
-        loseLevel.action = Obj("ActionBeginner", lose);
-        OfferWidgets(loseLevel.action, "StartWnd");
+        loseLevel.action = Obj("ActionBeginner", lose, false);
+        OfferWidgets(loseLevel.action, "Beginner");
         Button("BuyOfferButton", lose, loseLevel.BuySpecialOffer);
         prefabs["LoseLevelWindow"] = lose;
 
@@ -301,21 +303,27 @@ public class GameScene
         go.transform.SetParent(null, false);
     }
 
-    // The labels and icons SocialManager.ActionCalculation fills on an offer.
+    // The labels and icons SocialManager.ActionCalculation fills on an offer (a beginner's offer
+    // has its own as well); those it shows by their alpha start hidden. Its buy buttons get the
+    // lot on sale.
     static void OfferWidgets(GameObject parent, string kind)
     {
         if (kind == "Beginner")
         {
             foreach (string n in new[] { "ActionBeginnerGold", "ActionBeginnerOldPrice", "ActionBeginnerMoney" })
                 Label(n, parent);
-            Button("ActionBeginnerBuy", parent);
-            return;
+            GameObject beginnerBuy = Button("ActionBeginnerBuy", parent);
+            beginnerBuy.GetComponent<UISprite>().alpha = 0f;
+            beginnerBuy.AddComponent<BuyGold>();
         }
-        foreach (string n in new[] { "MoneyNumberStartWnd", "ActionInfoStartWnd", "ActionPercentStartWnd", "ActionInfoGoldStartWnd", "ActionOldPriceStartWnd", "ActionStoreStartWnd", "ActionTimerStartWnd" })
-            Label(n, parent);
-        Sprite("ActionIconGoldStartWnd", parent);
-        Sprite("ActionTotalIcon", parent);
-        Button("ActionBuyStartWnd", parent);
+        foreach (string n in new[] { "MoneyNumberStartWnd", "ActionInfoStartWnd", "ActionPercentStartWnd", "ActionInfoGoldStartWnd", "ActionOldPriceStartWnd", "ActionTimerStartWnd" })
+            Label(n, parent).alpha = n == "ActionInfoStartWnd" || n == "ActionOldPriceStartWnd" ? 0f : 1f;
+        Sprite("ActionIconGoldStartWnd", parent, "icon_gold").alpha = 0f;
+        Sprite("ActionStoreStartWnd", parent, "action_store").alpha = 0f;
+        Obj("ActionTotalIcon", parent).AddComponent<UITexture>().alpha = 0f;
+        GameObject buy = Button("ActionBuyStartWnd", parent);
+        buy.GetComponent<UISprite>().alpha = 0f;
+        buy.AddComponent<BuyGold>();
     }
 
     GameObject ActionWindow(string name, string kind)
@@ -325,9 +333,8 @@ public class GameScene
         GameObject popup = Obj("PopupWindow", Obj("Container", w));
         Label("ActionDescription", popup);
         OfferWidgets(popup, kind);
-        aa.buyActionBtn = Button("BuyActionButton", popup, null, false);
-        BuyGold buy = aa.buyActionBtn.AddComponent<BuyGold>();
-        buy.index = 11;
+        // The offer's buy button opens the gold shop, whose lots then sell at the offer's terms.
+        aa.buyActionBtn = Button("BuyActionButton", popup, delegate { GameManager.Instance.AddWindow(shopGold, true); }, false);
         EventDelegate.Add(aa.buyActionBtn.GetComponent<UIButton>().onClick, aa.BuySpecialOffer);
         aa.okActionBtn = Button("OkActionButton", popup, delegate { w.GetComponent<WindowAnimation>().CloseWindow(false); }, false);
         return w;
@@ -362,7 +369,8 @@ public class GameScene
     void Leaderboard(GameObject parent, string buttonName)
     {
         GameObject panel = Obj("LeaderboardPanel", parent);
-        panel.AddComponent<UIWidget>().height = 600;
+        // Its height puts it back at -1436 when Leaderboard.MoveLeaderboard shuts it.
+        panel.AddComponent<UIWidget>().height = 1112;
         panel.transform.localPosition = new Vector3(0, -1436, 0);
         GameObject button = Obj(buttonName, panel);
         button.AddComponent<UIWidget>().height = 60;
@@ -482,14 +490,14 @@ public class GameScene
         map.step = step;
     }
 
-    // Before a level: the magic-card toggles and the play button, which closes the window with
-    // its event (Map.BeginLevel).
+    // Before a level: the magic-card toggles (named by card index, as BuyMagicCard finds them)
+    // and the play button, which closes the window with its event (Map.BeginLevel).
     GameObject StartLevelWindow()
     {
         GameObject w = Window("StartLevelWindow", true);
         for (int m = 1; m <= 4; m++)
         {
-            GameObject b = Button("Magic" + m, w);
+            GameObject b = Button("Magic" + (m - 1), w);
             MagicCard mc = b.AddComponent<MagicCard>();
             mc.magic = m;
             mc.info = Obj("Info", b, false);
@@ -621,7 +629,7 @@ public class GameScene
     void BuildLevel(HostSettings settings)
     {
         levelWindow = Obj("LevelWindow", uiRoot, false);
-        levelWindow.AddComponent<UndoMove>();
+        levelWindow.AddComponent<UndoMove>().wndShopGold = shopGold;
         levelWindow.AddComponent<MagicCardUsing>();
         levelWindow.AddComponent<LevelAnimations>().animations = new Animations[0];
         CardsSurprise surprise = levelWindow.AddComponent<CardsSurprise>();
@@ -636,6 +644,7 @@ public class GameScene
         level.butterflyTrack = Sprite("ButterflyTrack", null).gameObject;
         foreach (GameObject go in new[] { level.drop, level.dropTrack, level.butterflyTrack }) go.SetActive(false);
         level.drop = MakePrefab(level.drop);
+        level.drop.AddComponent<TweenScale>().enabled = false;
         level.dropTrack = MakePrefab(level.dropTrack);
         level.butterflyTrack = MakePrefab(level.butterflyTrack);
         GameObject hud = Prefab("HUD");
@@ -686,7 +695,7 @@ public class GameScene
         Label("PackCardsLabel", container);
         Label("BonusCardsLabel", Sprite("BonusCardsCounter", container).gameObject);
         Button("ExitButton", container, level.ExitLevelWindow);
-//UNDO
+        Button("UndoButton", container, levelWindow.GetComponent<UndoMove>().UndoLastMove);
         GameObject bar = Obj("ProgressBar", container);
         bar.AddComponent<UISlider>();
         foreach (string star in new[] { "OneStar", "TwoStar", "TwoStar2", "ThreeStar", "ThreeStar2", "ThreeStar3" })

@@ -1,4 +1,5 @@
 using System;
+using Assets.SimpleAndroidNotifications;
 using UnityEngine;
 
 /// <summary>
@@ -13,7 +14,7 @@ public class GameManager : MonoBehaviour
     public static bool is_shop;
     public static bool is_popup;
     public static bool is_second_popup;
-    // An offer is waiting to be shown on the locations screen.
+    // An offer is waiting to be shown on the locations screen: the server's offer, once a launch.
     public static bool is_action;
     public static bool is_bonus_window;
 
@@ -36,6 +37,22 @@ public class GameManager : MonoBehaviour
     {
         Instance = this;
         DontDestroyOnLoad(gameObject);
+        is_action = true;
+    }
+
+    // Going to the background with lives missing, the player is told when they are full again
+    // (the id is kept for CancelLifeNotice); coming back cancels it.
+    void OnApplicationFocus(bool focus)
+    {
+        AndroidNotificationSystem notices = GetComponent<AndroidNotificationSystem>();
+        SocialManager sm = SocialManager.Instance;
+        if (focus)
+            notices.CancelLifeNotice();
+        else if (sm.life >= 0 && sm.life < 5)
+        {
+            notices.LifeNotification(TimeSpan.FromSeconds(sm.life_time + (5 - sm.life) * 1800 - GetCurrentDate()), 1);
+            ZPlayerPrefs.SetInt("lifeNoticeId_1", 1);
+        }
     }
 
     /// <summary>

@@ -22,12 +22,14 @@ public class UndoMove : MonoBehaviour
     Level m_level;
     List<UndoData> moves = new List<UndoData>();
 
-    // While a card is parked in the magic backup slot: the pile top and the parked card's depth,
-    // which DeferCardBack changes before it saves. still is false when a card was moving then.
+    // While a card is parked in the magic backup slot: the pile top and the parked card's depth
+    // and button, which DeferCardBack changes before it saves. still is false when a card was
+    // moving then.
     bool still;
     int lastTop;
     int lastTopDepth;
     int lastBackupDepth;
+    bool lastBackupButton;
 
     void OnEnable()
     {
@@ -104,6 +106,7 @@ public class UndoMove : MonoBehaviour
             d.currentCard = lastTop;
             d.cards[card].collider = false;
             d.cards[card].depth = lastBackupDepth;
+            d.cards[card].button = lastBackupButton;
             d.cards[lastTop].depth = lastTopDepth;
         }
 
@@ -164,7 +167,7 @@ public class UndoMove : MonoBehaviour
         // Where each card lies now, before the level's indexes go back.
         int[] was = new int[d.cards.Length];
         for (int i = 0; i < was.Length; i++)
-            was[i] = Place(cards[i], i, L.currentPackCard, L.backupCard);
+            was[i] = Place(cards[i], i, L.currentPackCard, L.deferred ? L.backupCard : -1);
         int[] wasBonus = new int[d.bonusCards.Length];
         for (int i = 0; i < wasBonus.Length; i++)
             wasBonus[i] = BonusPlace(i, L.currentBonusCard);
@@ -198,7 +201,9 @@ public class UndoMove : MonoBehaviour
         L.currentBonusCardObj = (L.currentBonusCard == -1) ? null : L.bonusCardsLevel[L.currentBonusCard];
         L.countBonusCard = d.countBonusCard + addedBonus;
         L.backupCard = d.backupCard;
-        L.backupCardObj = (d.backupCard == -1) ? null : L.cardsLevel[d.backupCard];
+        // backupCard is left over from an earlier level (RunLevel does not reset it): only
+        // deferred says a card is parked.
+        L.backupCardObj = d.deferred ? L.cardsLevel[d.backupCard] : null;
         L.deferred = d.deferred;
         L.countMachete = d.countMachete;
         L.currentLiana = d.currentLiana;
@@ -219,8 +224,7 @@ public class UndoMove : MonoBehaviour
             if (!c.touched)
                 item.state = state;
 
-            Apply(L.cardsLevel[i], c);
-            int place = Place(item, i, L.currentPackCard, L.backupCard);
+            int place = Place(item, i, L.currentPackCard, d.deferred ? d.backupCard : -1);
             if (place != was[i])
                 Put(L.cardsLevel[i], i, item, place, c.scale, content);
             if ((c.touched && state != item.state) || IsStaged(item.state))
@@ -230,11 +234,10 @@ public class UndoMove : MonoBehaviour
         }
         for (int i = 0; i < d.bonusCards.Length; i++)
         {
-            GameObject obj = L.bonusCardsLevel[i];
-            Apply(obj, d.bonusCards[i]);
             int place = BonusPlace(i, L.currentBonusCard);
             if (place != wasBonus[i])
             {
+                GameObject obj = L.bonusCardsLevel[i];
                 obj.transform.localPosition = (place == Pile) ? L.positionRightCards : L.positionBonusCards;
                 obj.transform.localScale = d.bonusCards[i].scale;
             }
@@ -245,8 +248,12 @@ public class UndoMove : MonoBehaviour
         L.ShowCountBonusCards();
         // The assist works its choice out again.
         L.isDeleteOldResult = true;
-        // Opens the uncovered cards again and turns the pack and bonus cards back on.
+        // Starts again the blue glints of the open cards, then every card takes the look it had.
         L.currentCardObj.GetComponent<Card>().OpenCard();
+        for (int i = 0; i < d.cards.Length; i++)
+            Apply(L.cardsLevel[i], d.cards[i]);
+        for (int i = 0; i < d.bonusCards.Length; i++)
+            Apply(L.bonusCardsLevel[i], d.bonusCards[i]);
         Track();
     }
 
@@ -333,18 +340,19 @@ public class UndoMove : MonoBehaviour
             case Field:
                 obj.transform.localPosition = new Vector3((int)item.column * L.offsetXPutCards + L.startXPutCards, (int)item.row * -L.offsetYPutCards + L.startYPutCards, 0);
                 obj.transform.localScale = Vector3.one;
-                obj.GetComponent<UISprite>().depth = item.layer * 2;
                 card.shadow.SetActive(true);
                 card.shadow.GetComponent<UIWidget>().depth = item.layer * 2 - 1;
                 // The drop marker that showed when the card left is put back as dealt.
                 GameObject drop = GameObject.Find("drop_" + i);
-                if (drop)
+                GameObject track = GameObject.Find("dropTrack_" + i);
+                if (drop && drop.GetComponent<TweenScale>())
                 {
                     drop.GetComponent<TweenScale>().ResetToBeginning();
                     drop.GetComponent<TweenScale>().enabled = false;
                     drop.transform.localScale = new Vector2(1f, 1f);
-                    GameObject.Find("dropTrack_" + i).GetComponent<UISprite>().alpha = L.dropTrack.GetComponent<UISprite>().alpha;
                 }
+                if (track)
+                    track.GetComponent<UISprite>().alpha = L.dropTrack.GetComponent<UISprite>().alpha;
                 break;
             case Pack:
                 obj.transform.localPosition = L.positionPackCards;
@@ -397,6 +405,8 @@ public class UndoMove : MonoBehaviour
         c.animLockCardPink.SetActive(false);
         c.animLockCardYellow.SetActive(false);
         c.animLockCardBlue.SetActive(false);
+        c.animLianaCard.SetActive(false);
+        c.animBranchCard.SetActive(false);
 
         for (int j = 0; j < c.lianaCard.Length; j++)
             c.lianaCard[j].SetActive(s == StateCard.Liana && j == L.currentLiana - 1);
@@ -522,6 +532,7 @@ public class UndoMove : MonoBehaviour
             lastTop = L.currentCard;
             lastTopDepth = L.currentCardObj.GetComponent<UIWidget>().depth;
             lastBackupDepth = L.backupCardObj.GetComponent<UIWidget>().depth;
+            lastBackupButton = L.backupCardObj.GetComponent<UIButton>().enabled;
         }
     }
 

@@ -71,6 +71,7 @@ public class Locations : MonoBehaviour {
 		actData = false;
 		analytics = GameObject.Find("[devtodev_initialize]").GetComponent<DevtodevSolitaire>();
 		InitInterface();
+		GetBonus();
 		StartCoroutine(UpdateScroll());
 		// The bonus window raises this event to show pending offers once it is done.
 		EventManager.StartListening("BonusWindow(Clone)", OpenActionWindow);
@@ -161,8 +162,6 @@ public class Locations : MonoBehaviour {
 		if(SocialManager.Instance.IsConnection()){
 		SocialManager.Instance.RestartDate();
 			if(SocialManager.Instance.counter_day_bonus < SocialManager.Instance.NUM_COUNT_DAY_BONUS){
-				GameManager.Instance.AddWindow(bonusWnd, false);
-				GameManager.is_bonus_window = true;
 				int r = Random.Range(0,10);
 				if(r >= 0 && r < 3){
 					int c = Random.Range(0,4);
@@ -203,6 +202,9 @@ public class Locations : MonoBehaviour {
 				} else {
 					GiveGoldBonus(bonusWnd);
 				}
+				// The window is copied from bonusWnd once its icon is set.
+				GameManager.Instance.AddWindow(bonusWnd, false);
+				GameManager.is_bonus_window = true;
 				SocialManager.Instance.SaveCounterDayBonus(1);
 			}
 		}

@@ -1,3 +1,4 @@
+using StandIn;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -50,7 +51,8 @@ public class StartTests
             run.SM.stars[0] = 2;
             run.Do("click PlayButton");
             Assert.Equal("2/" + run.SM.stars.Length * 3, run.Text("LocationsScoreLabel"));
-            Assert.Equal("100", run.Text("LocationsMoneyLabel"));
+            Engine.Run(1f);
+            Assert.Equal(run.server.GetGold(run.SM.UserId).ToString(), run.Text("LocationsMoneyLabel"));
             Assert.Equal("bottle_5", run.SpriteOf("LocationsBottle"));
             Assert.False(GameObject.Find("LocationsLifeButton").GetComponent<UIButton>().isEnabled);
 

@@ -14,6 +14,8 @@ namespace UnityEngine
         byte[] data;
         string failure;
         bool finished;
+        // As Unity's: never done in the frame that made the request.
+        readonly int madeInFrame = Time.frameCount;
 
         public string url { get; private set; }
 
@@ -32,7 +34,7 @@ namespace UnityEngine
 
         void Finish()
         {
-            if (finished || !request.IsCompleted) return;
+            if (finished || !request.IsCompleted || Time.frameCount == madeInFrame) return;
             finished = true;
             if (request.IsFaulted || request.IsCanceled)
             {

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
+using System.Reflection;
 using System.Text;
 using StandIn;
 using UnityEngine;
@@ -62,6 +63,9 @@ public static class Program
     public static GameScene Start(HostSettings settings)
     {
         Engine.Reset(settings.prefsFile);
+        // A launch of the app starts with no store: Purchaser keeps it in static fields.
+        foreach (string name in new[] { "m_StoreController", "m_StoreExtensionProvider" })
+            typeof(CompleteProject.Purchaser).GetField(name, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
         Facebook.Unity.FacebookStandIn.Reset();
         Facebook.Unity.FacebookStandIn.SetUser(settings.facebookId, settings.facebookFirstName, settings.facebookLastName, "");
         scene = GameScene.Build(settings);

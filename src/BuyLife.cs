@@ -30,9 +30,10 @@ public class BuyLife : MonoBehaviour {
             if (GameObject.Find("LevelWindow"))
             {
                 Level m_level = GameObject.Find("LevelWindow").GetComponent<Level>();
-                // If a level is open, it is cleared and run again after the purchase.
+                // If a level is open, it is cleared and run again after the purchase, keeping its
+                // running life timer.
                 m_level.ClearLevel(false);
-                m_level.RunLevel(true);
+                m_level.RunLevel(false);
             }          
         }
         else

@@ -300,7 +300,7 @@ public class Level : MonoBehaviour
 		
 		// Passing false keeps the running life-timer coroutine, so it is not rebuilt on a restart.
 		if(coroutineTimerCreate)
-			coroutineTimer = TimerLife();
+			coroutineTimer = null;
 		
 		wndLevelContainer.SetActive(true);
 		countPutCard = 0;

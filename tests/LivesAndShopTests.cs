@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using StandIn;
 using UnityEngine;
 using UnityEngine.Advertisements;
@@ -29,15 +28,6 @@ static class Screens
         run.Do("click ExitButton");
         run.Do("click ExitWindow(Clone)/OkButton");
         run.Do("wait 2");
-    }
-
-    // A launch of the app starts with Purchaser's store references empty; the tests launch it
-    // many times in one process, and a store left from an earlier launch would answer that
-    // launch's Purchaser.
-    public static void FreshStore()
-    {
-        foreach (string name in new[] { "m_StoreController", "m_StoreExtensionProvider" })
-            typeof(CompleteProject.Purchaser).GetField(name, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
     }
 
     public static int ServerGold(GameRun run)
@@ -157,7 +147,6 @@ public class LivesAndShopTests
     [Fact]
     public void TheShopSellsItsLotsThroughTheStoreAndOnlyAPaidOneGrantsGold()
     {
-        Screens.FreshStore();
         using (GameRun run = new GameRun())
         {
             Screens.Locations(run);
@@ -217,7 +206,6 @@ public class LivesAndShopTests
     [Fact]
     public void AnOfferOfMoreGoldBuysTheStoresGoldVariantAndTheServerGrantsTheMore()
     {
-        Screens.FreshStore();
         using (GameRun run = new GameRun(s => s.Offers.Add(new GameServer.Offer { Code = "105", Koef = 1.2f, Seconds = 3600 })))
         {
             Screens.Locations(run);

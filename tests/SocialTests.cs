@@ -249,7 +249,6 @@ public class SocialTests
     [Fact]
     public void AnalyticsHearOfLevelsPurchasesTheWheelOffersAndInvitations()
     {
-        Screens.FreshStore();
         using (GameRun run = new GameRun(s => s.Offers.Add(new Offer { Code = "102", Koef = 0.8f, Seconds = 3600 })))
         {
             AnalyticsStandIn.Clear();

@@ -87,7 +87,6 @@ public class WheelAndOffersTests
     [Fact]
     public void TheServersOfferOpensAtLaunchItsButtonReopensItAndItsDiscountHoldsInTheShopAndOnTheLoseWindow()
     {
-        Screens.FreshStore();
         using (GameRun run = new GameRun(s => s.Offers.Add(new Offer { Code = "102", Koef = 0.8f, Seconds = 3600 })))
         {
             Screens.Locations(run);

@@ -67,6 +67,9 @@ public static class Program
         foreach (string name in new[] { "m_StoreController", "m_StoreExtensionProvider" })
             typeof(CompleteProject.Purchaser).GetField(name, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
         Facebook.Unity.FacebookStandIn.Reset();
+        DevToDev.AnalyticsStandIn.Clear();
+        Assets.SimpleAndroidNotifications.NotificationStandIn.Clear();
+        UnityEngine.Advertisements.Advertisement.shown.Clear();
         Facebook.Unity.FacebookStandIn.SetUser(settings.facebookId, settings.facebookFirstName, settings.facebookLastName, "");
         scene = GameScene.Build(settings);
         return scene;

@@ -354,6 +354,7 @@ public class Level : MonoBehaviour
 		}
 		
 		analytics.StartLevel(levelNumber);
+		analytics.start_level_gold = SocialManager.Instance.gold;
 		
 		GameObject backgroubd_music  = GameObject.Find("BackgroundMusic");
 		backgroubd_music.GetComponent<BackgroundMusic>().ChangeClip("music");		
@@ -1840,6 +1841,11 @@ public class Level : MonoBehaviour
 		SocialManager.Instance.stars[CurLevel] = Mathf.Max(SocialManager.Instance.stars[CurLevel], GetStars());
 		SocialManager.Instance.points[CurLevel] = Mathf.Max(SocialManager.Instance.points[CurLevel], Score);
 		SocialManager.Instance.UpdateData(CurrentLevel, SocialManager.Instance.stars[CurLevel], SocialManager.Instance.points[CurLevel]);
+		// The won level is reported as the lose window reports a lost one.
+		analytics.stars = GetStars();
+		analytics.spent_gold = analytics.start_level_gold - SocialManager.Instance.gold;
+		analytics.EndLevel(CurrentLevel, true);
+		analytics.LevelUp(CurrentLevel);
 		bool mark = false;
 		for(int i = 0; i < SocialManager.Instance.stars.Length; i++)
 		{

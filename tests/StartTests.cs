@@ -130,6 +130,9 @@ public class StartTests
             Assert.Equal(2, run.SM.next_level);
             Assert.Equal("btn_point_next", run.SpriteOf("2"));
             Assert.True(GameObject.Find("2").GetComponent<UIButton>().isEnabled);
+            DevToDev.AnalyticsStandIn.RecordedEvent end = DevToDev.AnalyticsStandIn.Events.Single(e => e.Method == "EndProgressionEvent");
+            Assert.Equal(true, end.Parameters["success"]);
+            Assert.Contains(DevToDev.AnalyticsStandIn.Events, e => e.Method == "LevelUp");
         }
     }
 }

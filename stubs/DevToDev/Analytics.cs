@@ -23,16 +23,6 @@ namespace DevToDev
         {
             Values[key] = value;
         }
-
-        public void AddParam(string key, long value)
-        {
-            Values[key] = value;
-        }
-
-        public void AddParam(string key, double value)
-        {
-            Values[key] = value;
-        }
     }
 
     /// <summary>The parameters of a progression event (a level played): only those set are reported.</summary>

@@ -95,11 +95,6 @@ namespace UnityEngine.Purchasing
 
         /// <summary>The receipt of the last paid transaction (JSON: Store, TransactionID, Payload), null before any.</summary>
         public string receipt { get; internal set; }
-
-        public bool hasReceipt
-        {
-            get { return !string.IsNullOrEmpty(receipt); }
-        }
     }
 
     public class ProductCollection
@@ -109,11 +104,6 @@ namespace UnityEngine.Purchasing
         internal ProductCollection(List<Product> products)
         {
             this.products = products;
-        }
-
-        public Product[] all
-        {
-            get { return products.ToArray(); }
         }
 
         /// <summary>The product with this id (or, failing that, this store-specific id); null if none.</summary>

@@ -74,7 +74,6 @@ namespace UnityEngine
     {
         public AudioClip clip;
         float level = 1f;
-        public bool loop;
 
         // As Unity: kept between 0 and 1.
         public float volume
@@ -82,7 +81,6 @@ namespace UnityEngine
             get { return level; }
             set { level = Mathf.Clamp01(value); }
         }
-        public bool mute;
         public bool isPlaying { get; private set; }
 
         public void Play() { isPlaying = true; }
@@ -106,7 +104,6 @@ namespace UnityEngine
         public bool isRecording { get; private set; }
 
         public void SetBool(string name, bool value) { bools[name] = value; }
-        public bool GetBool(string name) { bool v; return bools.TryGetValue(name, out v) && v; }
         public void StopRecording() { isRecording = false; }
     }
 
@@ -133,7 +130,5 @@ namespace UnityEngine
 
     public class BoxCollider : Collider
     {
-        public Vector3 size = Vector3.one;
-        public Vector3 center;
     }
 }

@@ -109,8 +109,6 @@ namespace UnityEngine
             Scene.Refresh(this);
         }
 
-        public bool CompareTag(string t) { return tag == t; }
-
         public T GetComponent<T>() where T : class
         {
             foreach (Component c in components)
@@ -245,7 +243,6 @@ namespace UnityEngine
             set { go.tag = value; }
         }
 
-        public bool CompareTag(string t) { return go.tag == t; }
         public T GetComponent<T>() where T : class { return go.GetComponent<T>(); }
         public Component GetComponent(Type type) { return go.GetComponent(type); }
         public T[] GetComponents<T>() where T : class { return go.GetComponents<T>(); }
@@ -270,7 +267,6 @@ namespace UnityEngine
             }
         }
 
-        public bool isActiveAndEnabled { get { return enabledFlag && go != null && go.activeInHierarchy; } }
     }
 
     public class MonoBehaviour : Behaviour
@@ -306,7 +302,5 @@ namespace UnityEngine
             foreach (Coroutine c in Scene.coroutines.ToArray())
                 if (c.owner == this) Scene.Stop(c);
         }
-
-        public static void print(object message) { Debug.Log(message); }
     }
 }

@@ -13,7 +13,6 @@ namespace UnityEngine
         public static float unscaledDeltaTime { get; internal set; }
         public static float time { get; internal set; }
         public static float unscaledTime { get; internal set; }
-        public static float realtimeSinceStartup { get { return unscaledTime; } }
         public static float timeSinceLevelLoad { get; internal set; }
         public static int frameCount { get; internal set; }
         public static float timeScale { get; set; } = 1f;
@@ -21,7 +20,7 @@ namespace UnityEngine
 
     public enum KeyCode
     {
-        None, Escape, Return, Space, Backspace
+        None, Escape
     }
 
     public static class Input
@@ -30,13 +29,11 @@ namespace UnityEngine
 
         // A key pressed by the host is down for one frame.
         public static bool GetKeyDown(KeyCode key) { return down.Contains(key); }
-        public static bool GetKey(KeyCode key) { return down.Contains(key); }
-        public static bool GetKeyUp(KeyCode key) { return false; }
     }
 
     public enum RuntimePlatform
     {
-        OSXEditor, OSXPlayer, WindowsPlayer, WindowsEditor, IPhonePlayer, Android, LinuxPlayer, LinuxEditor
+        OSXEditor, OSXPlayer, WindowsEditor, IPhonePlayer, Android
     }
 
     public enum NetworkReachability
@@ -49,8 +46,6 @@ namespace UnityEngine
         public static RuntimePlatform platform { get; internal set; } = RuntimePlatform.Android;
         public static string version { get; internal set; } = "1.0";
         public static NetworkReachability internetReachability { get; internal set; } = NetworkReachability.ReachableViaLocalAreaNetwork;
-        public static bool isEditor { get { return platform == RuntimePlatform.WindowsEditor || platform == RuntimePlatform.OSXEditor || platform == RuntimePlatform.LinuxEditor; } }
-        public static bool isMobilePlatform { get { return platform == RuntimePlatform.Android || platform == RuntimePlatform.IPhonePlayer; } }
 
         internal static readonly List<string> openedUrls = new List<string>();
 
@@ -73,8 +68,6 @@ namespace UnityEngine
         internal static readonly List<string> errors = new List<string>();
 
         public static void Log(object message) { Write(message); }
-        public static void LogWarning(object message) { Write(message); }
-        public static void LogFormat(string format, params object[] args) { Write(string.Format(format, args)); }
 
         public static void LogError(object message)
         {
@@ -164,8 +157,6 @@ namespace UnityEngine
         }
 
         public static bool HasKey(string key) { return values.ContainsKey(key); }
-        public static void DeleteKey(string key) { values.Remove(key); dirty = true; }
-        public static void DeleteAll() { values.Clear(); dirty = true; }
     }
 
     // What the scene holds under Resources: the host registers it; missing art is a blank placeholder texture.

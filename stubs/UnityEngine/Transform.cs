@@ -90,12 +90,6 @@ namespace UnityEngine
             set { rotation = Quaternion.Euler(value); }
         }
 
-        public Vector3 localEulerAngles
-        {
-            get { return localRotation.eulerAngles; }
-            set { localRotation = Quaternion.Euler(value); }
-        }
-
         public Vector3 TransformPoint(Vector3 p)
         {
             return position + rotation * Vector3.Scale(lossyScale, p);
@@ -114,7 +108,6 @@ namespace UnityEngine
             localRotation = localRotation * Quaternion.Euler(x, y, z);
         }
 
-        public void Rotate(Vector3 euler) { Rotate(euler.x, euler.y, euler.z); }
 
         // Children by name or by a path of names, inactive ones too.
         public Transform Find(string n)
@@ -132,14 +125,5 @@ namespace UnityEngine
         }
 
         public Transform FindChild(string n) { return Find(n); }
-
-        public bool IsChildOf(Transform p)
-        {
-            for (Transform t = this; t != null; t = t.parentTr)
-                if (t == p) return true;
-            return false;
-        }
-
-        public int GetSiblingIndex() { return parentTr == null ? 0 : parentTr.children.IndexOf(this); }
     }
 }

@@ -183,7 +183,7 @@ public class GameScene
     }
 
     GameObject shopGold, buyLife, rateUs, winner, winnerCalculation, lose, continueLevel, exitLevel,
-        spinWheel, reward, buyMagicCard, bonus, action, actionBeginner, giveGold, startLevel;
+        spinWheel, reward, buyMagicCard, bonus, action, actionBeginner, giveGold;
 
     void BuildPrefabs(SocialManager sm)
     {
@@ -537,7 +537,8 @@ public class GameScene
     GameObject CardPrefab()
     {
         GameObject card = Prefab("Card");
-        card.AddComponent<UISprite>();
+        // Face down: the cards a booster adds to the pack keep the prefab's sprite.
+        card.AddComponent<UISprite>().spriteName = "CardBack";
         card.AddComponent<BoxCollider>();
         card.AddComponent<UIButton>();
         foreach (string clip in new[] { "cards", "bandage_\u0441ard", "key_card", "machete_card", "branch_card", "chain_card", "bonus_cards" })

@@ -254,7 +254,8 @@ public class Booster : MonoBehaviour
                 // The sound is played through card 0, so the level must have at least one card.
                 m_level.cardsLevel[0].GetComponent<Card>().PlaySpecSound("bandage_сard", 0);
             }
-            m_level.BlockBoster(name);
+            // Named, as MagicCardUsing.MakeCardsFree calls the removers on the cards booster.
+            m_level.BlockBoster("BandageBooster");
         }
     }
     public void RemoveLocks(bool sound = true)
@@ -318,7 +319,7 @@ public class Booster : MonoBehaviour
             {
                 m_level.cardsLevel[0].GetComponent<Card>().PlaySpecSound("key_card", 0);
             }
-            m_level.BlockBoster(name);
+            m_level.BlockBoster("LockBooster");
         }
     }
     /// <summary>
@@ -350,7 +351,7 @@ public class Booster : MonoBehaviour
             {
                 m_level.cardsLevel[0].GetComponent<Card>().PlaySpecSound("machete_card", 0);
             }
-            m_level.BlockBoster(name);
+            m_level.BlockBoster("LianaBooster");
         }
     }
     public void RemoveBranch(bool sound=true)
@@ -376,7 +377,7 @@ public class Booster : MonoBehaviour
             {
                 m_level.cardsLevel[0].GetComponent<Card>().PlaySpecSound("branch_card", 0);
             }
-            m_level.BlockBoster(name);
+            m_level.BlockBoster("BranchBooster");
         }
     }
     public void RemoveChain(bool sound = true)
@@ -403,7 +404,7 @@ public class Booster : MonoBehaviour
             m_level.cardsLevel[m_level.level.cards.Length - 1].GetComponent<Card>().OpenCard();
             // Unlike the other removers, there is no sound flag here: the sound always plays.
             m_level.cardsLevel[0].GetComponent<Card>().PlaySpecSound("chain_card", 0);
-            m_level.BlockBoster(name);
+            m_level.BlockBoster("ChainBooster");
         }
     }
 }

@@ -68,10 +68,11 @@ public class Card : MonoBehaviour
     /// <summary>
     /// Поиск главных скриптов
     /// </summary>
-    void Start ()
+    void Awake ()
 	{
-	    // Both objects are looked up by name once at start. If either window is missing or
-	    // renamed, the first tap throws a null reference.
+	    // Both objects are looked up by name once, as the card is made: a card a booster has just
+	    // added may run OpenCard at once. If either window is missing or renamed, the first tap
+	    // throws a null reference.
 	    m_level = GameObject.Find("LevelWindow").GetComponent<Level>();         // инициализация переменной класса
 	    tutorial = GameObject.Find("TutorialWindow").GetComponent<TutorialActivate>();
     }

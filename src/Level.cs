@@ -336,6 +336,7 @@ public class Level : MonoBehaviour
 		isCombo = false;
 		countLose = 0;
 		winnerFlag = false;
+		backupCard = -1;
         GetComponent<UndoMove>().Clear();
 		
 		gameObject.GetComponent<MagicCardUsing>().InitMagicBackupCard(false);
@@ -900,7 +901,7 @@ public class Level : MonoBehaviour
 			NGUITools.SetActive(nextMagicCard, true);
 			NGUITools.SetActive(turnMagicCard, true);
 		}
-		else if (CurrentLevel == 12)
+		else
 		{
 			NGUITools.SetActive(backupMagicCard, false);
 			NGUITools.SetActive(nextMagicCard, false);
@@ -1693,7 +1694,8 @@ public class Level : MonoBehaviour
 		   || countPrizeCard == 0 && level.combo != 0 && maxCombo < level.combo 
 		   || countPrizeCard == 0 && level.comboBlue && !comboBlue)
 		{
-			// A loss only ends the level while no backup card is held (backupCard == -1).
+			// A loss only ends the level while no backup card is held (backupCard == -1). While
+			// one is held the level goes on, neither lost nor won: taking it back checks again.
 			if(backupCard == -1)
 			{
 				// Failed attempts are counted only on levels with no stars yet. RunLevel reads
@@ -1704,6 +1706,7 @@ public class Level : MonoBehaviour
 				ExitLevel(-1);
 				return true;
 			}
+			return false;
 		}
 		
 		// All prize cards collected means a win. Every card still on the field adds a bonus: 2000
@@ -2233,8 +2236,10 @@ public class Level : MonoBehaviour
 		}
 
 		// Chooses the key with the fewest cards covering it. With several equally low, the first
-		// one found wins. If no key exists, res is null.
+		// one found wins. If no key lies on the field, there is nothing to add.
 		ItemCard res = Dkey.FirstOrDefault().Key;
+		if(res == null)
+			return;
 		int minValue = Dkey.FirstOrDefault().Value;
 		
 		foreach (var item in Dkey)

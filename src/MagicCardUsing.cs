@@ -76,11 +76,12 @@ public class MagicCardUsing : MonoBehaviour {
 
                 // Only cards at row 0, column 0 are moved to the pack or right stack; face-down
                 // cards at other positions stay in place, while right-open cards move to the right
-                // stack.
+                // stack. A played field card keeps its CardBack status: only the pack's tail, from
+                // currentPackCard on, goes to the pack.
                 if (m_level.level.cards[i].status == StatusCard.CardBack)
                 {
                     if ((int)m_level.level.cards[i].row == 0 && (int)m_level.level.cards[i].column == 0)
-                        card.transform.localPosition = m_level.positionPackCards;
+                        card.transform.localPosition = (m_level.currentPackCard != -1 && i >= m_level.currentPackCard) ? m_level.positionPackCards : m_level.positionRightCards;
                 }
                 else
                 {

@@ -201,8 +201,7 @@ public class UndoMove : MonoBehaviour
         L.currentBonusCardObj = (L.currentBonusCard == -1) ? null : L.bonusCardsLevel[L.currentBonusCard];
         L.countBonusCard = d.countBonusCard + addedBonus;
         L.backupCard = d.backupCard;
-        // backupCard is left over from an earlier level (RunLevel does not reset it): only
-        // deferred says a card is parked.
+        // deferred says whether a card is parked.
         L.backupCardObj = d.deferred ? L.cardsLevel[d.backupCard] : null;
         L.deferred = d.deferred;
         L.countMachete = d.countMachete;

@@ -197,8 +197,11 @@ namespace UnityEngine
                 Transform t = go.tr;
                 if (t.parentTr != null) t.parentTr.children.Remove(t);
                 else roots.Remove(go);
-                foreach (Component c in all) Retire(c);
-                foreach (Transform child in go.GetComponentsInChildren<Transform>(true)) child.go.destroyed = true;
+                foreach (Component c in all)
+                {
+                    Retire(c);
+                    c.go.destroyed = true;
+                }
                 return;
             }
             Component comp = obj as Component;

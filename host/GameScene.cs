@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
 using CompleteProject;
 using Newtonsoft.Json;
@@ -18,7 +17,6 @@ public class GameScene
     public GameObject locationsPanel;
     public GameObject mapWindow;
     public GameObject levelWindow;
-    public Dictionary<string, GameObject> prefabs = new Dictionary<string, GameObject>();
     LevelObject[] levels;
 
     public static LevelObject[] LoadLevels(string file)
@@ -82,22 +80,24 @@ public class GameScene
         return go.AddComponent<T>();
     }
 
-    // A window's close button (WindowAnimation.CloseWindow) and, where it has one, its confirm
-    // button (CloseWindow(true), raising the window's event).
-    static void CloseButtons(GameObject window, bool confirm)
-    {
-        WindowAnimation wa = window.GetComponent<WindowAnimation>();
-        Button("CloseButton", window, delegate { wa.CloseWindow(false); });
-        if (confirm) Button("OkButton", window, delegate { wa.CloseWindow(true); });
-    }
-
+    // A window (a prefab) with its close button (WindowAnimation.CloseWindow) and, where it has
+    // one, its confirm button (CloseWindow(true), raising the window's event).
     static GameObject Window(string name, bool confirm = false)
     {
         GameObject w = Prefab(name);
         w.AddComponent<UIWidget>();
-        w.AddComponent<WindowAnimation>();
-        if (confirm || name != null) CloseButtons(w, confirm);
+        WindowAnimation wa = w.AddComponent<WindowAnimation>();
+        Button("CloseButton", w, delegate { wa.CloseWindow(false); });
+        if (confirm) Button("OkButton", w, delegate { wa.CloseWindow(true); });
         return w;
+    }
+
+    // The close button of a window that has an exit of its own calls that exit.
+    static void CloseWith(GameObject window, EventDelegate.Callback exit)
+    {
+        UIButton close = window.transform.Find("CloseButton").GetComponent<UIButton>();
+        close.onClick.Clear();
+        EventDelegate.Add(close.onClick, exit);
     }
 
     // ---- the scene ---------------------------------------------------------------------------
@@ -182,7 +182,8 @@ public class GameScene
         manager.email = "support@example.com";
     }
 
-    GameObject shopGold, buyLife, rateUs, winner, winnerCalculation, lose, continueLevel, exitLevel,
+    public GameObject buyLife;
+    GameObject shopGold, rateUs, winner, winnerCalculation, lose, continueLevel, exitLevel,
         spinWheel, reward, buyMagicCard, bonus, action, actionBeginner, giveGold;
 
     void BuildPrefabs(SocialManager sm)
@@ -200,26 +201,20 @@ public class GameScene
             Label("GoldLabel", b);
             Label("PriceLabel", b, "$ " + sm.itemsPriceGooglePlay[i].ToString(System.Globalization.CultureInfo.InvariantCulture));
         }
-        prefabs["ShopGoldWindow"] = shopGold;
 
         buyLife = Window("BuyLifeWindow");
         GameObject buyLifeButton = Button("BuyLifeButton", buyLife);
         buyLifeButton.AddComponent<BuyLife>().wndShopGold = shopGold;
-        prefabs["BuyLifeWindow"] = buyLife;
 
         winner = Window("WinnerWindow", true);
-        prefabs["WinnerWindow"] = winner;
 
         winnerCalculation = Window("EndLevelWindow", true);
-        prefabs["EndLevelWindow"] = winnerCalculation;
 
         rateUs = Window("RateUsWindow");
         RateUs rate = rateUs.AddComponent<RateUs>();
         rate.wndWinner = winner;
-        Destroy(rateUs.transform.Find("CloseButton").gameObject);
-        Button("CloseButton", rateUs, delegate { rate.Exit(true); });
+        CloseWith(rateUs, delegate { rate.Exit(true); });
         Button("RateButton", rateUs, rate.GoToGoogleStore);
-        prefabs["RateUsWindow"] = rateUs;
 
         lose = Window("LoseLevelWindow");
         LoseLevel loseLevel = lose.AddComponent<LoseLevel>();
@@ -230,7 +225,6 @@ public class GameScene
         loseLevel.action = Obj("ActionBeginner", lose, false);
         OfferWidgets(loseLevel.action, "Beginner");
         Button("BuyOfferButton", lose, loseLevel.BuySpecialOffer);
-        prefabs["LoseLevelWindow"] = lose;
 
         continueLevel = Window("ContinueLevelWindow");
         ExitLevel exit = continueLevel.AddComponent<ExitLevel>();
@@ -245,13 +239,10 @@ public class GameScene
             bb.numberGold = Label("Price", p);
             exit.packs[i] = p;
         }
-        prefabs["ContinueLevelWindow"] = continueLevel;
 
         exitLevel = Window("ExitWindow", true);
-        prefabs["ExitWindow"] = exitLevel;
 
         reward = Window("RewardWindow");
-        prefabs["RewardWindow"] = reward;
 
         spinWheel = Window("SpinWheelWindow");
         SpinWheel wheel = spinWheel.AddComponent<SpinWheel>();
@@ -268,9 +259,7 @@ public class GameScene
         wheel.locker = Obj("Locker", spinWheel);
         wheel.wheel = Obj("Wheel", spinWheel).transform;
         wheel.cursor = Obj("Cursor", spinWheel).AddComponent<Animator>();
-        Destroy(spinWheel.transform.Find("CloseButton").gameObject);
-        Button("CloseButton", spinWheel, wheel.ExitWindow);
-        prefabs["SpinWheelWindow"] = spinWheel;
+        CloseWith(spinWheel, wheel.ExitWindow);
 
         buyMagicCard = Window("BuyMagicCardWindow");
         BuyMagicCard bmc = buyMagicCard.AddComponent<BuyMagicCard>();
@@ -280,27 +269,15 @@ public class GameScene
         bmc.description = Label("Description", buyMagicCard);
         bmc.price = Label("Price", buyMagicCard);
         Button("BuyMagicButton", buyMagicCard, bmc.BuyMagic);
-        Destroy(buyMagicCard.transform.Find("CloseButton").gameObject);
-        Button("CloseButton", buyMagicCard, bmc.ExitWindow);
-        prefabs["BuyMagicCardWindow"] = buyMagicCard;
+        CloseWith(buyMagicCard, bmc.ExitWindow);
 
         bonus = Window("BonusWindow", true);
         Sprite("Icon", Obj("PopupWindow", Obj("Container", bonus)));
-        prefabs["BonusWindow"] = bonus;
 
         giveGold = Window("GiveGoldWindow");
-        prefabs["GiveGoldWindow"] = giveGold;
 
         action = ActionWindow("ActionWindow", "StartWnd");
         actionBeginner = ActionWindow("ActionWindowBeginer", "Beginner");
-        prefabs["ActionWindow"] = action;
-        prefabs["ActionWindowBeginer"] = actionBeginner;
-    }
-
-    static void Destroy(GameObject go)
-    {
-        UnityEngine.Object.Destroy(go);
-        go.transform.SetParent(null, false);
     }
 
     // The labels and icons SocialManager.ActionCalculation fills on an offer (a beginner's offer
@@ -508,7 +485,6 @@ public class GameScene
             mc.buyMagicCardWnd = buyMagicCard;
         }
         w.transform.Find("OkButton").name = "PlayLevelButton";
-        prefabs["StartLevelWindow"] = w;
         return w;
     }
 

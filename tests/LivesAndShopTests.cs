@@ -128,7 +128,7 @@ public class LivesAndShopTests
             run.Play("5 6 D");
             Screens.Lose(run);
             run.Do("click LoseLevelWindow(Clone)/CloseButton");
-            GameManager.Instance.AddWindow(run.scene.prefabs["BuyLifeWindow"], false);
+            GameManager.Instance.AddWindow(run.scene.buyLife, false);
             run.Do("click BuyLifeButton");
             Assert.Equal(5, run.SM.life);
             Assert.Equal("0", run.Text("ScoreLabel"));

@@ -67,21 +67,7 @@ public class GameManager : MonoBehaviour
         wnd.transform.localScale = new Vector3(1, 1, 1);
         wnd.transform.localPosition = Vector3.zero;
         WindowAnimation animation = wnd.GetComponent<WindowAnimation>();
-        if (shop)
-        {
-            is_shop = true;
-            animation.mark = WindowAnimation.Mark.Shop;
-        }
-        else if (is_popup)
-        {
-            is_second_popup = true;
-            animation.mark = WindowAnimation.Mark.SecondPopup;
-        }
-        else
-        {
-            is_popup = true;
-            animation.mark = WindowAnimation.Mark.Popup;
-        }
+        animation.SetMark(shop ? WindowAnimation.Mark.Shop : WindowAnimation.Mark.Popup);
         wnd.SetActive(true);
         animation.OpenWindow();
         return wnd;

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
@@ -7,14 +8,26 @@ using UnityEngine;
 /// </summary>
 public class WindowAnimation : MonoBehaviour
 {
-    public enum Mark { None, Popup, SecondPopup, Shop }
+    public enum Mark { None, Popup, Shop }
 
-    // The GameManager flag that this window set when it was added.
+    // The popups GameManager added that are open now, the first first: is_popup and
+    // is_second_popup follow them, so when the first closes the second counts as the first.
+    static readonly List<WindowAnimation> popups = new List<WindowAnimation>();
+
+    // What this window counts as in GameManager's flags.
     [HideInInspector]
     public Mark mark = Mark.None;
 
     // Seconds the window takes to grow in.
     public float duration = 0.2f;
+
+    public void SetMark(Mark value)
+    {
+        mark = value;
+        if (mark == Mark.Shop) GameManager.is_shop = true;
+        else if (mark == Mark.Popup) popups.Add(this);
+        SetPopupFlags();
+    }
 
     public void OpenWindow()
     {
@@ -40,8 +53,14 @@ public class WindowAnimation : MonoBehaviour
     void ClearMark()
     {
         if (mark == Mark.Shop) GameManager.is_shop = false;
-        else if (mark == Mark.SecondPopup) GameManager.is_second_popup = false;
-        else if (mark == Mark.Popup) GameManager.is_popup = false;
+        popups.Remove(this);
         mark = Mark.None;
+        SetPopupFlags();
+    }
+
+    static void SetPopupFlags()
+    {
+        GameManager.is_popup = popups.Count > 0;
+        GameManager.is_second_popup = popups.Count > 1;
     }
 }

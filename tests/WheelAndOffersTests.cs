@@ -34,6 +34,9 @@ public class WheelAndOffersTests
             Transform wheel = SpinAndStop(run);
             Assert.False(run.Active("SpinWheelWindow(Clone)"));
             Assert.True(run.Active("RewardWindow(Clone)"));
+            // The reward window, opened over the wheel, is still a popup once the wheel is shut.
+            run.Do("key escape");
+            Assert.True(run.Active("LocationsPanel"));
             int sector = run.SM.reward_index;
             Assert.Contains(sector, run.SM.percent_99);
             Assert.Equal(sector * 45, Mathf.Round(wheel.eulerAngles.z) % 360);

@@ -171,7 +171,9 @@ public static class Program
         foreach (Transform child in t)
         {
             GameObject go = child.gameObject;
-            if (!go.activeInHierarchy) continue;
+            UIWidget widget = go.GetComponent<UIWidget>();
+            // A hidden widget hides what lies on it, as NGUI's alpha does.
+            if (!go.activeInHierarchy || (widget != null && widget.alpha == 0f)) continue;
             string what = Describe(go);
             if (what != null) sb.Append(' ', depth * 2).Append(what).Append('\n');
             Describe(child, what != null ? depth + 1 : depth, sb);
@@ -183,8 +185,6 @@ public static class Program
         UILabel label = go.GetComponent<UILabel>();
         UISprite sprite = go.GetComponent<UISprite>();
         UIButton button = go.GetComponent<UIButton>();
-        UIWidget widget = go.GetComponent<UIWidget>();
-        if (widget != null && widget.alpha == 0f) return null;
         if (label != null) return go.name + ": \"" + label.text + "\"";
         if (button != null) return go.name + (button.isEnabled ? " (button)" : " (disabled)") + (sprite != null ? " [" + sprite.spriteName + "]" : "");
         if (sprite != null && go.GetComponent<Card>() == null && !string.IsNullOrEmpty(sprite.spriteName)) return go.name + " [" + sprite.spriteName + "]";

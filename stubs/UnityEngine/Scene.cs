@@ -12,7 +12,7 @@ namespace UnityEngine
         internal static readonly List<MonoBehaviour> behaviours = new List<MonoBehaviour>();
         internal static readonly List<Coroutine> coroutines = new List<Coroutine>();
         static readonly List<KeyValuePair<Object, float>> doomed = new List<KeyValuePair<Object, float>>();
-        static readonly Dictionary<string, MethodInfo> methods = new Dictionary<string, MethodInfo>();
+        static readonly Dictionary<(Type, string, int), MethodInfo> methods = new Dictionary<(Type, string, int), MethodInfo>();
         static bool endOfFrame;
 
         internal static void Clear()
@@ -57,7 +57,7 @@ namespace UnityEngine
         internal static object Send(MonoBehaviour mb, string name, object[] args)
         {
             int count = args == null ? 0 : args.Length;
-            string key = mb.GetType().FullName + ":" + name + ":" + count;
+            (Type, string, int) key = (mb.GetType(), name, count);
             MethodInfo method;
             if (!methods.TryGetValue(key, out method))
             {

@@ -224,6 +224,7 @@ public class GameScene
         loseLevel.againButton = Button("AgainButton", lose, loseLevel.ExitWindow);
         loseLevel.action = Obj("ActionBeginner", lose, false);
         OfferWidgets(loseLevel.action, "Beginner");
+        Label("TimerLoseWnd", loseLevel.action);
         Button("BuyOfferButton", lose, loseLevel.BuySpecialOffer);
 
         continueLevel = Window("ContinueLevelWindow");
@@ -239,6 +240,7 @@ public class GameScene
             bb.numberGold = Label("Price", p);
             exit.packs[i] = p;
         }
+        CloseWith(continueLevel, exit.ExitWindow);
 
         exitLevel = Window("ExitWindow", true);
 
@@ -610,7 +612,7 @@ public class GameScene
         levelWindow.AddComponent<MagicCardUsing>();
         levelWindow.AddComponent<LevelAnimations>().animations = new Animations[0];
         CardsSurprise surprise = levelWindow.AddComponent<CardsSurprise>();
-        surprise.packs = settings.surprisePacks ?? new PackObject[0];
+        surprise.packs = settings.surprisePacks ?? SurprisePacks();
         Level level = levelWindow.AddComponent<Level>();
         level.Levels = levels;
 
@@ -710,6 +712,8 @@ public class GameScene
         level.wndContinue = continueLevel;
         level.wndRateUs = rateUs;
         level.wndExit = exitLevel;
+        WindowAnimation exitWindow = exitLevel.GetComponent<WindowAnimation>();
+        CloseWith(exitLevel, delegate { exitWindow.CloseWindow(false); level.CloseExitWindow(); });
         level.analytics = GameObject.Find("[devtodev_initialize]").GetComponent<DevtodevSolitaire>();
         level.positionPackCards = new Vector2(-105, -670);
         level.positionRightCards = new Vector2(105, -670);
@@ -717,6 +721,25 @@ public class GameScene
         level.scalePackCards = new Vector3(1.3f, 1.3f, 1f);
         level.speedCollectingCards = 0.3f;
         level.speedRotationCard = 1f;
+    }
+
+    // The game's surprise packs, one for each location of the level data: a Mix card and a Steal
+    // card (two cards stolen), each coming up in 60% of the deals.
+    PackObject[] SurprisePacks()
+    {
+        PackObject[] packs = new PackObject[Math.Max(1, (levels.Length + 19) / 20)];
+        for (int i = 0; i < packs.Length; i++)
+            packs[i] = new PackObject
+            {
+                description = "Location " + (i + 1),
+                num = i + 1,
+                cards = new[]
+                {
+                    new SurpriseObject { surprise = SurpriseCard.Mix, count = 1, persentEmergence = 60 },
+                    new SurpriseObject { surprise = SurpriseCard.Steal, count = 1, persentEmergence = 60, countStollenCards = 2 }
+                }
+            };
+        return packs;
     }
 
     static GameObject MakePrefab(GameObject go)

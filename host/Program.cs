@@ -100,9 +100,11 @@ public static class Program
             {
                 GameObject go = FindObject(arg);
                 if (go == null) return "no such object: " + arg;
-                bool clicked = Engine.Click(go);
+                GameObject tapped = Tapped(go);
+                bool clicked = Engine.Click(tapped);
                 Engine.Run(0.6f);
-                return clicked ? "clicked " + arg : arg + " takes no click";
+                string what = tapped == go ? arg : arg + " (the tap lands on " + tapped.name + ", on top of it)";
+                return clicked ? "clicked " + what : what + " takes no click";
             }
             case "hover":
             {
@@ -133,18 +135,47 @@ public static class Program
         }
     }
 
-    // An active object by name or path; NAME#k picks the k-th active object of that name.
+    // An active object by name or path; NAME#k picks the k-th active object of that name. Of
+    // several cards of that name, NAME takes one that lies on top at its own spot.
     public static GameObject FindObject(string name)
     {
         int k = 1;
         int hash = name.LastIndexOf('#');
-        if (hash > 0 && int.TryParse(name.Substring(hash + 1), out k)) name = name.Substring(0, hash);
+        bool numbered = hash > 0 && int.TryParse(name.Substring(hash + 1), out k);
+        if (numbered) name = name.Substring(0, hash);
         else k = 1;
-        if (k == 1 || name.Contains("/")) return GameObject.Find(name);
+        if (k == 1 || name.Contains("/"))
+        {
+            GameObject go = GameObject.Find(name);
+            if (go != null && !numbered && go.GetComponent<Card>() != null)
+                foreach (Transform t in go.transform.parent)
+                    if (t.name == name && t.gameObject.activeInHierarchy && Tapped(t.gameObject) == t.gameObject) return t.gameObject;
+            return go;
+        }
         foreach (GameObject root in Engine.Roots)
             foreach (Transform t in root.GetComponentsInChildren<Transform>(false))
                 if (t.name == name && --k == 0) return t.gameObject;
         return null;
+    }
+
+    /// <summary>
+    ///     Where a tap on this card lands, as NGUI's raycast by widget depth: on the topmost card
+    ///     with an enabled collider at the same spot (the pack's stack, the pile). Anything else
+    ///     takes the tap itself.
+    /// </summary>
+    public static GameObject Tapped(GameObject go)
+    {
+        if (go.GetComponent<Card>() == null) return go;
+        GameObject top = null;
+        foreach (Transform t in go.transform.parent)
+        {
+            Collider c = t.GetComponent<Collider>();
+            if (t.gameObject.activeInHierarchy && t.GetComponent<Card>() != null && c != null && c.enabled
+                && t.localPosition == go.transform.localPosition
+                && (top == null || t.GetComponent<UIWidget>().depth > top.GetComponent<UIWidget>().depth))
+                top = t.gameObject;
+        }
+        return top ?? go;
     }
 
     /// <summary>

@@ -2044,6 +2044,14 @@ public class Level : MonoBehaviour
 		GameManager.Instance.AddWindow(wndExit, false);
 	}
 	
+	// Closing the exit window without leaving gives the level back: the hint shows again.
+	public void CloseExitWindow()
+	{
+		exitLevel = false;
+		if(tutorial.isTutorialActive)
+			tutorial.container.SetActive(true);
+	}
+	
 	private void OpenLoseWindow()
 	{
 		this.ExitLevel(0);

@@ -25,7 +25,9 @@ public sealed class GameRun : IDisposable
         {
             serverHost = "127.0.0.1:" + server.Port,
             levelsFile = Path.Combine(AppContext.BaseDirectory, "Levels.json"),
-            prefsFile = Path.Combine(Path.GetTempPath(), "solitaire-test-" + Guid.NewGuid() + ".txt")
+            prefsFile = Path.Combine(Path.GetTempPath(), "solitaire-test-" + Guid.NewGuid() + ".txt"),
+            // A fixed deal: no surprises, unless a test asks for the game's packs (null).
+            surprisePacks = new PackObject[0]
         };
         if (hostSettings != null) hostSettings(settings);
         Engine.logToConsole = false;

@@ -60,6 +60,37 @@ public class LevelEndTests
     }
 
     [Fact]
+    public void ClosingTheContinueWindowWithoutBuyingLosesTheLevel()
+    {
+        using (GameRun run = new GameRun())
+        {
+            run.StartLevel1();
+            run.Play("D D D D D D");
+            run.Do("click ContinueLevelWindow(Clone)/CloseButton");
+            run.Do("wait 2");
+            Assert.True(run.Active("LoseLevelWindow(Clone)"));
+            Assert.Equal(4, run.SM.life);
+        }
+    }
+
+    [Fact]
+    public void ClosingTheExitWindowDuringAHintGivesTheHintBackAndPlayGoesOn()
+    {
+        using (GameRun run = new GameRun())
+        {
+            run.StartLevel1();
+            run.Do("click ExitButton");
+            Assert.False(run.Active("Card10Black"));
+            run.Do("click ExitWindow(Clone)/CloseButton");
+            Assert.False(run.Level.exitLevel);
+            Assert.Equal("clicked Card10Black", run.Do("click Card10Black"));
+            Assert.Equal("100", run.Text("ScoreLabel"));
+            run.Do("wait 1");
+            Assert.True(run.Active("TutorialContainer"));
+        }
+    }
+
+    [Fact]
     public void AllThePrizesWithoutTheComboLoseALifeAndTheLoseWindowTellsTheTargetAndLeadsToTheMap()
     {
         using (GameRun run = new GameRun())

@@ -60,6 +60,23 @@ static class Moves
 public class LevelPlayTests
 {
     [Fact]
+    public void ATapOnACardCoveredInThePackOrOnThePileLandsOnTheTopCardThere()
+    {
+        using (GameRun run = new GameRun())
+        {
+            run.StartLevel1();
+            // Card7Red lies at the bottom of the pack, under Card2Red.
+            Assert.Equal("clicked Card7Red (the tap lands on Card2Red, on top of it)", run.Do("click Card7Red"));
+            Assert.Equal(9, run.Level.currentCard);
+            Assert.Equal("5", run.Text("PackCardsLabel"));
+            // The pile's jack lies under that 2: it is not played again.
+            run.Do("click CardJackRed#2");
+            Assert.Equal(9, run.Level.currentCard);
+            Assert.Equal("0", run.Text("ScoreLabel"));
+        }
+    }
+
+    [Fact]
     public void ACardOneRankAwayFliesToThePileScoresItsRunAndOpensTheCardsItUncovers()
     {
         using (GameRun run = new GameRun())

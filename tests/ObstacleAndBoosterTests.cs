@@ -275,6 +275,29 @@ public class ObstacleAndBoosterTests
     }
 
     [Fact]
+    public void TheGamesOwnPacksPutAMixOrAStealCardInMostDeals()
+    {
+        using (GameRun run = new GameRun(null, h => h.surprisePacks = null))
+        {
+            UnityEngine.Random.InitState(7);
+            int withSurprise = 0;
+            for (int deal = 0; deal < 3; deal++)
+            {
+                if (deal == 0) run.StartLevel1();
+                else
+                {
+                    run.Do("click AgainButton");
+                    run.Do("click 1");
+                    run.Do("click PlayLevelButton");
+                }
+                if (run.Level.level.cards.Any(c => c.surprise != SurpriseCard.None)) withSurprise++;
+                Screens.Lose(run);
+            }
+            Assert.True(withSurprise >= 2, withSurprise + " of 3 deals with a surprise");
+        }
+    }
+
+    [Fact]
     public void AfterTenFailuresOnALevelWithNoStarsThePackTurnsUpACardThatFitsAnOpenOne()
     {
         foreach (int failures in new[] { 10, 9 })

@@ -124,6 +124,20 @@ public class WheelAndOffersTests
     }
 
     [Fact]
+    public void TheLoseWindowsOfferCountsDown()
+    {
+        using (GameRun run = new GameRun(s => s.Offers.Add(new Offer { Code = "105", Type = 2, Koef = 1.5f, Seconds = 600 })))
+        {
+            Moves.Open(run, 9);
+            Screens.Lose(run);
+            string shown = run.Text("LoseLevelWindow(Clone)/ActionBeginner/TimerLoseWnd");
+            Assert.Matches("^0:(09:..|10:00)$", shown);
+            run.Do("wait 2");
+            Assert.NotEqual(shown, run.Text("TimerLoseWnd"));
+        }
+    }
+
+    [Fact]
     public void ABeginnersOfferHasItsOwnWindowAndAnEndedOfferIsPutAway()
     {
         using (GameRun run = new GameRun(s => s.Offers.Add(new Offer { Code = "102", Type = 2, Koef = 0.5f, Seconds = 2 })))

@@ -10,7 +10,7 @@ using UnityEngine;
 /// <summary>
 ///     The start: does Unity's part and no more. Builds the scene, starts the game server
 ///     stand-in (unless --server names one), runs frames and reads the player's typed lines:
-///     click NAME, hover NAME [off], key escape, wait SECONDS, show, quit.
+///     click NAME, hover NAME [off], key escape, focus off|on, wait SECONDS, show, quit.
 /// </summary>
 public static class Program
 {
@@ -44,7 +44,7 @@ public static class Program
 
         Start(settings);
         WaitForLogin();
-        Console.WriteLine("ready: click NAME, hover NAME [off], key escape, wait SECONDS, show, quit");
+        Console.WriteLine("ready: " + Help);
         string line;
         while (!Engine.QuitRequested && (line = Console.ReadLine()) != null)
         {
@@ -56,6 +56,8 @@ public static class Program
         if (server != null) server.Stop();
         return 0;
     }
+
+    const string Help = "click NAME, hover NAME [off], key escape, focus off|on, wait SECONDS, show, quit";
 
     /// <summary>
     ///     A new engine scene with the game in it, the Facebook stand-in's user set.
@@ -121,6 +123,11 @@ public static class Program
                 Engine.Press(KeyCode.Escape);
                 Engine.Run(0.6f);
                 return "pressed escape";
+            case "focus":
+                if (arg != "off" && arg != "on") return "focus off, focus on";
+                Engine.Focus(arg == "on");
+                Engine.Run(0.6f);
+                return arg == "on" ? "the app is back" : "the app is in the background";
             case "wait":
             {
                 float seconds;
@@ -131,7 +138,7 @@ public static class Program
             case "show":
                 return Show();
             default:
-                return "commands: click NAME, hover NAME [off], key escape, wait SECONDS, show, quit";
+                return "commands: " + Help;
         }
     }
 

@@ -1849,6 +1849,7 @@ public class Level : MonoBehaviour
 		analytics.spent_gold = analytics.start_level_gold - SocialManager.Instance.gold;
 		analytics.EndLevel(CurrentLevel, true);
 		analytics.LevelUp(CurrentLevel);
+		analytics.ResetParams();
 		bool mark = false;
 		for(int i = 0; i < SocialManager.Instance.stars.Length; i++)
 		{

@@ -588,6 +588,10 @@ public class Map : MonoBehaviour
 
     public void BeginLevel()
     {
+        // The magic cards switched on in the start-level window are used up as the level starts.
+        string[] used = SocialManager.Instance.magic_lot.Where((lot, i) => SocialManager.Instance.is_magic[i]).ToArray();
+        if (used.Length > 0)
+            SocialManager.Instance.UseData(string.Join(",", used));
         wndLevel.SetActive(true);
     }
 

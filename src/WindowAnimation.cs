@@ -2,9 +2,9 @@ using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
-///     On every window: opens it, and closes and destroys it. A window closed with an action
-///     raises the event named after its object ("BuyLifeWindow(Clone)", "ExitWindow(Clone)"...),
-///     before it goes, so that its own listeners still hear it.
+///     On every window: opens it, and closes it over its tween and destroys it. A window closed
+///     with an action raises the event named after its object ("BuyLifeWindow(Clone)",
+///     "ExitWindow(Clone)"...), before it goes, so that its own listeners still hear it.
 /// </summary>
 public class WindowAnimation : MonoBehaviour
 {
@@ -18,8 +18,10 @@ public class WindowAnimation : MonoBehaviour
     [HideInInspector]
     public Mark mark = Mark.None;
 
-    // Seconds the window takes to grow in.
+    // Seconds the window takes to grow in, and to shrink away.
     public float duration = 0.2f;
+
+    bool closing;
 
     public void SetMark(Mark value)
     {
@@ -36,13 +38,17 @@ public class WindowAnimation : MonoBehaviour
         TweenScale.Begin(gameObject, duration, new Vector3(1f, 1f, 1f));
     }
 
+    // The window shrinks away over its tween, and only then goes: its listeners hear what
+    // arrives meanwhile. A window already closing takes no second close.
     public void CloseWindow(bool action = false)
     {
+        if (closing) return;
+        closing = true;
         ClearMark();
         if (action)
             EventManager.TriggerEvent(gameObject.name);
-        gameObject.SetActive(false);
-        Destroy(gameObject);
+        TweenScale tween = TweenScale.Begin(gameObject, duration, new Vector3(0.8f, 0.8f, 1f));
+        EventDelegate.Add(tween.onFinished, delegate { gameObject.SetActive(false); Destroy(gameObject); }, true);
     }
 
     void OnDestroy()

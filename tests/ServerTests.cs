@@ -140,6 +140,7 @@ public class ServerTests
             Assert.Equal(gold - 12, run.server.GetGold(run.SM.UserId));
             Assert.Equal(1, run.server.GetPlayer(run.SM.UserId).MagicCards[0]);
             Assert.Equal(1, run.SM.magic_cards[0]);
+            Assert.Equal("1", run.Text("Magic0/Number"));
             Assert.Equal((gold - 12).ToString(), run.Text("MapMoneyLabel"));
         }
     }
@@ -250,6 +251,24 @@ public class ServerTests
             run.Do("click BackupMagicCard");
             Assert.Equal(0, p.MagicCards[0]);
             Assert.Equal(0, run.SM.magic_cards[0]);
+        }
+    }
+
+    [Fact]
+    public void AMagicCardSwitchedOnBeforeALevelIsUsedUpAsTheLevelStarts()
+    {
+        using (GameRun run = new GameRun())
+        {
+            Player p = run.server.GetPlayer(run.SM.UserId);
+            p.MagicCards[1] = 2;
+            run.SM.magic_cards[1] = 2;
+            Moves.Open(run, 9, () => run.Do("click Magic1"));
+            Assert.Equal(1, p.MagicCards[1]);
+            Assert.Equal(1, run.SM.magic_cards[1]);
+            Screens.Lose(run);
+            run.Do("click AgainButton");
+            run.Do("click 9");
+            Assert.Equal("1", run.Text("Magic1/Number"));
         }
     }
 

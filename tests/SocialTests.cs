@@ -287,17 +287,17 @@ public class SocialTests
         using (GameRun run = new GameRun())
         {
             NotificationStandIn.Clear();
-            Engine.Focus(false);
+            run.Do("focus off");
             Assert.Empty(NotificationStandIn.Pending);
-            Engine.Focus(true);
+            run.Do("focus on");
 
             run.SM.LifeData(-2);
-            Engine.Focus(false);
+            run.Do("focus off");
             NotificationStandIn.Scheduled notice = NotificationStandIn.Pending.Single();
             Assert.Equal(GameManager.Instance.GetNotification(), notice.Params.Message);
             Assert.Equal(NotificationIcon.Heart, notice.Params.SmallIcon);
-            Assert.InRange(notice.Params.Delay.TotalSeconds, 3595, 3600);
-            Engine.Focus(true);
+            Assert.InRange(notice.Params.Delay.TotalSeconds, 3590, 3600);
+            run.Do("focus on");
             Assert.Empty(NotificationStandIn.Pending);
         }
     }

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using StandIn;
 using System.Linq;
 using UnityEngine;
@@ -133,6 +134,28 @@ public class StartTests
             DevToDev.AnalyticsStandIn.RecordedEvent end = DevToDev.AnalyticsStandIn.Events.Single(e => e.Method == "EndProgressionEvent");
             Assert.Equal(true, end.Parameters["success"]);
             Assert.Contains(DevToDev.AnalyticsStandIn.Events, e => e.Method == "LevelUp");
+        }
+    }
+
+    [Fact]
+    public void AWonLevelsBoostersAndStarsAreNotReportedAgainForTheNextLevel()
+    {
+        using (GameRun run = new GameRun())
+        {
+            run.StartLevel1();
+            run.Do("click CardsBooster");
+            run.Play("5 6 D 7 4 D 3 1 D 2 0");
+            run.Do("wait 2");
+            run.Do("click OkButton");
+            run.Do("click OkButton");
+            run.Do("click 2");
+            run.Do("click PlayLevelButton");
+            Screens.Lose(run);
+            Dictionary<string, object>[] ends = DevToDev.AnalyticsStandIn.Events.Where(e => e.Method == "EndProgressionEvent").Select(e => e.Parameters).ToArray();
+            Assert.Equal(2, ends.Length);
+            Assert.Equal(1, ((Dictionary<string, int>)ends[0]["spent"])["5 additional cards"]);
+            Assert.Equal(0, ((Dictionary<string, int>)ends[1]["spent"])["5 additional cards"]);
+            Assert.Equal(0, ((Dictionary<string, int>)ends[1]["earned"])["Stars"]);
         }
     }
 }

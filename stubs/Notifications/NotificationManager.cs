@@ -1,4 +1,4 @@
-// Stand-in for the Simple Android Notifications plug-in (Assets.SimpleAndroidNotifications): notifications are scheduled into NotificationStandIn.Pending, and cancelled from it, nothing reaches a device.
+// Stand-in for the Simple Android Notifications plug-in (Assets.SimpleAndroidNotifications): notifications are scheduled into NotificationStandIn.Pending, and cancelled from it, each written to the log; nothing reaches a device.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -40,8 +40,9 @@ namespace Assets.SimpleAndroidNotifications
         {
             NotificationParams copy = notificationParams.Copy();
             NotificationStandIn.Pending.RemoveAll(n => n.Params.Id == copy.Id);
-            NotificationStandIn.Pending.Add(new NotificationStandIn.Scheduled(copy, DateTime.UtcNow + copy.Delay));
-            Debug.Log("[notifications] scheduled " + copy.Id + " in " + copy.Delay + ": " + copy.Message);
+            DateTime due = DateTime.UtcNow + copy.Delay;
+            NotificationStandIn.Pending.Add(new NotificationStandIn.Scheduled(copy, due));
+            Debug.Log("[Notifications] scheduled " + copy.Id + " due " + due.ToString("u") + " (in " + copy.Delay + "): " + copy.Message);
         }
 
         /// <summary>Cancels the pending notification with this id, if any.</summary>
@@ -50,7 +51,7 @@ namespace Assets.SimpleAndroidNotifications
             int removed = NotificationStandIn.Pending.RemoveAll(n => n.Params.Id == id);
             if (removed > 0)
             {
-                Debug.Log("[notifications] cancelled " + id);
+                Debug.Log("[Notifications] cancelled " + id);
             }
         }
     }

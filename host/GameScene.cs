@@ -19,6 +19,9 @@ public class GameScene
     public GameObject levelWindow;
     LevelObject[] levels;
 
+    // The locations that the level data fills, 20 levels each (GameManager.levelsInPack).
+    int LocationCount { get { return Math.Max(1, (levels.Length + 19) / 20); } }
+
     public static LevelObject[] LoadLevels(string file)
     {
         return JsonConvert.DeserializeObject<LevelObject[]>(File.ReadAllText(file), new StringEnumConverter());
@@ -415,8 +418,7 @@ public class GameScene
         GameObject scroll = Obj("PacksScroll", container);
         scroll.AddComponent<UIScrollView>();
         loc.packsScroll = scroll;
-        int locations = Math.Max(1, (levels.Length + 19) / 20);
-        for (int i = 1; i <= locations; i++)
+        for (int i = 1; i <= LocationCount; i++)
         {
             int n = i;
             Button("Location" + n, scroll, delegate { loc.OpenLocation(n); });
@@ -449,7 +451,7 @@ public class GameScene
         ActionButtons(container, out map.buttonAction, out map.buttonAction2);
         Leaderboard(container, "LeaderboardButtonMap");
 
-        map.animationMap = new GameObject[Math.Max(1, (levels.Length + 19) / 20)];
+        map.animationMap = new GameObject[LocationCount];
         for (int i = 0; i < map.animationMap.Length; i++)
             map.animationMap[i] = Obj("MapAnimation" + (i + 1), container, false);
 
@@ -712,8 +714,7 @@ public class GameScene
         level.wndContinue = continueLevel;
         level.wndRateUs = rateUs;
         level.wndExit = exitLevel;
-        WindowAnimation exitWindow = exitLevel.GetComponent<WindowAnimation>();
-        CloseWith(exitLevel, delegate { exitWindow.CloseWindow(false); level.CloseExitWindow(); });
+        EventDelegate.Add(exitLevel.transform.Find("CloseButton").GetComponent<UIButton>().onClick, level.CloseExitWindow);
         level.analytics = GameObject.Find("[devtodev_initialize]").GetComponent<DevtodevSolitaire>();
         level.positionPackCards = new Vector2(-105, -670);
         level.positionRightCards = new Vector2(105, -670);
@@ -727,7 +728,7 @@ public class GameScene
     // card (two cards stolen), each coming up in 60% of the deals.
     PackObject[] SurprisePacks()
     {
-        PackObject[] packs = new PackObject[Math.Max(1, (levels.Length + 19) / 20)];
+        PackObject[] packs = new PackObject[LocationCount];
         for (int i = 0; i < packs.Length; i++)
             packs[i] = new PackObject
             {

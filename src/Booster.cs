@@ -402,8 +402,10 @@ public class Booster : MonoBehaviour
                 }
             }
             m_level.cardsLevel[m_level.level.cards.Length - 1].GetComponent<Card>().OpenCard();
-            // Unlike the other removers, there is no sound flag here: the sound always plays.
-            m_level.cardsLevel[0].GetComponent<Card>().PlaySpecSound("chain_card", 0);
+            if (sound)
+            {
+                m_level.cardsLevel[0].GetComponent<Card>().PlaySpecSound("chain_card", 0);
+            }
             m_level.BlockBoster("ChainBooster");
         }
     }

@@ -74,12 +74,12 @@ public class BuyGold : MonoBehaviour
 				else if (!SocialManager.Instance.IsConnection ()) 
 				{
 					StartCoroutine (ShowMsg ());
+					return;
 				}
 				else {
 					gameManager.GetComponent<AdManager> ().ShowRewardedVideoPacks (lot);
 				}
-				// The counter is increased even when the offline message is shown instead of a
-				// video.
+				// The counter is increased for a video shown, not for the offline message.
 				int counter = SocialManager.Instance.counter_rewarded_video + 1;
 				SocialManager.Instance.SaveCounterRewardedVideo (counter);
 				// The button is disabled exactly when the daily limit is reached, for example on

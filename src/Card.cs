@@ -490,8 +490,8 @@ public class Card : MonoBehaviour
                         // Scoring is done before the tween starts, while numCard is still the
                         // field card. currentCard changes only in FinishedMoveCard.
                         m_level.CalculationScore(numCard);
-                        // Here the cards are unblocked at once, unlike the pack and bonus paths,
-                        // which block them until their handlers finish.
+                        // Only the field cards are blocked here, unlike the pack and bonus paths,
+                        // which block the pack too; OpenCard unblocks them when the tween ends.
                         m_level.BlockCards(false);
                         TweenPosition tweenPosition = TweenPosition.Begin(this.gameObject, m_level.speedCollectingCards, new Vector3(m_level.positionRightCards.x, m_level.positionRightCards.y, 0));
                         TweenScale.Begin(this.gameObject, m_level.speedCollectingCards, m_level.scalePackCards);

@@ -251,6 +251,11 @@ public class Leaderboard : MonoBehaviour
             if (bool1 && bool2 && bool3 && bool4 && bool5 && bool6 && bool7 && bool8 && bool9 && bool10 && bool11 &&
                     bool12 && bool13 && bool14 && bool15 && bool16 && bool17 && bool18 && bool19 && bool20)
             {
+                // Both lists are shown while the rows are filled, because Find does not return
+                // inactive objects; the tab the player has chosen since is shown again after.
+                bool tabAll = !listFriends.activeSelf;
+                listFriends.SetActive(true);
+                listAll.SetActive(true);
                 // Rows are found by name with index k+1, so scene objects run "LeaderboardFriend1"
                 // to "LeaderboardFriend10". A row is shown by setting its sprite alpha to 1 and
                 // hidden by setting it to 0.
@@ -299,9 +304,10 @@ public class Leaderboard : MonoBehaviour
                     }
                     SM.topAll[b] = "-1";
                 }
-                // The "all" list is hidden after filling, so the friends list is the tab the
-                // player sees. leaderboardData becomes true, which stops the polling.
-                listAll.SetActive(false);
+                // The friends list is shown after filling, unless the player has chosen the "all"
+                // tab. leaderboardData becomes true, which stops the polling.
+                listAll.SetActive(tabAll);
+                listFriends.SetActive(!tabAll);
                 leaderboardData = true;
             }         
         }

@@ -318,7 +318,7 @@ public class Level : MonoBehaviour
 		cardBlue = 0;
 		cardBlueCombo = false;
 		comboBlue = false;
-		currentPackCard = 0;
+		currentPackCard = -1;
 		countMachete = 0;
 		countBranch = 0;
 		beginBranch = 0;
@@ -575,9 +575,8 @@ public class Level : MonoBehaviour
 					if(SocialManager.Instance.is_magic[1])
 						prefabInstance.GetComponent<UISprite>().spriteName = prefabInstance.name + "_";
 					
-					// The first pack card becomes the current one. Index 0 also reads as unset
-					// here, so a pack card at index 0 never replaces a later one.
-					if(currentPackCard == 0)
+					// The first pack card becomes the current one; -1 reads as unset here.
+					if(currentPackCard == -1)
 					{
 						currentPackCard = i;
 						currentPackCardObj = prefabInstance;
@@ -1873,9 +1872,8 @@ public class Level : MonoBehaviour
 	{
 		GameObject prefabInstance = Instantiate(HUD) as GameObject; 
 		prefabInstance.name = "HUD_" + numCard;
-		// Finds the new instance by its name, so child names get a card suffix to keep them
-		// unique.
-		Transform[] obj = GameObject.Find(prefabInstance.name).transform.GetComponentsInChildren<Transform>(true);
+		// Child names get a card suffix to keep them unique.
+		Transform[] obj = prefabInstance.transform.GetComponentsInChildren<Transform>(true);
 		
 		var itemsContent =
             from Transform objs in obj

@@ -171,7 +171,8 @@ public class Map : MonoBehaviour
         yield return new WaitForSeconds(0.2f);
         bool moveNext = false;
 		bool next_level = true;
-        GameObject[] steps = GameObject.FindGameObjectsWithTag("Step");
+        // The tag search keeps no order, so the points are taken in level order.
+        GameObject[] steps = GameObject.FindGameObjectsWithTag("Step").OrderBy(s => Convert.ToInt32(s.name)).ToArray();
         
 		foreach (GameObject gObj in steps)
 		{
@@ -360,12 +361,16 @@ public class Map : MonoBehaviour
             {
                 StopCoroutine(actCoroutineTimer);
                 // An action_timer of 0 means the first offer has ended, so its code is cleared. A
-                // remaining second offer keeps the countdown running with actSecondsTimer = 1.
+                // remaining second offer keeps the countdown running with actSecondsTimer = 1,
+                // from the second offer's time.
                 if (sec == 0)
                 {
                     SocialManager.Instance.ActionData["0"].Code = "0";
                     if (sec2 > 0)
+                    {
                         actSecondsTimer = 1f;
+                        actSecondsTimer2 = sec2;
+                    }
                     else
                         actSecondsTimer = 0f;
                     if (sec2 == 0)
@@ -785,7 +790,7 @@ public class Map : MonoBehaviour
         }
 		mas_pos = SocialManager.Instance.next_level - start_level;
 		// Near the first or last 10 levels of the location, the scroll is clamped to 600 beyond
-		// the top or bottom point. Otherwise it centres on steps[mas_pos].
+		// the top or bottom point. Otherwise it centres on the next level's point, steps[mas_pos - 1].
 		if (SocialManager.Instance.next_level < start_level + 10)
 		{
 			pos = steps[0].transform.localPosition.y - 600f;
@@ -795,7 +800,7 @@ public class Map : MonoBehaviour
 			pos = steps[GM.levelsInPack - 1].transform.localPosition.y + 600f;
 		}
 		else 
-			pos = steps[mas_pos].transform.localPosition.y;
+			pos = steps[mas_pos - 1].transform.localPosition.y;
 		// Scrolling the parent by -pos brings that point's y position to the container's origin.
 		stepsContainer.parent.localPosition = new Vector3(0f, -pos, 0f);
     }

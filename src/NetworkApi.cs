@@ -5,6 +5,7 @@ using System.Linq;
 using System.Collections.Generic;
 using System.Security.Cryptography;
 using System;
+using System.Globalization;
 using Facebook.Unity;
 using Newtonsoft.Json.Linq;
 
@@ -90,7 +91,7 @@ public class NetworkApi : MonoBehaviour
 		}
 		string[] pars = www.text.Split(new char[] { '&' }, StringSplitOptions.RemoveEmptyEntries);
 		var dic = pars.Select(n => n.Split(new char[] { '=' }, StringSplitOptions.RemoveEmptyEntries)).ToDictionary(k => k[0], v => v[1]);
-		if (float.Parse(Application.version) < float.Parse(dic["version"]))
+		if (float.Parse(Application.version, CultureInfo.InvariantCulture) < float.Parse(dic["version"], CultureInfo.InvariantCulture))
 		{
 			SM.ServicesMessage("error_version");
 			yield break;
@@ -143,7 +144,7 @@ public class NetworkApi : MonoBehaviour
 		string[] pars = www.text.Split(new char[] { '&' }, StringSplitOptions.RemoveEmptyEntries);
 		var dic = pars.Select(n => n.Split(new char[] { '=' }, StringSplitOptions.RemoveEmptyEntries)).ToDictionary(k => k[0], v => v[1]);
 		
-		if (float.Parse (Application.version) < float.Parse (dic ["version"])) {
+		if (float.Parse (Application.version, CultureInfo.InvariantCulture) < float.Parse (dic ["version"], CultureInfo.InvariantCulture)) {
 			SM.ServicesMessage("error_version");
 			yield break;
 		}
@@ -202,7 +203,7 @@ public class NetworkApi : MonoBehaviour
 		{
 			SM.itemsLot[i] = dic["item_l" + (i + 1)];
 			SM.itemsGold[i] = int.Parse(dic["item_g" + (i + 1)]);
-			SM.itemsPrice[i] = float.Parse(dic["item_p" + (i + 1)]);
+			SM.itemsPrice[i] = float.Parse(dic["item_p" + (i + 1)], CultureInfo.InvariantCulture);
 			ZPlayerPrefs.SetString("itemsLot" + (i + 1), SM.itemsLot[i]);
 			ZPlayerPrefs.SetInt("itemsGold" + (i + 1), SM.itemsGold[i]);
 			ZPlayerPrefs.SetFloat("itemsPrice" + (i + 1), SM.itemsPrice[i]);
@@ -268,7 +269,7 @@ public class NetworkApi : MonoBehaviour
 		SM.ActionData["0"].Code = dic["ac_code"];
 		SM.ActionData["0"].Message = dic["ac_msg"] == "0" ? string.Empty : dic["ac_msg"];
 		SM.ActionData["0"].Image = protocol + "://" + host + "/" + actionsUrl + "/" + dic["ac_img"];
-		SM.ActionData["0"].Koef = float.Parse(dic["ac_koef"]);
+		SM.ActionData["0"].Koef = float.Parse(dic["ac_koef"], CultureInfo.InvariantCulture);
 		if (dic.ContainsKey("ac_type"))
 		{
 			if (int.Parse(dic["ac_type"]) > 1)
@@ -277,14 +278,14 @@ public class NetworkApi : MonoBehaviour
 		for (int i = 0; i < SM.ActionData["0"].Koefs.Length; i++)
 		{
 			if (dic.ContainsKey("ac_koef_" + (i + 1)))
-				SM.ActionData["0"].Koefs[i] = float.Parse(dic["ac_koef_" + (i + 1)]);
+				SM.ActionData["0"].Koefs[i] = float.Parse(dic["ac_koef_" + (i + 1)], CultureInfo.InvariantCulture);
 			if (SM.ActionData["0"].Koefs[i] == 1)
 				SM.ActionData["0"].Koefs[i] = SM.ActionData["0"].Koef;
 		}
 		SM.ActionData["1"].Code = dic["ac_code2"];
 		SM.ActionData["1"].Message = dic["ac_msg2"] == "0" ? string.Empty : dic["ac_msg2"];
 		SM.ActionData["1"].Image = protocol + "://" + host + "/" + actionsUrl + "/" + dic["ac_img2"];
-		SM.ActionData["1"].Koef = float.Parse(dic["ac_koef2"]);
+		SM.ActionData["1"].Koef = float.Parse(dic["ac_koef2"], CultureInfo.InvariantCulture);
 		if (dic.ContainsKey("ac_type2"))
 		{
 			if (int.Parse(dic["ac_type2"]) > 1)
@@ -293,7 +294,7 @@ public class NetworkApi : MonoBehaviour
 		for (int i = 0; i < SM.ActionData["1"].Koefs.Length; i++)
 		{
 			if (dic.ContainsKey("ac_koef2_" + (i + 1)))
-				SM.ActionData["1"].Koefs[i] = float.Parse(dic["ac_koef2_" + (i + 1)]);
+				SM.ActionData["1"].Koefs[i] = float.Parse(dic["ac_koef2_" + (i + 1)], CultureInfo.InvariantCulture);
 			if (SM.ActionData["1"].Koefs[i] == 1)
 				SM.ActionData["1"].Koefs[i] = SM.ActionData["1"].Koef;
 		}
@@ -403,7 +404,10 @@ public class NetworkApi : MonoBehaviour
 		if (!www.isDone)
 			yield return www;
 		if (!string.IsNullOrEmpty(www.error))
+		{
+			EventManager.TriggerEvent("SelectData_done");
 			yield break;
+		}
 		if (www.text == string.Empty)
 		{
 			EventManager.TriggerEvent("SelectData_done");
@@ -419,7 +423,7 @@ public class NetworkApi : MonoBehaviour
 		string[] pars = www.text.Split(new char[] { '&' }, StringSplitOptions.RemoveEmptyEntries);
 		var dic = pars.Select(n => n.Split(new char[] { '=' }, StringSplitOptions.RemoveEmptyEntries)).ToDictionary(k => k[0], v => v[1]);
 
-		if (float.Parse (Application.version) < float.Parse (dic ["version"])) {
+		if (float.Parse (Application.version, CultureInfo.InvariantCulture) < float.Parse (dic ["version"], CultureInfo.InvariantCulture)) {
 			EventManager.TriggerEvent("SelectData_done");
 			SM.ServicesMessage("error_version");
 			yield break;
@@ -477,7 +481,12 @@ public class NetworkApi : MonoBehaviour
 		if (!www.isDone)
 			yield return www;
 		if (!string.IsNullOrEmpty(www.error))
+		{
+			SM.gold = ZPlayerPrefs.GetInt("gold");
+			SM.give_gold = 0;
+			EventManager.TriggerEvent("GoldData_done");
 			yield break;
+		}
 		if (www.text == string.Empty)
 		{
 			SM.gold = ZPlayerPrefs.GetInt("gold");
@@ -497,7 +506,7 @@ public class NetworkApi : MonoBehaviour
 		string[] pars = www.text.Split(new char[] { '&' }, StringSplitOptions.RemoveEmptyEntries);
 		var dic = pars.Select(n => n.Split(new char[] { '=' }, StringSplitOptions.RemoveEmptyEntries)).ToDictionary(k => k[0], v => v[1]);
 
-		if (float.Parse (Application.version) < float.Parse (dic ["version"])) {
+		if (float.Parse (Application.version, CultureInfo.InvariantCulture) < float.Parse (dic ["version"], CultureInfo.InvariantCulture)) {
 			SM.gold = ZPlayerPrefs.GetInt("gold");
 			SM.give_gold = 0;
 			EventManager.TriggerEvent("GoldData_done");
@@ -557,7 +566,7 @@ public class NetworkApi : MonoBehaviour
 		string[] pars = www.text.Split(new char[] { '&' }, StringSplitOptions.RemoveEmptyEntries);
 		var dic = pars.Select(n => n.Split(new char[] { '=' }, StringSplitOptions.RemoveEmptyEntries)).ToDictionary(k => k[0], v => v[1]);
 
-		if (float.Parse (Application.version) < float.Parse (dic ["version"])) {
+		if (float.Parse (Application.version, CultureInfo.InvariantCulture) < float.Parse (dic ["version"], CultureInfo.InvariantCulture)) {
 			EventManager.TriggerEvent("GiveData_error");
 			SM.ServicesMessage("error_version");
 			yield break;
@@ -603,7 +612,7 @@ public class NetworkApi : MonoBehaviour
 		string[] pars = www.text.Split(new char[] { '&' }, StringSplitOptions.RemoveEmptyEntries);
 		var dic = pars.Select(n => n.Split(new char[] { '=' }, StringSplitOptions.RemoveEmptyEntries)).ToDictionary(k => k[0], v => v[1]);
 
-		if (float.Parse (Application.version) < float.Parse (dic ["version"])) {
+		if (float.Parse (Application.version, CultureInfo.InvariantCulture) < float.Parse (dic ["version"], CultureInfo.InvariantCulture)) {
 			EventManager.TriggerEvent("UseData_error");
 			SM.ServicesMessage("error_version");
 			yield break;
@@ -667,7 +676,7 @@ public class NetworkApi : MonoBehaviour
 		string[] pars = www.text.Split(new char[] { '&' }, StringSplitOptions.RemoveEmptyEntries);
 		var dic = pars.Select(n => n.Split(new char[] { '=' }, StringSplitOptions.RemoveEmptyEntries)).ToDictionary(k => k[0], v => v[1]);
 
-		if (float.Parse (Application.version) < float.Parse (dic ["version"])) {
+		if (float.Parse (Application.version, CultureInfo.InvariantCulture) < float.Parse (dic ["version"], CultureInfo.InvariantCulture)) {
 			EventManager.TriggerEvent("WheelData_error");
 			SM.ServicesMessage("error_version");
 			yield break;
@@ -721,7 +730,7 @@ public class NetworkApi : MonoBehaviour
 		string[] pars = www.text.Split(new char[] { '&' }, StringSplitOptions.RemoveEmptyEntries);
 		var dic = pars.Select(n => n.Split(new char[] { '=' }, StringSplitOptions.RemoveEmptyEntries)).ToDictionary(k => k[0], v => v[1]);
 
-		if (float.Parse (Application.version) < float.Parse (dic ["version"])) {
+		if (float.Parse (Application.version, CultureInfo.InvariantCulture) < float.Parse (dic ["version"], CultureInfo.InvariantCulture)) {
 			SM.ServicesMessage("error_version");
 			yield break;
 		}
@@ -788,7 +797,7 @@ public class NetworkApi : MonoBehaviour
 		string[] pars = www.text.Split(new char[] { '&' }, StringSplitOptions.RemoveEmptyEntries);
 		var dic = pars.Select(n => n.Split(new char[] { '=' }, StringSplitOptions.RemoveEmptyEntries)).ToDictionary(k => k[0], v => v[1]);
 
-		if (float.Parse (Application.version) < float.Parse (dic ["version"])) {
+		if (float.Parse (Application.version, CultureInfo.InvariantCulture) < float.Parse (dic ["version"], CultureInfo.InvariantCulture)) {
 			SM.ServicesMessage("error_version");
 			yield break;
 		}
@@ -798,7 +807,7 @@ public class NetworkApi : MonoBehaviour
 		SM.ActionData["0"].Code = dic["code"];
 		SM.ActionData["0"].Message = dic["msg"] == "0" ? string.Empty : dic["msg"];
 		SM.ActionData["0"].Image = protocol + "://" + host + "/" + actionsUrl + "/" + dic["img"];
-		SM.ActionData["0"].Koef = float.Parse(dic["koef"]);
+		SM.ActionData["0"].Koef = float.Parse(dic["koef"], CultureInfo.InvariantCulture);
 		if (dic.ContainsKey("type"))
 		{
 			if (int.Parse(dic["type"]) > 1)
@@ -809,14 +818,14 @@ public class NetworkApi : MonoBehaviour
 		for (int i = 0; i < SM.ActionData["0"].Koefs.Length; i++)
 		{
 			if (dic.ContainsKey("koef_" + (i + 1)))
-				SM.ActionData["0"].Koefs[i] = float.Parse(dic["koef_" + (i + 1)]);
+				SM.ActionData["0"].Koefs[i] = float.Parse(dic["koef_" + (i + 1)], CultureInfo.InvariantCulture);
 			if (SM.ActionData["0"].Koefs[i] == 1)
 				SM.ActionData["0"].Koefs[i] = SM.ActionData["0"].Koef;
 		}
 		SM.ActionData["1"].Code = dic["code2"];
 		SM.ActionData["1"].Message = dic["msg2"] == "0" ? string.Empty : dic["msg2"];
 		SM.ActionData["1"].Image = protocol + "://" + host + "/" + actionsUrl + "/" + dic["img2"];
-		SM.ActionData["1"].Koef = float.Parse(dic["koef2"]);
+		SM.ActionData["1"].Koef = float.Parse(dic["koef2"], CultureInfo.InvariantCulture);
 		if (dic.ContainsKey("type2"))
 		{
 			if (int.Parse(dic["type2"]) > 1)
@@ -827,7 +836,7 @@ public class NetworkApi : MonoBehaviour
 		for (int i = 0; i < SM.ActionData["1"].Koefs.Length; i++)
 		{
 			if (dic.ContainsKey("koef2_" + (i + 1)))
-				SM.ActionData["1"].Koefs[i] = float.Parse(dic["koef2_" + (i + 1)]);
+				SM.ActionData["1"].Koefs[i] = float.Parse(dic["koef2_" + (i + 1)], CultureInfo.InvariantCulture);
 			if (SM.ActionData["1"].Koefs[i] == 1)
 				SM.ActionData["1"].Koefs[i] = SM.ActionData["1"].Koef;
 		}

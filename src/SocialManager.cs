@@ -741,6 +741,7 @@ public class SocialManager : MonoBehaviour
     public void LifeFull()
     {
         this.life = 5;
+        this.life_time = 0;
         this.life_timer = 0;
 
         ZPlayerPrefs.SetInt("life", this.life);

@@ -105,13 +105,12 @@ public class SpinWheel : MonoBehaviour
         if (SocialManager.Instance.gold >= SocialManager.Instance.spin_price)
         {
             SocialManager.Instance.GoldData("buy_spin_wheel");
+            analytics.WheelOfFortuneBuy();
         }
         else
         {
             GameManager.Instance.AddWindow(wndShop, true);
         }
-
-        analytics.WheelOfFortuneBuy();
     }
 
 

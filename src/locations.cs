@@ -274,10 +274,13 @@ public class Locations : MonoBehaviour {
 					SocialManager.Instance.ActionData[0.ToString()].Code = "0";
 					buttonAction.SetActive(false);
 					// Setting 1 lets the next TimerAction tick run the slot-1 countdown once (it
-					// only runs inside the slot-0 branch); reaching 0 then hits 0 % 60 and
-					// requests fresh timers.
+					// only runs inside the slot-0 branch) from the server's slot-1 time; reaching
+					// 0 then hits 0 % 60 and requests fresh timers.
 					if(act_timer2 > 0){
 						actSecondsTimer = 1.0f;
+						actSecondsTimer2 = (float)act_timer2;
+						buttonAction2.GetComponent<UISprite>().spriteName = SocialManager.Instance.ActionData[1.ToString()].Code == "103" ? "action_icon2" : "action_icon";
+						buttonAction2.SetActive(true);
 					} else {
 						actSecondsTimer = 0.0f;
 					}

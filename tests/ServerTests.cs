@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Linq;
 using GameServer;
 using StandIn;
@@ -165,6 +166,12 @@ public class ServerTests
             Assert.Null(Message());
             Assert.Equal(88, run.server.GetGold(run.SM.UserId));
             Assert.Equal("88", run.Text("MoneyLabel"));
+
+            // The server gone: the request fails and the gold is the one kept.
+            run.server.Stop();
+            run.Do("click CardsBooster");
+            Assert.Equal(88, run.SM.gold);
+            Assert.Equal("88", run.Text("MoneyLabel"));
         }
     }
 
@@ -297,14 +304,34 @@ public class ServerTests
     public void AnOfferStartedOnTheServerShowsItsTimerOnTheLocations()
     {
         ServerOptions options = null;
-        using (GameRun run = new GameRun(o => options = o))
+        // On a device that writes numbers with a decimal comma, the server's numbers read the same.
+        CultureInfo culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+        try
         {
-            options.Offers.Add(new Offer { Code = "102", Koef = 0.8f, Seconds = 1800 });
-            run.SM.stars[0] = 1;
-            run.Do("click PlayButton");
-            Assert.Equal("102", run.SM.ActionData["0"].Code);
-            Assert.True(run.Active("ActionButton"));
-            Assert.Matches("^0:(29:5.|30:00)$", run.Text("ActionButtonLabel"));
+            using (GameRun run = new GameRun(o => options = o))
+            {
+                options.Offers.Add(new Offer { Code = "102", Koef = 0.8f, Seconds = 1800 });
+                run.SM.stars[0] = 1;
+                run.Do("click PlayButton");
+                Assert.Equal("102", run.SM.ActionData["0"].Code);
+                Assert.Equal(0.8f, run.SM.ActionData["0"].Koef);
+                Assert.True(run.Active("ActionButton"));
+                Assert.Matches("^0:(29:5.|30:00)$", run.Text("ActionButtonLabel"));
+
+                // The first offer over while the second runs: the second's button counts down.
+                options.Offers.Insert(0, new Offer { Code = "104", Koef = 0.8f });
+                run.Do("focus off");
+                run.Do("focus on");
+                run.Do("wait 1");
+                Assert.False(run.Active("ActionButton"));
+                Assert.True(run.Active("ActionButton2"));
+                Assert.Matches("^0:(29:5.|30:00)$", run.Text("ActionButtonLabel2"));
+            }
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = culture;
         }
     }
 

@@ -127,9 +127,15 @@ public class SocialTests
             Assert.Equal(-1436f, panel.localPosition.y);
             Assert.Equal("arrow_up", run.SpriteOf("LeaderboardPointer"));
 
-            // The map has its own.
-            run.Do("click Location1");
+            // The map has its own; the "all" tab taken while its request is out is shown filled.
+            Engine.Click(GameObject.Find("Location1"));
+            Engine.Frame();
+            Engine.Click(GameObject.Find("TopAllButton"));
             run.Do("wait 1");
+            Assert.False(run.Active("ListFriends"));
+            Assert.True(run.Active("ListAll"));
+            Assert.Equal("Ivan", run.Text("LeaderboardNameAll1"));
+            run.Do("click TopFriendsButton");
             Assert.Equal("Ivan", run.Text("LeaderboardNameFriend1"));
             run.Do("click LeaderboardButtonMap");
             Assert.Equal("arrow_down", run.SpriteOf("LeaderboardPointer"));

@@ -131,9 +131,7 @@ public class LevelEndTests
             run.Play("D 7");
             Assert.Equal("350", run.Text("ScoreLabel"));
 
-            run.Do("click ExitButton");
-            run.Do("click ExitWindow(Clone)/OkButton");
-            run.Do("wait 2");
+            Screens.Lose(run);
             Assert.True(run.Active("LoseLevelWindow(Clone)"));
             Assert.Equal(4, run.SM.life);
         }

@@ -91,9 +91,7 @@ public class ServerTests
         using (GameRun run = new GameRun())
         {
             run.StartLevel1();
-            run.Do("click ExitButton");
-            run.Do("click OkButton");
-            run.Do("wait 2");
+            Screens.Lose(run);
             run.Do("click AgainButton");
             Assert.Equal(4, run.SM.life);
             run.Do("click LifeButton");
@@ -209,9 +207,7 @@ public class ServerTests
             run.server.GetPlayer(run.SM.UserId).Points[0] = 2400;
             run.Do("click 1");
             run.Do("click PlayLevelButton");
-            run.Do("click ExitButton");
-            run.Do("click OkButton");
-            run.Do("wait 2");
+            Screens.Lose(run);
             Assert.Equal(2400, run.SM.SocialData[run.SM.UserId].Points);
             Assert.Equal(new[] { run.SM.UserId, "0", "0" }, run.SM.topFriends.Take(3));
         }

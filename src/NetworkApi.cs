@@ -179,20 +179,20 @@ public class NetworkApi : MonoBehaviour
 
 		for (int i = 0; i < SM.stars.Length; i++)
 		{
-			int wh_stars = 0;
-			int wh_points = 0;
+			int serverStars = 0;
+			int serverPoints = 0;
 			if (dic.ContainsKey("s" + (i + 1)))
-				wh_stars = int.Parse(dic["s" + (i + 1)]);
+				serverStars = int.Parse(dic["s" + (i + 1)]);
 			if (dic.ContainsKey("p" + (i + 1)))
-				wh_points = int.Parse(dic["p" + (i + 1)]);
-			if (SM.points[i] < wh_points)
+				serverPoints = int.Parse(dic["p" + (i + 1)]);
+			if (SM.points[i] < serverPoints)
 			{
-				SM.stars[i] = wh_stars;
-				SM.points[i] = wh_points;
+				SM.stars[i] = serverStars;
+				SM.points[i] = serverPoints;
 				ZPlayerPrefs.SetInt("Stars" + (i + 1), SM.stars[i]);
 				ZPlayerPrefs.SetInt("Points" + (i + 1), SM.points[i]);
 			}
-			else if (SM.points[i] > wh_points)
+			else if (SM.points[i] > serverPoints)
 				StartCoroutine(UpdateData(i + 1, SM.stars[i], SM.points[i], true));
 		}
 
@@ -361,9 +361,9 @@ public class NetworkApi : MonoBehaviour
 		{
 			var dic = (Dictionary<string, object>)result.ResultDictionary;
 			List<object> friendsList = dic["data"] as List<object>;
-			foreach (var i in friendsList)
+			foreach (var friend in friendsList)
 			{
-				Dictionary<string, object> dict = i as Dictionary<string, object>;
+				Dictionary<string, object> dict = friend as Dictionary<string, object>;
 				SocialData sd = new SocialData();
 				sd.ViewerId = dict["id"].ToString();
 				sd.FirstName = dict["first_name"].ToString() == string.Empty ? dict["last_name"].ToString() : dict["first_name"].ToString();
@@ -456,23 +456,23 @@ public class NetworkApi : MonoBehaviour
 		var data = string.Empty;
 		if (target == "buy_gold")
 		{
-			var wh_active = string.Empty;
+			var platform = string.Empty;
 			switch (Application.platform)
 			{
 				case RuntimePlatform.WindowsEditor:
 				case RuntimePlatform.Android:
-					wh_active = Store.GooglePlay.ToString();
+					platform = Store.GooglePlay.ToString();
 					break;
 				case RuntimePlatform.IPhonePlayer:
 				case RuntimePlatform.OSXEditor:
 				case RuntimePlatform.OSXPlayer:
-					wh_active = Store.AppStore.ToString();
+					platform = Store.AppStore.ToString();
 					break;
 			}
 			if (SM.store != Store.None)
-				wh_active = SM.store.ToString();
+				platform = SM.store.ToString();
 
-			data = "{\"lot\":\"" + lot + "\",\"transactionID\":\"" + transactionID + "\",\"platform\":\"" + wh_active + "\"}";
+			data = "{\"lot\":\"" + lot + "\",\"transactionID\":\"" + transactionID + "\",\"platform\":\"" + platform + "\"}";
 		}
 
 		Debug.Log("NA GoldData ( lot: " + lot + " ,  transactionID: " + transactionID + " , sig: " + sig + ", data: " + data + " )");

@@ -264,12 +264,12 @@ public class SocialManager : MonoBehaviour
     public void ServicesMessage(string error)
     {
         // The window is parented to "UI Root", which must exist in the loaded scene.
-        GameObject o7 = (GameObject)Instantiate(Resources.Load("UI/ServicesMessageWindow", typeof(GameObject)));
-        o7.transform.parent = GameObject.Find("UI Root").transform;
-        o7.transform.localScale = new Vector3(1f, 1f, 1f);
-        o7.transform.position = new Vector3(0, 0, 0f);
-        o7.SetActive(true);
-        o7.GetComponent<WindowAnimation>().OpenWindow();
+        GameObject window = (GameObject)Instantiate(Resources.Load("UI/ServicesMessageWindow", typeof(GameObject)));
+        window.transform.parent = GameObject.Find("UI Root").transform;
+        window.transform.localScale = new Vector3(1f, 1f, 1f);
+        window.transform.position = new Vector3(0, 0, 0f);
+        window.SetActive(true);
+        window.GetComponent<WindowAnimation>().OpenWindow();
         string key = string.Empty;
         // An unknown error string leaves the localization key empty.
         switch (error)
@@ -295,7 +295,7 @@ public class SocialManager : MonoBehaviour
                 Debug.Log("SM ServicesMessage - error_give (Ваш аккаунт в игре заблокирован!)");
                 break;
         }
-        o7.GetComponent<ServicesMessage>().message.GetComponent<UILocalize>().key = key;
+        window.GetComponent<ServicesMessage>().message.GetComponent<UILocalize>().key = key;
     }
     private void Start()
     {
@@ -699,22 +699,22 @@ public class SocialManager : MonoBehaviour
         
         int sec_life_timer = 0;
         _life_minus = _life;
-        int life_time2 = 0;
+        int new_life_time = 0;
         if (_life_minus < 5)
         {
             // With no timer running, a fresh 1800 s countdown starts from now.
             if (this.life_time == 0)
             {
                 sec_life_timer = (60 * 30);
-                life_time2 = GM.GetCurrentDate();
+                new_life_time = GM.GetCurrentDate();
             }
             else
             {
                 sec_life_timer = GM.GetCurrentDate() - this.life_time;
-                int div_timer = sec_life_timer / (60 * 30);
-                sec_life_timer = ((div_timer + 1) * 60 * 30) - sec_life_timer;
-                _life_minus = _life_minus + div_timer;
-                life_time2 = this.life_time + (div_timer * 60 * 30);
+                int lives_regenerated = sec_life_timer / (60 * 30);
+                sec_life_timer = ((lives_regenerated + 1) * 60 * 30) - sec_life_timer;
+                _life_minus = _life_minus + lives_regenerated;
+                new_life_time = this.life_time + (lives_regenerated * 60 * 30);
             }
 
             // Once regeneration reaches the cap, the timer is cleared so that a full bottle never
@@ -723,11 +723,11 @@ public class SocialManager : MonoBehaviour
             {
                 sec_life_timer = 0;
                 _life_minus = 5;
-                life_time2 = 0;
+                new_life_time = 0;
             }
         }
         this.life = _life_minus;
-        this.life_time = life_time2;
+        this.life_time = new_life_time;
         this.life_timer = sec_life_timer;
 
         ZPlayerPrefs.SetInt("life", this.life);
@@ -1018,7 +1018,7 @@ public class SocialManager : MonoBehaviour
                         }
                         else
                         {
-                            GameObject windowBeginer = GameObject.Find("ActionWindowBeginer(Clone)");
+                            GameObject windowBeginner = GameObject.Find("ActionWindowBeginer(Clone)");
 
                             GameObject ActionIconGoldPrefab = GameObject.Find("ActionIconGoldStartWnd");
                             GameObject ActionInfoGoldPrefab = GameObject.Find("ActionInfoGoldStartWnd");
@@ -1028,7 +1028,7 @@ public class SocialManager : MonoBehaviour
                             // the "ActionBeginner" object is present.
                             if (this.ActionData["0"].type == TypeAction.Beginner || this.ActionData["1"].type == TypeAction.Beginner)
                             {
-                                if (windowBeginer)
+                                if (windowBeginner)
                                 {
                                     ActionInfoPrefab.GetComponent<UILabel>().text = Localization.Get("ActionInfo").Replace("{money}", "$ " + money2);
                                     ActionInfoGoldPrefab.GetComponent<UILabel>().text = itemsGold[index1].ToString();

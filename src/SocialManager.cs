@@ -828,11 +828,11 @@ public class SocialManager : MonoBehaviour
         // require LoginApi to have run.
         if (ActionData["0"].Code != "0" || ActionData["1"].Code != "0")
         {
-            int money = 0;
-            float money2 = 0f;
-            int percent = 0;
-            int percent2 = 0;
-            int index1 = 0;
+            int sale_gold = 0;
+            float sale_price = 0f;
+            int discount_percent = 0;
+            int bonus_percent = 0;
+            int sale_index = 0;
             int count_percent = 0;
             float price = 0f;
             for (int i = 0; i < itemsLot.Length; i++)
@@ -844,21 +844,21 @@ public class SocialManager : MonoBehaviour
                 // part in a sale.
                 if (i == 5 || i == 6) { continue; }
 
-                int _percent = 0;
-                int _percent2 = 0;
+                int lot_discount_percent = 0;
+                int lot_bonus_percent = 0;
                 // Codes are checked in the order 105, 104, 102, and slot "0" wins over slot "1"
                 // for the same code, so only one code is applied per lot.
                 if (ActionData["0"].Code == "105")
                 {
                     // Code 105 raises gold and leaves the price alone. A Koef of 1.2 on 600 gold
-                    // gives 720, and _percent2 = 120-100 = +20.
+                    // gives 720, and lot_bonus_percent = 120-100 = +20.
                     gold = (int)System.Math.Round(gold * ActionData["0"].Koefs[i], 0);
-                    _percent2 = (int)System.Math.Round(ActionData["0"].Koefs[i] * 100f, 0) - 100;
+                    lot_bonus_percent = (int)System.Math.Round(ActionData["0"].Koefs[i] * 100f, 0) - 100;
                 }
                 else if (ActionData["1"].Code == "105")
                 {
                     gold = (int)System.Math.Round(gold * ActionData["1"].Koefs[i], 0);
-                    _percent2 = (int)System.Math.Round(ActionData["1"].Koefs[i] * 100f, 0) - 100;
+                    lot_bonus_percent = (int)System.Math.Round(ActionData["1"].Koefs[i] * 100f, 0) - 100;
                 }
                 else if (ActionData["0"].Code == "104")
                 {
@@ -867,7 +867,7 @@ public class SocialManager : MonoBehaviour
                     {
                         gold = (int)System.Math.Round(gold * Instance.ActionData["0"].Koefs[i], 0);
                         price_money = (float)System.Math.Round(price_money * ActionData["0"].Koefs[i], 2);
-                        _percent = 100 - (int)(ActionData["0"].Koefs[i] * 100f);
+                        lot_discount_percent = 100 - (int)(ActionData["0"].Koefs[i] * 100f);
                     }
                 }
                 else if (ActionData["1"].Code == "104")
@@ -876,48 +876,48 @@ public class SocialManager : MonoBehaviour
                     {
                         gold = (int)System.Math.Round(gold * ActionData["1"].Koefs[i], 0);
                         price_money = (float)System.Math.Round(price_money * ActionData["1"].Koefs[i], 2);
-                        _percent = 100 - (int)(ActionData["1"].Koefs[i] * 100f);
+                        lot_discount_percent = 100 - (int)(ActionData["1"].Koefs[i] * 100f);
                     }
                 }
                 else if (ActionData["0"].Code == "102")
                 {
                     // Code 102 scales both gold and price. A Koef of 0.8 on 19.99 gives 15.99, and
-                    // _percent = 100-80 = 20.
+                    // lot_discount_percent = 100-80 = 20.
                     gold = (int)System.Math.Round(gold * ActionData["0"].Koefs[i], 0);
                     price_money = (float)System.Math.Round(price_money * ActionData["0"].Koefs[i], 2);
-                    _percent = 100 - (int)(ActionData["0"].Koefs[i] * 100f);
+                    lot_discount_percent = 100 - (int)(ActionData["0"].Koefs[i] * 100f);
                 }
                 else if (ActionData["1"].Code == "102")
                 {
                     gold = (int)System.Math.Round(gold * ActionData["1"].Koefs[i], 0);
                     price_money = (float)System.Math.Round(price_money * ActionData["1"].Koefs[i], 2);
-                    _percent = 100 - (int)(ActionData["1"].Koefs[i] * 100f);
+                    lot_discount_percent = 100 - (int)(ActionData["1"].Koefs[i] * 100f);
                 }
                 // A price that comes out whole is shown as a .99 price, so 10.00 becomes 9.99.
                 if (price_money % 1 == 0) {
                     price_money = price_money - 0.01f; 
                 }
 
-                // count_percent counts the lots on sale. The first one sets percent and percent2,
+                // count_percent counts the lots on sale. The first one sets discount_percent and bonus_percent,
                 // and the loop stops at the first lot whose percentages differ. So 1 means a
                 // single-lot offer and more than 1 falls through to the "discount on all products"
                 // layout.
-                if (_percent != 0 || _percent2 != 0)
+                if (lot_discount_percent != 0 || lot_bonus_percent != 0)
                 {
                     ++count_percent;
-                    if ((percent != 0 || percent2 != 0) && (_percent != percent || _percent2 != percent2))
+                    if ((discount_percent != 0 || bonus_percent != 0) && (lot_discount_percent != discount_percent || lot_bonus_percent != bonus_percent))
                     {
                         break;
                     }
                     else
                     {
-                        percent = _percent;
-                        percent2 = _percent2;
-                        money = gold;
-                        money2 = price_money;
-                        index1 = i;
+                        discount_percent = lot_discount_percent;
+                        bonus_percent = lot_bonus_percent;
+                        sale_gold = gold;
+                        sale_price = price_money;
+                        sale_index = i;
                         // price keeps the undiscounted table price so it can be shown as the old
-                        // price next to money2.
+                        // price next to sale_price.
                         price = itemsPrice[i];
                     }
                 }
@@ -970,21 +970,21 @@ public class SocialManager : MonoBehaviour
                     GameObject ActionMoneyPrefab = GameObject.Find("MoneyNumberStartWnd");
                     if (ActionMoneyPrefab)
                     {
-                        ActionMoneyPrefab.GetComponent<UILabel>().text = "$ " + money2.ToString();
+                        ActionMoneyPrefab.GetComponent<UILabel>().text = "$ " + sale_price.ToString();
                     }
 
                     GameObject ActionBuyPrefab = GameObject.Find("ActionBuyStartWnd");
                     if (ActionBuyPrefab)
                     {
                         ActionBuyPrefab.GetComponent<UISprite>().alpha = 1;
-                        ActionBuyPrefab.GetComponent<BuyGold>().lot = this.itemsLot[index1];
-                        ActionBuyPrefab.GetComponent<BuyGold>().index = index1;
+                        ActionBuyPrefab.GetComponent<BuyGold>().lot = this.itemsLot[sale_index];
+                        ActionBuyPrefab.GetComponent<BuyGold>().index = sale_index;
                     }
 
                     string shopType = string.Empty;
                     // Indexes 7 to 11 are the bundle sets and map to their localization keys.
                     // Gold-only lots keep shopType empty.
-                    switch (index1)
+                    switch (sale_index)
                     {
                         case 7:
                             shopType = "Ultimatum";
@@ -1006,13 +1006,13 @@ public class SocialManager : MonoBehaviour
                     GameObject ActionInfoPrefab = GameObject.Find("ActionInfoStartWnd");
                     GameObject ActionPercentPrefab = GameObject.Find("ActionPercentStartWnd");
 
-                    if (percent != 0)
+                    if (discount_percent != 0)
                     {
                         // Bundles (index above 6) show a localized name. Gold lots show the gold
                         // amount and the discounted price instead.
-                        if (index1 > 6)
+                        if (sale_index > 6)
                         {
-                            ActionPercentPrefab.GetComponent<UILabel>().text = "-" + percent + "%";
+                            ActionPercentPrefab.GetComponent<UILabel>().text = "-" + discount_percent + "%";
                             ActionInfoPrefab.GetComponent<UILabel>().text = Localization.Get(shopType);
                             analytics.goodsSale = shopType;
                         }
@@ -1030,8 +1030,8 @@ public class SocialManager : MonoBehaviour
                             {
                                 if (windowBeginner)
                                 {
-                                    ActionInfoPrefab.GetComponent<UILabel>().text = Localization.Get("ActionInfo").Replace("{money}", "$ " + money2);
-                                    ActionInfoGoldPrefab.GetComponent<UILabel>().text = itemsGold[index1].ToString();
+                                    ActionInfoPrefab.GetComponent<UILabel>().text = Localization.Get("ActionInfo").Replace("{money}", "$ " + sale_price);
+                                    ActionInfoGoldPrefab.GetComponent<UILabel>().text = itemsGold[sale_index].ToString();
                                 }
                                 else if (action.name == "ActionBeginner")
                                 {
@@ -1039,31 +1039,31 @@ public class SocialManager : MonoBehaviour
                                     if (ActionBeginnerBuy)
                                     {
                                         ActionBeginnerBuy.GetComponent<UISprite>().alpha = 1f;
-                                        ActionBeginnerBuy.GetComponent<BuyGold>().lot = this.itemsLot[index1];
-                                        ActionBeginnerBuy.GetComponent<BuyGold>().index = index1;
+                                        ActionBeginnerBuy.GetComponent<BuyGold>().lot = this.itemsLot[sale_index];
+                                        ActionBeginnerBuy.GetComponent<BuyGold>().index = sale_index;
                                     }
-                                    GameObject.Find("ActionBeginnerGold").GetComponent<UILabel>().text = itemsGold[index1].ToString();
+                                    GameObject.Find("ActionBeginnerGold").GetComponent<UILabel>().text = itemsGold[sale_index].ToString();
                                     GameObject.Find("ActionBeginnerOldPrice").GetComponent<UILabel>().text = "$ " + price;
-                                    GameObject.Find("ActionBeginnerMoney").GetComponent<UILabel>().text = "$ " + money2;
+                                    GameObject.Find("ActionBeginnerMoney").GetComponent<UILabel>().text = "$ " + sale_price;
                                 }
                                 else
                                 {
-                                    ActionPercentPrefab.GetComponent<UILabel>().text = "-" + percent + "%";
-                                    ActionInfoPrefab.GetComponent<UILabel>().text = "$ " + money2;
+                                    ActionPercentPrefab.GetComponent<UILabel>().text = "-" + discount_percent + "%";
+                                    ActionInfoPrefab.GetComponent<UILabel>().text = "$ " + sale_price;
                                     ActionIconGoldPrefab.GetComponent<UISprite>().alpha = 1;
-                                    ActionInfoGoldPrefab.GetComponent<UILabel>().text = itemsGold[index1].ToString();
+                                    ActionInfoGoldPrefab.GetComponent<UILabel>().text = itemsGold[sale_index].ToString();
                                 }
                             }
                             else
                             {
-                                ActionPercentPrefab.GetComponent<UILabel>().text = "-" + percent + "%";
-                                ActionInfoPrefab.GetComponent<UILabel>().text = "$ " + money2;
+                                ActionPercentPrefab.GetComponent<UILabel>().text = "-" + discount_percent + "%";
+                                ActionInfoPrefab.GetComponent<UILabel>().text = "$ " + sale_price;
 
                                 ActionIconGoldPrefab.GetComponent<UISprite>().alpha = 1;
-                                ActionInfoGoldPrefab.GetComponent<UILabel>().text = itemsGold[index1].ToString();
+                                ActionInfoGoldPrefab.GetComponent<UILabel>().text = itemsGold[sale_index].ToString();
                             }
 
-                            analytics.goodsSale = itemsGold[index1].ToString() + " gold bars";
+                            analytics.goodsSale = itemsGold[sale_index].ToString() + " gold bars";
                         }
 
                         if (ActionInfoPrefab)
@@ -1077,15 +1077,15 @@ public class SocialManager : MonoBehaviour
                             ActionOldPricePrefab.GetComponent<UILabel>().text = "$ " + price;
                             ActionOldPricePrefab.GetComponent<UILabel>().alpha = 1;
                         }
-                        analytics.priceSale = money2.ToString();
+                        analytics.priceSale = sale_price.ToString();
                     }
 
                     // A bonus sale shows "+N%" and the increased gold amount. The info label is
                     // nudged to fit next to the smaller gold icon.
-                    if (percent2 != 0)
+                    if (bonus_percent != 0)
                     {
-                        GameObject.Find("ActionPercentStartWnd").GetComponent<UILabel>().text = "+" + percent2 + "%";
-                        if (index1 > 6)
+                        GameObject.Find("ActionPercentStartWnd").GetComponent<UILabel>().text = "+" + bonus_percent + "%";
+                        if (sale_index > 6)
                         {
                             GameObject.Find("ActionInfoStartWnd").GetComponent<UILabel>().text = Localization.Get(shopType);
                             analytics.goodsSale = shopType;
@@ -1094,7 +1094,7 @@ public class SocialManager : MonoBehaviour
                         {
                             GameObject ActionIconGoldPrefab = GameObject.Find("ActionIconGoldStartWnd");
 
-                            ActionInfoPrefab.GetComponent<UILabel>().text = money.ToString();
+                            ActionInfoPrefab.GetComponent<UILabel>().text = sale_gold.ToString();
                             ActionIconGoldPrefab.GetComponent<UISprite>().alpha = 1;
                             Vector3 InfoPrefab_pos = ActionInfoPrefab.transform.localPosition;
                             InfoPrefab_pos.x = InfoPrefab_pos.x - 8;
@@ -1109,7 +1109,7 @@ public class SocialManager : MonoBehaviour
                             IconPrefab_scale.y = 0.8f;
                             IconPrefab_scale.z = 0.8f;
                             ActionIconGoldPrefab.transform.localScale = IconPrefab_scale;
-                            analytics.goodsSale = itemsGold[index1].ToString() + " gold bars";
+                            analytics.goodsSale = itemsGold[sale_index].ToString() + " gold bars";
                         }
                         ActionInfoPrefab.GetComponent<UILabel>().alpha = 1;
                     }
@@ -1130,22 +1130,22 @@ public class SocialManager : MonoBehaviour
                         ActionTotalIconPrefab.GetComponent<UITexture>().alpha = 1;
                     }
 
-                    if (percent != 0)
+                    if (discount_percent != 0)
                     {
-                        GameObject.Find("ActionPercentStartWnd").GetComponent<UILabel>().text = "-" + percent + "%";
+                        GameObject.Find("ActionPercentStartWnd").GetComponent<UILabel>().text = "-" + discount_percent + "%";
                     }
-                    if (percent2 != 0)
+                    if (bonus_percent != 0)
                     {
-                        GameObject.Find("ActionPercentStartWnd").GetComponent<UILabel>().text = "+" + percent2 + "%";
+                        GameObject.Find("ActionPercentStartWnd").GetComponent<UILabel>().text = "+" + bonus_percent + "%";
                     }
 
                     GameObject ActionIconGoldPrefab = GameObject.Find("ActionIconGoldStartWnd");
                     ActionIconGoldPrefab.GetComponent<UISprite>().alpha = 1;
 
-                    itemsGold[index1].ToString();
+                    itemsGold[sale_index].ToString();
 
                     analytics.goodsSale = "Discount on all products";
-                    analytics.priceSale = "-" + percent + "%";
+                    analytics.priceSale = "-" + discount_percent + "%";
                 }
             }
         }

@@ -1142,8 +1142,6 @@ public class SocialManager : MonoBehaviour
                     GameObject ActionIconGoldPrefab = GameObject.Find("ActionIconGoldStartWnd");
                     ActionIconGoldPrefab.GetComponent<UISprite>().alpha = 1;
 
-                    itemsGold[sale_index].ToString();
-
                     analytics.goodsSale = "Discount on all products";
                     analytics.priceSale = "-" + discount_percent + "%";
                 }
@@ -1475,8 +1473,7 @@ public class SocialManager : MonoBehaviour
 
     public void PostToWall(string text)
     {
-        string url = string.Empty;
-        url = GM.googleUrl;
+        string url = GM.googleUrl;
 
         if (IsConnection()) { FB.FeedShare(string.Empty, new Uri(url), GM.title, string.Empty, text, new Uri(GM.imageUrl)); }
         else { ServicesMessage("error_intenet"); }

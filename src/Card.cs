@@ -52,7 +52,7 @@ public class Card : MonoBehaviour
     public bool rotateCard = false;      // для уточнения можно ли вращать карточку
     /// <summary>
     /// Set only together with rotateCard on the bandage path, so that the end of the flip runs
-    /// FinishedMoveCard4 and not FinishedMoveCard2.
+    /// FinishedFlipAfterBandage and not FinishedFlipPackCard.
     /// </summary>
     private bool rotateBandageCard = false;    // перелистывание карты при наличии бинта (для избежания ошибок)
     private TutorialActivate tutorial;  // подсветка элементов
@@ -120,9 +120,9 @@ public class Card : MonoBehaviour
                 GetComponent<UIWidget>().depth = 1000;               // слой карточки
                 m_level.BlockCards(true);
                 TweenPosition tweenPosition = TweenPosition.Begin(this.gameObject, m_level.speedCollectingCards, new Vector3(m_level.positionRightCards.x, m_level.positionRightCards.y, 0));
-                // The final true makes the callback one-shot, so FinishedMoveCard3 runs once per
+                // The final true makes the callback one-shot, so FinishedMoveBonusCard runs once per
                 // tween.
-                EventDelegate.Add(tweenPosition.onFinished, FinishedMoveCard3, true);
+                EventDelegate.Add(tweenPosition.onFinished, FinishedMoveBonusCard, true);
                 // звук перетаскивания карты
                 PlaySpecSound("cards", m_level.currentCard);
             }
@@ -200,7 +200,7 @@ public class Card : MonoBehaviour
                     m_level.ResetSteps();
                     m_level.BlockCards(true);
                     // The pack card does not tween. It is flipped in Update through the shared
-                    // rotation mesh, and the bookkeeping is done in FinishedMoveCard2.
+                    // rotation mesh, and the bookkeeping is done in FinishedFlipPackCard.
                     rotateCard = true;
                     // звук перетаскивания карты
                     PlaySpecSound("cards", m_level.currentCard);
@@ -548,11 +548,11 @@ public class Card : MonoBehaviour
                 m_level.currentPackCardObj.transform.localPosition = new Vector3(m_level.positionRightCards.x, m_level.positionRightCards.y, 0);
                 if (rotateBandageCard) // при наличии бинта
                 {
-                    FinishedMoveCard4();
+                    FinishedFlipAfterBandage();
                 }
                 else // при обычном вращении карты
                 {
-                    FinishedMoveCard2();
+                    FinishedFlipPackCard();
                 }
                 rotateCard = false;
                 rotateBandageCard = false;
@@ -652,7 +652,7 @@ public class Card : MonoBehaviour
     /// <summary>
     /// Событие вызывается по окончании анимации карты для карточки из колоды
     /// </summary>
-    private void FinishedMoveCard2()
+    private void FinishedFlipPackCard()
     {
         GetComponent<UISprite>().spriteName = name + "_"; // верхняя карта колоды становится открыта
         GetComponent<UIWidget>().depth = 0; // слой карточки
@@ -688,7 +688,7 @@ public class Card : MonoBehaviour
     /// <summary>
     /// Событие вызывается по окончании анимации карты для бонусов
     /// </summary>
-    private void FinishedMoveCard3()
+    private void FinishedMoveBonusCard()
     {
         // карта становится открыта
         m_level.currentCardObj.GetComponent<UISprite>().spriteName = name + "_";
@@ -723,7 +723,7 @@ public class Card : MonoBehaviour
     /// <summary>
     /// Событие вызывается по окончании анимации карты для карточки из колоды при наличии бинта
     /// </summary>
-    private void FinishedMoveCard4()
+    private void FinishedFlipAfterBandage()
     {
         // The cheat pick runs before the index advances, while currentPackCardObj is still the
         // card that has just flipped.

@@ -413,42 +413,42 @@ public class Map : MonoBehaviour
                 GameObject tmp_windowAct = GameObject.Find(wndAction.name + "(Clone)");
                 if (tmp_windowAct)
                 {
-                    ActionActivate aad = tmp_windowAct.GetComponent<ActionActivate>();
+                    ActionActivate offer = tmp_windowAct.GetComponent<ActionActivate>();
 
-                    if ((aad.code != SocialManager.Instance.ActionData["0"].Code ||
-                            aad.message != SocialManager.Instance.ActionData["0"].Message ||
-                            aad.image != SocialManager.Instance.ActionData["0"].Image ||
-                            aad.koef != SocialManager.Instance.ActionData["0"].Koef ||
-                            aad.koefs[0] != SocialManager.Instance.ActionData["0"].Koefs[0] ||
-                            aad.koefs[1] != SocialManager.Instance.ActionData["0"].Koefs[1] ||
-                            aad.koefs[2] != SocialManager.Instance.ActionData["0"].Koefs[2] ||
-                            aad.koefs[3] != SocialManager.Instance.ActionData["0"].Koefs[3] ||
-                            aad.koefs[4] != SocialManager.Instance.ActionData["0"].Koefs[4] ||
-                            aad.koefs[5] != SocialManager.Instance.ActionData["0"].Koefs[5] ||
-                            aad.koefs[6] != SocialManager.Instance.ActionData["0"].Koefs[6] ||
-                            aad.koefs[7] != SocialManager.Instance.ActionData["0"].Koefs[7] ||
-                            aad.koefs[8] != SocialManager.Instance.ActionData["0"].Koefs[8] ||
-                            aad.koefs[9] != SocialManager.Instance.ActionData["0"].Koefs[9] ||
-                            aad.koefs[10] != SocialManager.Instance.ActionData["0"].Koefs[10] ||
-                            aad.koefs[11] != SocialManager.Instance.ActionData["0"].Koefs[11]
+                    if ((offer.code != SocialManager.Instance.ActionData["0"].Code ||
+                            offer.message != SocialManager.Instance.ActionData["0"].Message ||
+                            offer.image != SocialManager.Instance.ActionData["0"].Image ||
+                            offer.koef != SocialManager.Instance.ActionData["0"].Koef ||
+                            offer.koefs[0] != SocialManager.Instance.ActionData["0"].Koefs[0] ||
+                            offer.koefs[1] != SocialManager.Instance.ActionData["0"].Koefs[1] ||
+                            offer.koefs[2] != SocialManager.Instance.ActionData["0"].Koefs[2] ||
+                            offer.koefs[3] != SocialManager.Instance.ActionData["0"].Koefs[3] ||
+                            offer.koefs[4] != SocialManager.Instance.ActionData["0"].Koefs[4] ||
+                            offer.koefs[5] != SocialManager.Instance.ActionData["0"].Koefs[5] ||
+                            offer.koefs[6] != SocialManager.Instance.ActionData["0"].Koefs[6] ||
+                            offer.koefs[7] != SocialManager.Instance.ActionData["0"].Koefs[7] ||
+                            offer.koefs[8] != SocialManager.Instance.ActionData["0"].Koefs[8] ||
+                            offer.koefs[9] != SocialManager.Instance.ActionData["0"].Koefs[9] ||
+                            offer.koefs[10] != SocialManager.Instance.ActionData["0"].Koefs[10] ||
+                            offer.koefs[11] != SocialManager.Instance.ActionData["0"].Koefs[11]
                         ))
                     {
-                        if ((aad.code != SocialManager.Instance.ActionData["1"].Code ||
-                        aad.message != SocialManager.Instance.ActionData["1"].Message ||
-                        aad.image != SocialManager.Instance.ActionData["1"].Image ||
-                        aad.koef != SocialManager.Instance.ActionData["1"].Koef ||
-                        aad.koefs[0] != SocialManager.Instance.ActionData["1"].Koefs[0] ||
-                        aad.koefs[1] != SocialManager.Instance.ActionData["1"].Koefs[1] ||
-                        aad.koefs[2] != SocialManager.Instance.ActionData["1"].Koefs[2] ||
-                        aad.koefs[3] != SocialManager.Instance.ActionData["1"].Koefs[3] ||
-                        aad.koefs[4] != SocialManager.Instance.ActionData["1"].Koefs[4] ||
-                        aad.koefs[5] != SocialManager.Instance.ActionData["1"].Koefs[5] ||
-                        aad.koefs[6] != SocialManager.Instance.ActionData["1"].Koefs[6] ||
-                        aad.koefs[7] != SocialManager.Instance.ActionData["1"].Koefs[7] ||
-                        aad.koefs[8] != SocialManager.Instance.ActionData["1"].Koefs[8] ||
-                        aad.koefs[9] != SocialManager.Instance.ActionData["1"].Koefs[9] ||
-                        aad.koefs[10] != SocialManager.Instance.ActionData["1"].Koefs[10] ||
-                        aad.koefs[11] != SocialManager.Instance.ActionData["1"].Koefs[11]
+                        if ((offer.code != SocialManager.Instance.ActionData["1"].Code ||
+                        offer.message != SocialManager.Instance.ActionData["1"].Message ||
+                        offer.image != SocialManager.Instance.ActionData["1"].Image ||
+                        offer.koef != SocialManager.Instance.ActionData["1"].Koef ||
+                        offer.koefs[0] != SocialManager.Instance.ActionData["1"].Koefs[0] ||
+                        offer.koefs[1] != SocialManager.Instance.ActionData["1"].Koefs[1] ||
+                        offer.koefs[2] != SocialManager.Instance.ActionData["1"].Koefs[2] ||
+                        offer.koefs[3] != SocialManager.Instance.ActionData["1"].Koefs[3] ||
+                        offer.koefs[4] != SocialManager.Instance.ActionData["1"].Koefs[4] ||
+                        offer.koefs[5] != SocialManager.Instance.ActionData["1"].Koefs[5] ||
+                        offer.koefs[6] != SocialManager.Instance.ActionData["1"].Koefs[6] ||
+                        offer.koefs[7] != SocialManager.Instance.ActionData["1"].Koefs[7] ||
+                        offer.koefs[8] != SocialManager.Instance.ActionData["1"].Koefs[8] ||
+                        offer.koefs[9] != SocialManager.Instance.ActionData["1"].Koefs[9] ||
+                        offer.koefs[10] != SocialManager.Instance.ActionData["1"].Koefs[10] ||
+                        offer.koefs[11] != SocialManager.Instance.ActionData["1"].Koefs[11]
                     ))
                         Destroy(GameObject.Find(wndAction.name + "(Clone)"));
                     }
@@ -578,9 +578,9 @@ public class Map : MonoBehaviour
         UIButton buttonLife = GameObject.Find("LifeButton").GetComponent<UIButton>();
         buttonLife.normalSprite = "btn_1_normal";
         buttonLife.isEnabled = true;
-        GameObject leaderbordButton = GameObject.Find("LeaderboardButtonMap");
-        leaderbordButton.GetComponent<Leaderboard>().open = true;
-        leaderbordButton.transform.parent.transform.localPosition = new Vector3(0f, -1436f, 0f);
+        GameObject leaderboardButton = GameObject.Find("LeaderboardButtonMap");
+        leaderboardButton.GetComponent<Leaderboard>().open = true;
+        leaderboardButton.transform.parent.transform.localPosition = new Vector3(0f, -1436f, 0f);
         GameObject.Find("LeaderboardPointer").GetComponent<UISprite>().spriteName = "arrow_up";
         animationMap[currentPage - 1].SetActive(false);
         wndMapContainer.SetActive(false);
@@ -609,9 +609,9 @@ public class Map : MonoBehaviour
 
 	public void ExitWindow ()
 	{
-		GameObject leaderbordButton = GameObject.Find("LeaderboardButtonMap");
-		if (leaderbordButton && !leaderbordButton.GetComponent<Leaderboard> ().open)
-			leaderbordButton.GetComponent<Leaderboard> ().MoveLeaderboard (0f);
+		GameObject leaderboardButton = GameObject.Find("LeaderboardButtonMap");
+		if (leaderboardButton && !leaderboardButton.GetComponent<Leaderboard> ().open)
+			leaderboardButton.GetComponent<Leaderboard> ().MoveLeaderboard (0f);
 		// Leaving the map clears it, hides it and shows the location window.
 		gameObject.GetComponent<Map> ().ClearMap ();
 		gameObject.SetActive (false);
@@ -668,7 +668,7 @@ public class Map : MonoBehaviour
         Vector2 offset;
         float new_x = -1f;
         float new_y = 1f;
-        Vector2 ship = new Vector2 (0, 0);
+        Vector2 point_pos = new Vector2 (0, 0);
         
         for (int i = 1; i <= GM.levelsInPack; i++)
         {
@@ -693,9 +693,9 @@ public class Map : MonoBehaviour
 				// 1013.
 				offset = new Vector2 (270f * new_x, 150f * Mathf.Pow(-1f, (float)i) * new_y);
 			}
-			ship += offset;
+			point_pos += offset;
 		}
-		stepsContainer.gameObject.GetComponent<UIWidget>().height = (int)ship.y*(-1) + 163;
+		stepsContainer.gameObject.GetComponent<UIWidget>().height = (int)point_pos.y*(-1) + 163;
         stepsContainer.parent.localPosition = new Vector3(0f, 0f, 0f);
     }
 
@@ -705,7 +705,7 @@ public class Map : MonoBehaviour
         float new_x = -1f;
         float new_y = 1f;
         // The first point sits at x = -385, at the top of the container, 163 below its upper edge.
-        Vector2 ship = new Vector2(0 - 385, stepsContainer.gameObject.GetComponent<UIWidget>().height / 2 - 163);
+        Vector2 point_pos = new Vector2(0 - 385, stepsContainer.gameObject.GetComponent<UIWidget>().height / 2 - 163);
         // start_level is the global number of the level before this location. With 20 levels per
         // pack, location 2 gives 20, so its points are named 21 to 40.
         start_level = (currentPage - 1) * GM.levelsInPack;
@@ -743,7 +743,7 @@ public class Map : MonoBehaviour
                         break;
                 }
             }
-            st.transform.localPosition = ship;
+            st.transform.localPosition = point_pos;
             st.transform.localScale = new Vector3(1f, 1f, 1f);
             // Choosing a point picks its level and opens the start-level window, whose play
             // button raises "StartLevelWindow(Clone)" (BeginLevel).
@@ -769,7 +769,7 @@ public class Map : MonoBehaviour
                 offset = new Vector2(270f * new_x, 150f * Mathf.Pow(-1f, (float)i) * new_y);
             }
 
-            ship += offset;
+            point_pos += offset;
             steps[i-1] = st;
         }
     }
@@ -777,20 +777,20 @@ public class Map : MonoBehaviour
     void UpdateStepsPosition()
     {
         float pos = 0f;
-        int mas_pos = 0;
-        bool mid_level = false;
+        int next_step = 0;
+        bool next_saved = false;
         for (int i = 0; i < SocialManager.Instance.stars.Length; i++)
         {
             // Saves the first level without stars, as a 1-based number, as the next level.
-            if (!mid_level & SocialManager.Instance.stars[i] == 0)
+            if (!next_saved & SocialManager.Instance.stars[i] == 0)
             {
                 SocialManager.Instance.SaveNextLevel(i+1);
-                mid_level = true;
+                next_saved = true;
             }
         }
-		mas_pos = SocialManager.Instance.next_level - start_level;
+		next_step = SocialManager.Instance.next_level - start_level;
 		// Near the first or last 10 levels of the location, the scroll is clamped to 600 beyond
-		// the top or bottom point. Otherwise it centres on the next level's point, steps[mas_pos - 1].
+		// the top or bottom point. Otherwise it centres on the next level's point, steps[next_step - 1].
 		if (SocialManager.Instance.next_level < start_level + 10)
 		{
 			pos = steps[0].transform.localPosition.y - 600f;
@@ -800,7 +800,7 @@ public class Map : MonoBehaviour
 			pos = steps[GM.levelsInPack - 1].transform.localPosition.y + 600f;
 		}
 		else 
-			pos = steps[mas_pos - 1].transform.localPosition.y;
+			pos = steps[next_step - 1].transform.localPosition.y;
 		// Scrolling the parent by -pos brings that point's y position to the container's origin.
 		stepsContainer.parent.localPosition = new Vector3(0f, -pos, 0f);
     }

@@ -192,7 +192,7 @@ public class Map : MonoBehaviour
 				{
 					gObj.GetComponent<UIButton>().isEnabled = false;
 				}
-				if (next_level == true)
+				if (next_level)
 				{
 					next_level = false;
                     gObj.GetComponent<UIButton>().normalSprite = "btn_point_next";
@@ -691,7 +691,7 @@ public class Map : MonoBehaviour
 				// For levels 1 to 5 the offsets are (270,-150), (270,150), (270,-150), (0,-350)
 				// and (0,-350), for a net drop of 850. With 5 levels the height is 850 + 163 =
 				// 1013.
-				offset = new Vector2 (270f * new_x, 150f * Mathf.Pow(-1f, (float)i) * new_y);
+				offset = new Vector2 (270f * new_x, 150f * Mathf.Pow(-1f, i) * new_y);
 			}
 			point_pos += offset;
 		}
@@ -705,7 +705,7 @@ public class Map : MonoBehaviour
         float new_x = -1f;
         float new_y = 1f;
         // The first point sits at x = -385, at the top of the container, 163 below its upper edge.
-        Vector2 point_pos = new Vector2(0 - 385, stepsContainer.gameObject.GetComponent<UIWidget>().height / 2 - 163);
+        Vector2 point_pos = new Vector2(-385, stepsContainer.gameObject.GetComponent<UIWidget>().height / 2 - 163);
         // start_level is the global number of the level before this location. With 20 levels per
         // pack, location 2 gives 20, so its points are named 21 to 40.
         start_level = (currentPage - 1) * GM.levelsInPack;
@@ -766,7 +766,7 @@ public class Map : MonoBehaviour
                     else
                         new_y = 1;
                 }
-                offset = new Vector2(270f * new_x, 150f * Mathf.Pow(-1f, (float)i) * new_y);
+                offset = new Vector2(270f * new_x, 150f * Mathf.Pow(-1f, i) * new_y);
             }
 
             point_pos += offset;

@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using UnityEngine.Events;
 
 /// <summary>
 ///     Takes moves back. Save keeps the level as it is before each move (a stack, one step per
@@ -34,12 +33,12 @@ public class UndoMove : MonoBehaviour
     void OnEnable()
     {
         m_level = GetComponent<Level>();
-        EventManager.StartListening("GoldData_undo_success", new UnityAction(UndoPaid));
+        EventManager.StartListening("GoldData_undo_success", UndoPaid);
     }
 
     void OnDisable()
     {
-        EventManager.StopListening("GoldData_undo_success", new UnityAction(UndoPaid));
+        EventManager.StopListening("GoldData_undo_success", UndoPaid);
     }
 
     void Update()
@@ -423,7 +422,7 @@ public class UndoMove : MonoBehaviour
         // The old one may still wait for its delayed Destroy.
         if (overlay != null)
             Destroy(overlay);
-        overlay = Instantiate(template) as GameObject;
+        overlay = Instantiate(template);
         overlay.name = template.name;
         overlay.transform.parent = card;
         overlay.transform.localPosition = template.transform.localPosition;

@@ -234,15 +234,15 @@ public class Locations : MonoBehaviour {
 				if(life_timer == 0){
 					lifeTimerLabel.alpha = 0;
 					lifeTimerFull.alpha = 1;
-					UIButton bttn = GameObject.Find("LocationsLifeButton").GetComponent<UIButton>();
-					bttn.normalSprite = "btn_1_disabled";
-					bttn.isEnabled = false;
+					UIButton buttonLife = GameObject.Find("LocationsLifeButton").GetComponent<UIButton>();
+					buttonLife.normalSprite = "btn_1_disabled";
+					buttonLife.isEnabled = false;
 					secondsTimer = 0.0f;
 				} else {
 					lifeTimerFull.alpha = 0;
-					UIButton bttn = GameObject.Find("LocationsLifeButton").GetComponent<UIButton>();
-					bttn.normalSprite = "btn_1_normal";
-					bttn.isEnabled = true;
+					UIButton buttonLife = GameObject.Find("LocationsLifeButton").GetComponent<UIButton>();
+					buttonLife.normalSprite = "btn_1_normal";
+					buttonLife.isEnabled = true;
 					lifeTimerLabel.alpha = 1;
 					secondsTimer = (float)life_timer;
 					// Shown as mm:ss, e.g. 125 gives "02:05".
@@ -334,40 +334,40 @@ public class Locations : MonoBehaviour {
 				// Both Koefs arrays need at least 12 entries.
 				GameObject act = GameObject.Find(wndAction.name + "(Clone)");
 				if(act){
-					ActionActivate act_act = act.GetComponent<ActionActivate>();
-					if(act_act.code != SocialManager.Instance.ActionData[0.ToString()].Code
-					   || act_act.message != SocialManager.Instance.ActionData[0.ToString()].Message
-					   || act_act.image != SocialManager.Instance.ActionData[0.ToString()].Image
-					   || act_act.koef != SocialManager.Instance.ActionData[0.ToString()].Koef
-					   || act_act.koefs[0] != SocialManager.Instance.ActionData[0.ToString()].Koefs[0]
-					   || act_act.koefs[1] != SocialManager.Instance.ActionData[0.ToString()].Koefs[1]
-					   || act_act.koefs[2] != SocialManager.Instance.ActionData[0.ToString()].Koefs[2]
-					   || act_act.koefs[3] != SocialManager.Instance.ActionData[0.ToString()].Koefs[3]
-					   || act_act.koefs[4] != SocialManager.Instance.ActionData[0.ToString()].Koefs[4]
-					   || act_act.koefs[5] != SocialManager.Instance.ActionData[0.ToString()].Koefs[5]
-					   || act_act.koefs[6] != SocialManager.Instance.ActionData[0.ToString()].Koefs[6]
-					   || act_act.koefs[7] != SocialManager.Instance.ActionData[0.ToString()].Koefs[7]
-					   || act_act.koefs[8] != SocialManager.Instance.ActionData[0.ToString()].Koefs[8]
-					   || act_act.koefs[9] != SocialManager.Instance.ActionData[0.ToString()].Koefs[9]
-					   || act_act.koefs[10] != SocialManager.Instance.ActionData[0.ToString()].Koefs[10]
-					   || act_act.koefs[11] != SocialManager.Instance.ActionData[0.ToString()].Koefs[11])
+					ActionActivate offer = act.GetComponent<ActionActivate>();
+					if(offer.code != SocialManager.Instance.ActionData[0.ToString()].Code
+					   || offer.message != SocialManager.Instance.ActionData[0.ToString()].Message
+					   || offer.image != SocialManager.Instance.ActionData[0.ToString()].Image
+					   || offer.koef != SocialManager.Instance.ActionData[0.ToString()].Koef
+					   || offer.koefs[0] != SocialManager.Instance.ActionData[0.ToString()].Koefs[0]
+					   || offer.koefs[1] != SocialManager.Instance.ActionData[0.ToString()].Koefs[1]
+					   || offer.koefs[2] != SocialManager.Instance.ActionData[0.ToString()].Koefs[2]
+					   || offer.koefs[3] != SocialManager.Instance.ActionData[0.ToString()].Koefs[3]
+					   || offer.koefs[4] != SocialManager.Instance.ActionData[0.ToString()].Koefs[4]
+					   || offer.koefs[5] != SocialManager.Instance.ActionData[0.ToString()].Koefs[5]
+					   || offer.koefs[6] != SocialManager.Instance.ActionData[0.ToString()].Koefs[6]
+					   || offer.koefs[7] != SocialManager.Instance.ActionData[0.ToString()].Koefs[7]
+					   || offer.koefs[8] != SocialManager.Instance.ActionData[0.ToString()].Koefs[8]
+					   || offer.koefs[9] != SocialManager.Instance.ActionData[0.ToString()].Koefs[9]
+					   || offer.koefs[10] != SocialManager.Instance.ActionData[0.ToString()].Koefs[10]
+					   || offer.koefs[11] != SocialManager.Instance.ActionData[0.ToString()].Koefs[11])
 					{
-						if(act_act.code != SocialManager.Instance.ActionData[1.ToString()].Code
-						   || act_act.message != SocialManager.Instance.ActionData[1.ToString()].Message
-						   || act_act.image != SocialManager.Instance.ActionData[1.ToString()].Image
-						   || act_act.koef != SocialManager.Instance.ActionData[1.ToString()].Koef
-						   || act_act.koefs[0] != SocialManager.Instance.ActionData[1.ToString()].Koefs[0]
-						   || act_act.koefs[1] != SocialManager.Instance.ActionData[1.ToString()].Koefs[1]
-						   || act_act.koefs[2] != SocialManager.Instance.ActionData[1.ToString()].Koefs[2]
-						   || act_act.koefs[3] != SocialManager.Instance.ActionData[1.ToString()].Koefs[3]
-						   || act_act.koefs[4] != SocialManager.Instance.ActionData[1.ToString()].Koefs[4]
-						   || act_act.koefs[5] != SocialManager.Instance.ActionData[1.ToString()].Koefs[5]
-						   || act_act.koefs[6] != SocialManager.Instance.ActionData[1.ToString()].Koefs[6]
-						   || act_act.koefs[7] != SocialManager.Instance.ActionData[1.ToString()].Koefs[7]
-						   || act_act.koefs[8] != SocialManager.Instance.ActionData[1.ToString()].Koefs[8]
-						   || act_act.koefs[9] != SocialManager.Instance.ActionData[1.ToString()].Koefs[9]
-						   || act_act.koefs[10] != SocialManager.Instance.ActionData[1.ToString()].Koefs[10]
-						   || act_act.koefs[11] != SocialManager.Instance.ActionData[1.ToString()].Koefs[11])
+						if(offer.code != SocialManager.Instance.ActionData[1.ToString()].Code
+						   || offer.message != SocialManager.Instance.ActionData[1.ToString()].Message
+						   || offer.image != SocialManager.Instance.ActionData[1.ToString()].Image
+						   || offer.koef != SocialManager.Instance.ActionData[1.ToString()].Koef
+						   || offer.koefs[0] != SocialManager.Instance.ActionData[1.ToString()].Koefs[0]
+						   || offer.koefs[1] != SocialManager.Instance.ActionData[1.ToString()].Koefs[1]
+						   || offer.koefs[2] != SocialManager.Instance.ActionData[1.ToString()].Koefs[2]
+						   || offer.koefs[3] != SocialManager.Instance.ActionData[1.ToString()].Koefs[3]
+						   || offer.koefs[4] != SocialManager.Instance.ActionData[1.ToString()].Koefs[4]
+						   || offer.koefs[5] != SocialManager.Instance.ActionData[1.ToString()].Koefs[5]
+						   || offer.koefs[6] != SocialManager.Instance.ActionData[1.ToString()].Koefs[6]
+						   || offer.koefs[7] != SocialManager.Instance.ActionData[1.ToString()].Koefs[7]
+						   || offer.koefs[8] != SocialManager.Instance.ActionData[1.ToString()].Koefs[8]
+						   || offer.koefs[9] != SocialManager.Instance.ActionData[1.ToString()].Koefs[9]
+						   || offer.koefs[10] != SocialManager.Instance.ActionData[1.ToString()].Koefs[10]
+						   || offer.koefs[11] != SocialManager.Instance.ActionData[1.ToString()].Koefs[11])
 						{
 							Destroy(GameObject.Find(wndAction.name + "(Clone)"));
 						}
@@ -470,21 +470,21 @@ public class Locations : MonoBehaviour {
 		lifeTimerFull.alpha = 0;
 		lifeTimerLabel.alpha = 0;
 		lifeTimerLabel.text = string.Empty;
-		UIButton bttn = GameObject.Find("LocationsLifeButton").GetComponent<UIButton>();
-		bttn.normalSprite = "btn_1_normal";
-		bttn.isEnabled = true;
-		GameObject lb = GameObject.Find("LeaderboardButton");
-		lb.GetComponent<Leaderboard>().open = true;
-		lb.transform.parent.transform.localPosition = new Vector3(0,-1436,0);
+		UIButton buttonLife = GameObject.Find("LocationsLifeButton").GetComponent<UIButton>();
+		buttonLife.normalSprite = "btn_1_normal";
+		buttonLife.isEnabled = true;
+		GameObject leaderboardButton = GameObject.Find("LeaderboardButton");
+		leaderboardButton.GetComponent<Leaderboard>().open = true;
+		leaderboardButton.transform.parent.transform.localPosition = new Vector3(0,-1436,0);
 		GameObject.Find("LeaderboardPointer").GetComponent<UISprite>().spriteName = "arrow_up";
 	}
 
 	public void ExitWindow(){
 		// Close leaderboard
-		GameObject lb = GameObject.Find("LeaderboardButton");
+		GameObject leaderboardButton = GameObject.Find("LeaderboardButton");
 		// The leaderboard is moved back only if it is not already marked open.
-		if(lb && !lb.GetComponent<Leaderboard>().open ){
-			lb.GetComponent<Leaderboard>().MoveLeaderboard(0);
+		if(leaderboardButton && !leaderboardButton.GetComponent<Leaderboard>().open ){
+			leaderboardButton.GetComponent<Leaderboard>().MoveLeaderboard(0);
 		}
 		wndMap.SetActive(false);
 		ClearMap();

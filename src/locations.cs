@@ -122,9 +122,9 @@ public class Locations : MonoBehaviour {
 		// component lifetime.
 		if(actionLoad){
 			// Code "0" marks an empty offer slot, and code "103" gets the alternate icon.
-			if(SocialManager.Instance.ActionData[0.ToString()].Code != "0"){
+			if(SocialManager.Instance.ActionData["0"].Code != "0"){
 				actionLoad = false;
-				if(SocialManager.Instance.ActionData[0.ToString()].Code == "103"){
+				if(SocialManager.Instance.ActionData["0"].Code == "103"){
 					buttonAction.GetComponent<UISprite>().spriteName = "action_icon2";
 				} else {
 					buttonAction.GetComponent<UISprite>().spriteName = "action_icon";
@@ -133,10 +133,10 @@ public class Locations : MonoBehaviour {
 				GameObject act;
 				// The beginner window is used if either slot holds a beginner offer, but it is
 				// always initialised with slot 0.
-				if(SocialManager.Instance.ActionData[0.ToString()].type == TypeAction.Beginner || SocialManager.Instance.ActionData[1.ToString()].type == TypeAction.Beginner){
-					act = Instantiate(wndActionBeginner) as GameObject;
+				if(SocialManager.Instance.ActionData["0"].type == TypeAction.Beginner || SocialManager.Instance.ActionData["1"].type == TypeAction.Beginner){
+					act = Instantiate(wndActionBeginner);
 				} else {
-					act = Instantiate(wndAction) as GameObject;
+					act = Instantiate(wndAction);
 				}
 				act.transform.parent = GameObject.Find("UI Root").transform;
 				act.transform.localScale = new Vector3(1,1,1);
@@ -147,8 +147,8 @@ public class Locations : MonoBehaviour {
 				analytics.SpecialOfferDisplay("App launch");
 			}
 			// Slot "1" only gets its button; no window is opened for it.
-			if(SocialManager.Instance.ActionData[1.ToString()].Code != "0"){
-				if(SocialManager.Instance.ActionData[1.ToString()].Code == "103"){
+			if(SocialManager.Instance.ActionData["1"].Code != "0"){
+				if(SocialManager.Instance.ActionData["1"].Code == "103"){
 					buttonAction2.GetComponent<UISprite>().spriteName = "action_icon2";
 				} else {
 					buttonAction2.GetComponent<UISprite>().spriteName = "action_icon";
@@ -244,7 +244,7 @@ public class Locations : MonoBehaviour {
 					buttonLife.normalSprite = "btn_1_normal";
 					buttonLife.isEnabled = true;
 					lifeTimerLabel.alpha = 1;
-					secondsTimer = (float)life_timer;
+					secondsTimer = life_timer;
 					// Shown as mm:ss, e.g. 125 gives "02:05".
 					lifeTimerLabel.text = string.Format("{0:00}:{1:00}", (int)secondsTimer/60, (int)secondsTimer%60);
 					StartCoroutine(coroutineTimer);
@@ -271,32 +271,32 @@ public class Locations : MonoBehaviour {
 				StopCoroutine(actCoroutineTimer);
 				// Slot 0 has expired.
 				if(act_timer == 0){
-					SocialManager.Instance.ActionData[0.ToString()].Code = "0";
+					SocialManager.Instance.ActionData["0"].Code = "0";
 					buttonAction.SetActive(false);
 					// Setting 1 lets the next TimerAction tick run the slot-1 countdown once (it
 					// only runs inside the slot-0 branch) from the server's slot-1 time; reaching
 					// 0 then hits 0 % 60 and requests fresh timers.
 					if(act_timer2 > 0){
 						actSecondsTimer = 1.0f;
-						actSecondsTimer2 = (float)act_timer2;
-						buttonAction2.GetComponent<UISprite>().spriteName = SocialManager.Instance.ActionData[1.ToString()].Code == "103" ? "action_icon2" : "action_icon";
+						actSecondsTimer2 = act_timer2;
+						buttonAction2.GetComponent<UISprite>().spriteName = SocialManager.Instance.ActionData["1"].Code == "103" ? "action_icon2" : "action_icon";
 						buttonAction2.SetActive(true);
 					} else {
 						actSecondsTimer = 0.0f;
 					}
 					if(act_timer2 == 0){
-						SocialManager.Instance.ActionData[1.ToString()].Code = "0";
+						SocialManager.Instance.ActionData["1"].Code = "0";
 						buttonAction2.SetActive(false);
 						actSecondsTimer2 = 0.0f;
 					}
 				} else {
-					if(SocialManager.Instance.ActionData[0.ToString()].Code == "103"){
+					if(SocialManager.Instance.ActionData["0"].Code == "103"){
 						buttonAction.GetComponent<UISprite>().spriteName = "action_icon2";
 					} else {
 						buttonAction.GetComponent<UISprite>().spriteName = "action_icon";
 					}
 					buttonAction.SetActive(true);
-					actSecondsTimer = (float)act_timer;
+					actSecondsTimer = act_timer;
 					// Shown as h:mm:ss, e.g. 3725 gives "1:02:05".
 					int hour = (int)actSecondsTimer / 3600;
 					int min = ((int)actSecondsTimer - hour * 3600)/60;
@@ -309,17 +309,17 @@ public class Locations : MonoBehaviour {
 						obj.GetComponent<UILabel>().text = string.Format("{0:0}:{1:00}:{2:00}", hour, min, sec);
 					}
 					if(act_timer2 == 0){
-						SocialManager.Instance.ActionData[1.ToString()].Code = "0";
+						SocialManager.Instance.ActionData["1"].Code = "0";
 						buttonAction2.SetActive(false);
 						actSecondsTimer2 = 0.0f;
 					} else {
-						if(SocialManager.Instance.ActionData[1.ToString()].Code == "103"){
+						if(SocialManager.Instance.ActionData["1"].Code == "103"){
 							buttonAction2.GetComponent<UISprite>().spriteName = "action_icon2";
 						} else {
 							buttonAction2.GetComponent<UISprite>().spriteName = "action_icon";
 						}
 						buttonAction2.SetActive(true);
-						actSecondsTimer2 = (float)act_timer2;
+						actSecondsTimer2 = act_timer2;
 						hour = (int)actSecondsTimer2 / 3600;
 						min = ((int)actSecondsTimer2 - hour * 3600)/60;
 						sec = (int)actSecondsTimer2 % 60;
@@ -335,39 +335,39 @@ public class Locations : MonoBehaviour {
 				GameObject act = GameObject.Find(wndAction.name + "(Clone)");
 				if(act){
 					ActionActivate offer = act.GetComponent<ActionActivate>();
-					if(offer.code != SocialManager.Instance.ActionData[0.ToString()].Code
-					   || offer.message != SocialManager.Instance.ActionData[0.ToString()].Message
-					   || offer.image != SocialManager.Instance.ActionData[0.ToString()].Image
-					   || offer.koef != SocialManager.Instance.ActionData[0.ToString()].Koef
-					   || offer.koefs[0] != SocialManager.Instance.ActionData[0.ToString()].Koefs[0]
-					   || offer.koefs[1] != SocialManager.Instance.ActionData[0.ToString()].Koefs[1]
-					   || offer.koefs[2] != SocialManager.Instance.ActionData[0.ToString()].Koefs[2]
-					   || offer.koefs[3] != SocialManager.Instance.ActionData[0.ToString()].Koefs[3]
-					   || offer.koefs[4] != SocialManager.Instance.ActionData[0.ToString()].Koefs[4]
-					   || offer.koefs[5] != SocialManager.Instance.ActionData[0.ToString()].Koefs[5]
-					   || offer.koefs[6] != SocialManager.Instance.ActionData[0.ToString()].Koefs[6]
-					   || offer.koefs[7] != SocialManager.Instance.ActionData[0.ToString()].Koefs[7]
-					   || offer.koefs[8] != SocialManager.Instance.ActionData[0.ToString()].Koefs[8]
-					   || offer.koefs[9] != SocialManager.Instance.ActionData[0.ToString()].Koefs[9]
-					   || offer.koefs[10] != SocialManager.Instance.ActionData[0.ToString()].Koefs[10]
-					   || offer.koefs[11] != SocialManager.Instance.ActionData[0.ToString()].Koefs[11])
+					if(offer.code != SocialManager.Instance.ActionData["0"].Code
+					   || offer.message != SocialManager.Instance.ActionData["0"].Message
+					   || offer.image != SocialManager.Instance.ActionData["0"].Image
+					   || offer.koef != SocialManager.Instance.ActionData["0"].Koef
+					   || offer.koefs[0] != SocialManager.Instance.ActionData["0"].Koefs[0]
+					   || offer.koefs[1] != SocialManager.Instance.ActionData["0"].Koefs[1]
+					   || offer.koefs[2] != SocialManager.Instance.ActionData["0"].Koefs[2]
+					   || offer.koefs[3] != SocialManager.Instance.ActionData["0"].Koefs[3]
+					   || offer.koefs[4] != SocialManager.Instance.ActionData["0"].Koefs[4]
+					   || offer.koefs[5] != SocialManager.Instance.ActionData["0"].Koefs[5]
+					   || offer.koefs[6] != SocialManager.Instance.ActionData["0"].Koefs[6]
+					   || offer.koefs[7] != SocialManager.Instance.ActionData["0"].Koefs[7]
+					   || offer.koefs[8] != SocialManager.Instance.ActionData["0"].Koefs[8]
+					   || offer.koefs[9] != SocialManager.Instance.ActionData["0"].Koefs[9]
+					   || offer.koefs[10] != SocialManager.Instance.ActionData["0"].Koefs[10]
+					   || offer.koefs[11] != SocialManager.Instance.ActionData["0"].Koefs[11])
 					{
-						if(offer.code != SocialManager.Instance.ActionData[1.ToString()].Code
-						   || offer.message != SocialManager.Instance.ActionData[1.ToString()].Message
-						   || offer.image != SocialManager.Instance.ActionData[1.ToString()].Image
-						   || offer.koef != SocialManager.Instance.ActionData[1.ToString()].Koef
-						   || offer.koefs[0] != SocialManager.Instance.ActionData[1.ToString()].Koefs[0]
-						   || offer.koefs[1] != SocialManager.Instance.ActionData[1.ToString()].Koefs[1]
-						   || offer.koefs[2] != SocialManager.Instance.ActionData[1.ToString()].Koefs[2]
-						   || offer.koefs[3] != SocialManager.Instance.ActionData[1.ToString()].Koefs[3]
-						   || offer.koefs[4] != SocialManager.Instance.ActionData[1.ToString()].Koefs[4]
-						   || offer.koefs[5] != SocialManager.Instance.ActionData[1.ToString()].Koefs[5]
-						   || offer.koefs[6] != SocialManager.Instance.ActionData[1.ToString()].Koefs[6]
-						   || offer.koefs[7] != SocialManager.Instance.ActionData[1.ToString()].Koefs[7]
-						   || offer.koefs[8] != SocialManager.Instance.ActionData[1.ToString()].Koefs[8]
-						   || offer.koefs[9] != SocialManager.Instance.ActionData[1.ToString()].Koefs[9]
-						   || offer.koefs[10] != SocialManager.Instance.ActionData[1.ToString()].Koefs[10]
-						   || offer.koefs[11] != SocialManager.Instance.ActionData[1.ToString()].Koefs[11])
+						if(offer.code != SocialManager.Instance.ActionData["1"].Code
+						   || offer.message != SocialManager.Instance.ActionData["1"].Message
+						   || offer.image != SocialManager.Instance.ActionData["1"].Image
+						   || offer.koef != SocialManager.Instance.ActionData["1"].Koef
+						   || offer.koefs[0] != SocialManager.Instance.ActionData["1"].Koefs[0]
+						   || offer.koefs[1] != SocialManager.Instance.ActionData["1"].Koefs[1]
+						   || offer.koefs[2] != SocialManager.Instance.ActionData["1"].Koefs[2]
+						   || offer.koefs[3] != SocialManager.Instance.ActionData["1"].Koefs[3]
+						   || offer.koefs[4] != SocialManager.Instance.ActionData["1"].Koefs[4]
+						   || offer.koefs[5] != SocialManager.Instance.ActionData["1"].Koefs[5]
+						   || offer.koefs[6] != SocialManager.Instance.ActionData["1"].Koefs[6]
+						   || offer.koefs[7] != SocialManager.Instance.ActionData["1"].Koefs[7]
+						   || offer.koefs[8] != SocialManager.Instance.ActionData["1"].Koefs[8]
+						   || offer.koefs[9] != SocialManager.Instance.ActionData["1"].Koefs[9]
+						   || offer.koefs[10] != SocialManager.Instance.ActionData["1"].Koefs[10]
+						   || offer.koefs[11] != SocialManager.Instance.ActionData["1"].Koefs[11])
 						{
 							Destroy(GameObject.Find(wndAction.name + "(Clone)"));
 						}

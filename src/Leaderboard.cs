@@ -70,186 +70,186 @@ public class Leaderboard : MonoBehaviour
             // and hide. A slot holding a real id is ready only once its photo has loaded. A slot
             // still at "-1" keeps the whole check waiting. Only indices 0 to 9 are read, so each
             // array needs at least ten entries.
-            bool bool1 = false;
-            if (SM.topFriends[0] == "0") bool1 = true;
+            bool friendReady1 = false;
+            if (SM.topFriends[0] == "0") friendReady1 = true;
             else if (SM.topFriends[0] != "-1")
             {
-                if (SM.SocialData.ContainsKey(SM.topFriends[0])) bool1 = SM.SocialData[SM.topFriends[0]].PhotoImg ? true : false;
-                else bool1 = false;
+                if (SM.SocialData.ContainsKey(SM.topFriends[0])) friendReady1 = SM.SocialData[SM.topFriends[0]].PhotoImg;
+                else friendReady1 = false;
             }
 
-            bool bool2 = false;
-            if (SM.topFriends[1] == "0") bool2 = true;
+            bool friendReady2 = false;
+            if (SM.topFriends[1] == "0") friendReady2 = true;
             else if (SM.topFriends[1] != "-1")
             {
-                if (SM.SocialData.ContainsKey(SM.topFriends[1])) bool2 = SM.SocialData[SM.topFriends[1]].PhotoImg ? true : false;
-                else bool2 = false;
+                if (SM.SocialData.ContainsKey(SM.topFriends[1])) friendReady2 = SM.SocialData[SM.topFriends[1]].PhotoImg;
+                else friendReady2 = false;
             }
 
-            bool bool3 = false;
-            if (SM.topFriends[2] == "0") bool3 = true;
+            bool friendReady3 = false;
+            if (SM.topFriends[2] == "0") friendReady3 = true;
             else if (SM.topFriends[2] != "-1")
             {
-                if (SM.SocialData.ContainsKey(SM.topFriends[2])) bool3 = SM.SocialData[SM.topFriends[2]].PhotoImg ? true : false;
-                else bool3 = false;
+                if (SM.SocialData.ContainsKey(SM.topFriends[2])) friendReady3 = SM.SocialData[SM.topFriends[2]].PhotoImg;
+                else friendReady3 = false;
             }
 
-            bool bool4 = false;
-            if (SM.topFriends[3] == "0") bool4 = true;
+            bool friendReady4 = false;
+            if (SM.topFriends[3] == "0") friendReady4 = true;
             else if (SM.topFriends[3] != "-1")
             {
-                if (SM.SocialData.ContainsKey(SM.topFriends[3])) bool4 = SM.SocialData[SM.topFriends[3]].PhotoImg ? true : false;
-                else bool4 = false;
+                if (SM.SocialData.ContainsKey(SM.topFriends[3])) friendReady4 = SM.SocialData[SM.topFriends[3]].PhotoImg;
+                else friendReady4 = false;
             }
 
-            bool bool5 = false;
-            if (SM.topFriends[4] == "0") bool5 = true;
+            bool friendReady5 = false;
+            if (SM.topFriends[4] == "0") friendReady5 = true;
             else if (SM.topFriends[4] != "-1")
             {
-                if (SM.SocialData.ContainsKey(SM.topFriends[4])) bool5 = SM.SocialData[SM.topFriends[4]].PhotoImg ? true : false;
-                else bool5 = false;
+                if (SM.SocialData.ContainsKey(SM.topFriends[4])) friendReady5 = SM.SocialData[SM.topFriends[4]].PhotoImg;
+                else friendReady5 = false;
             }
 
-            bool bool6 = false;
-            if (SM.topFriends[5] == "0") bool6 = true;
+            bool friendReady6 = false;
+            if (SM.topFriends[5] == "0") friendReady6 = true;
             else if (SM.topFriends[5] != "-1")
             {
                 if (SM.SocialData.ContainsKey(SM.topFriends[5]))
-                    bool6 = SM.SocialData[SM.topFriends[5]].PhotoImg ? true : false;
-                else bool6 = false;
+                    friendReady6 = SM.SocialData[SM.topFriends[5]].PhotoImg;
+                else friendReady6 = false;
             }
 
-            bool bool7 = false;
-            if (SM.topFriends[6] == "0") bool7 = true;
+            bool friendReady7 = false;
+            if (SM.topFriends[6] == "0") friendReady7 = true;
             else if (SM.topFriends[6] != "-1")
             {
                 if (SM.SocialData.ContainsKey(SM.topFriends[6]))
-                    bool7 = SM.SocialData[SM.topFriends[6]].PhotoImg ? true : false;
-                else bool7 = false;
+                    friendReady7 = SM.SocialData[SM.topFriends[6]].PhotoImg;
+                else friendReady7 = false;
             }
 
-            bool bool8 = false;
-            if (SM.topFriends[7] == "0") bool8 = true;
+            bool friendReady8 = false;
+            if (SM.topFriends[7] == "0") friendReady8 = true;
             else if (SM.topFriends[7] != "-1")
             {
                 if (SM.SocialData.ContainsKey(SM.topFriends[7]))
-                    bool8 = SM.SocialData[SM.topFriends[7]].PhotoImg ? true : false;
-                else bool8 = false;
+                    friendReady8 = SM.SocialData[SM.topFriends[7]].PhotoImg;
+                else friendReady8 = false;
             }
 
-            bool bool9 = false;
-            if (SM.topFriends[8] == "0") bool9 = true;
+            bool friendReady9 = false;
+            if (SM.topFriends[8] == "0") friendReady9 = true;
             else if (SM.topFriends[8] != "-1")
             {
                 if (SM.SocialData.ContainsKey(SM.topFriends[8]))
-                    bool9 = SM.SocialData[SM.topFriends[8]].PhotoImg ? true : false;
-                else bool9 = false;
+                    friendReady9 = SM.SocialData[SM.topFriends[8]].PhotoImg;
+                else friendReady9 = false;
             }
 
-            bool bool10 = false;
-            if (SM.topFriends[9] == "0") bool10 = true;
+            bool friendReady10 = false;
+            if (SM.topFriends[9] == "0") friendReady10 = true;
             else if (SM.topFriends[9] != "-1")
             {
-                if (SM.SocialData.ContainsKey(SM.topFriends[9])) bool10 = SM.SocialData[SM.topFriends[9]].PhotoImg ? true : false;
-                else bool10 = false;
+                if (SM.SocialData.ContainsKey(SM.topFriends[9])) friendReady10 = SM.SocialData[SM.topFriends[9]].PhotoImg;
+                else friendReady10 = false;
             }
 
             // The all-players list also needs a non-empty first name before a slot counts as
             // ready. The friends list checks only the photo.
-            bool bool11 = false;
-            if (SM.topAll[0] == "0") bool11 = true;
+            bool allReady1 = false;
+            if (SM.topAll[0] == "0") allReady1 = true;
             else if (SM.topAll[0] != "-1")
             {
                 if (SM.SocialDataTopAll.ContainsKey(SM.topAll[0]))
-                    bool11 = SM.SocialDataTopAll[SM.topAll[0]].PhotoImg && SM.SocialDataTopAll[SM.topAll[0]].FirstName != string.Empty ? true : false;
-                else bool11 = false;
+                    allReady1 = SM.SocialDataTopAll[SM.topAll[0]].PhotoImg && SM.SocialDataTopAll[SM.topAll[0]].FirstName != string.Empty;
+                else allReady1 = false;
             }
 
-            bool bool12 = false;
-            if (SM.topAll[1] == "0") bool12 = true;
+            bool allReady2 = false;
+            if (SM.topAll[1] == "0") allReady2 = true;
             else if (SM.topAll[1] != "-1")
             {
                 if (SM.SocialDataTopAll.ContainsKey(SM.topAll[1]))
-                    bool12 = SM.SocialDataTopAll[SM.topAll[1]].PhotoImg && SM.SocialDataTopAll[SM.topAll[1]].FirstName != string.Empty ? true : false;
-                else bool12 = false;
+                    allReady2 = SM.SocialDataTopAll[SM.topAll[1]].PhotoImg && SM.SocialDataTopAll[SM.topAll[1]].FirstName != string.Empty;
+                else allReady2 = false;
             }
 
-            bool bool13 = false;
-            if (SM.topAll[2] == "0") bool13 = true;
+            bool allReady3 = false;
+            if (SM.topAll[2] == "0") allReady3 = true;
             else if (SM.topAll[2] != "-1")
             {
                 if (SM.SocialDataTopAll.ContainsKey(SM.topAll[2]))
-                    bool13 = SM.SocialDataTopAll[SM.topAll[2]].PhotoImg && SM.SocialDataTopAll[SM.topAll[2]].FirstName != string.Empty ? true : false;
-                else bool13 = false;
+                    allReady3 = SM.SocialDataTopAll[SM.topAll[2]].PhotoImg && SM.SocialDataTopAll[SM.topAll[2]].FirstName != string.Empty;
+                else allReady3 = false;
             }
 
-            bool bool14 = false;
-            if (SM.topAll[3] == "0") bool14 = true;
+            bool allReady4 = false;
+            if (SM.topAll[3] == "0") allReady4 = true;
             else if (SM.topAll[3] != "-1")
             {
                 if (SM.SocialDataTopAll.ContainsKey(SM.topAll[3]))
-                    bool14 = SM.SocialDataTopAll[SM.topAll[3]].PhotoImg && SM.SocialDataTopAll[SM.topAll[3]].FirstName != string.Empty ? true : false;
-                else bool14 = false;
+                    allReady4 = SM.SocialDataTopAll[SM.topAll[3]].PhotoImg && SM.SocialDataTopAll[SM.topAll[3]].FirstName != string.Empty;
+                else allReady4 = false;
             }
 
-            bool bool15 = false;
-            if (SM.topAll[4] == "0") bool15 = true;
+            bool allReady5 = false;
+            if (SM.topAll[4] == "0") allReady5 = true;
             else if (SM.topAll[4] != "-1")
             {
                 if (SM.SocialDataTopAll.ContainsKey(SM.topAll[4]))
-                    bool15 = SM.SocialDataTopAll[SM.topAll[4]].PhotoImg && SM.SocialDataTopAll[SM.topAll[4]].FirstName != string.Empty ? true : false;
-                else bool15 = false;
+                    allReady5 = SM.SocialDataTopAll[SM.topAll[4]].PhotoImg && SM.SocialDataTopAll[SM.topAll[4]].FirstName != string.Empty;
+                else allReady5 = false;
             }
 
-            bool bool16 = false;
-            if (SM.topAll[5] == "0") bool16 = true;
+            bool allReady6 = false;
+            if (SM.topAll[5] == "0") allReady6 = true;
             else if (SM.topAll[5] != "-1")
             {
                 if (SM.SocialDataTopAll.ContainsKey(SM.topAll[5]))
-                    bool16 = SM.SocialDataTopAll[SM.topAll[5]].PhotoImg && SM.SocialDataTopAll[SM.topAll[5]].FirstName != string.Empty ? true : false;
-                else bool16 = false;
+                    allReady6 = SM.SocialDataTopAll[SM.topAll[5]].PhotoImg && SM.SocialDataTopAll[SM.topAll[5]].FirstName != string.Empty;
+                else allReady6 = false;
             }
 
-            bool bool17 = false;
-            if (SM.topAll[6] == "0") bool17 = true;
+            bool allReady7 = false;
+            if (SM.topAll[6] == "0") allReady7 = true;
             else if (SM.topAll[6] != "-1")
             {
                 if (SM.SocialDataTopAll.ContainsKey(SM.topAll[6]))
-                    bool17 = SM.SocialDataTopAll[SM.topAll[6]].PhotoImg && SM.SocialDataTopAll[SM.topAll[6]].FirstName != string.Empty ? true : false;
-                else bool17 = false;
+                    allReady7 = SM.SocialDataTopAll[SM.topAll[6]].PhotoImg && SM.SocialDataTopAll[SM.topAll[6]].FirstName != string.Empty;
+                else allReady7 = false;
             }
 
-            bool bool18 = false;
-            if (SM.topAll[7] == "0") bool18 = true;
+            bool allReady8 = false;
+            if (SM.topAll[7] == "0") allReady8 = true;
             else if (SM.topAll[7] != "-1")
             {
                 if (SM.SocialDataTopAll.ContainsKey(SM.topAll[7]))
-                    bool18 = SM.SocialDataTopAll[SM.topAll[7]].PhotoImg && SM.SocialDataTopAll[SM.topAll[7]].FirstName != string.Empty ? true : false;
-                else bool18 = false;
+                    allReady8 = SM.SocialDataTopAll[SM.topAll[7]].PhotoImg && SM.SocialDataTopAll[SM.topAll[7]].FirstName != string.Empty;
+                else allReady8 = false;
             }
 
-            bool bool19 = false;
-            if (SM.topAll[8] == "0") bool19 = true;
+            bool allReady9 = false;
+            if (SM.topAll[8] == "0") allReady9 = true;
             else if (SM.topAll[8] != "-1")
             {
                 if (SM.SocialDataTopAll.ContainsKey(SM.topAll[8]))
-                    bool19 = SM.SocialDataTopAll[SM.topAll[8]].PhotoImg && SM.SocialDataTopAll[SM.topAll[8]].FirstName != string.Empty ? true : false;
-                else bool19 = false;
+                    allReady9 = SM.SocialDataTopAll[SM.topAll[8]].PhotoImg && SM.SocialDataTopAll[SM.topAll[8]].FirstName != string.Empty;
+                else allReady9 = false;
             }
 
-            bool bool20 = false;
-            if (SM.topAll[9] == "0") bool20 = true;
+            bool allReady10 = false;
+            if (SM.topAll[9] == "0") allReady10 = true;
             else if (SM.topAll[9] != "-1")
             {
                 if (SM.SocialDataTopAll.ContainsKey(SM.topAll[9]))
-                    bool20 = SM.SocialDataTopAll[SM.topAll[9]].PhotoImg && SM.SocialDataTopAll[SM.topAll[9]].FirstName != string.Empty ? true : false;
-                else bool20 = false;
+                    allReady10 = SM.SocialDataTopAll[SM.topAll[9]].PhotoImg && SM.SocialDataTopAll[SM.topAll[9]].FirstName != string.Empty;
+                else allReady10 = false;
             }
             #endregion boolean
             // If even one slot is not ready, nothing is drawn this frame and the check runs again
             // on the next frame.
-            if (bool1 && bool2 && bool3 && bool4 && bool5 && bool6 && bool7 && bool8 && bool9 && bool10 && bool11 &&
-                    bool12 && bool13 && bool14 && bool15 && bool16 && bool17 && bool18 && bool19 && bool20)
+            if (friendReady1 && friendReady2 && friendReady3 && friendReady4 && friendReady5 && friendReady6 && friendReady7 && friendReady8 && friendReady9 && friendReady10 && allReady1 &&
+                    allReady2 && allReady3 && allReady4 && allReady5 && allReady6 && allReady7 && allReady8 && allReady9 && allReady10)
             {
                 // Both lists are shown while the rows are filled, because Find does not return
                 // inactive objects; the tab the player has chosen since is shown again after.
@@ -276,8 +276,8 @@ public class Leaderboard : MonoBehaviour
                     }
                     else
                     {
-                        GameObject goAllUsers = GameObject.Find("LeaderboardFriend" + (k + 1));
-                        if (goAllUsers) goAllUsers.GetComponent<UISprite>().alpha = 0;
+                        GameObject goFriend = GameObject.Find("LeaderboardFriend" + (k + 1));
+                        if (goFriend) goFriend.GetComponent<UISprite>().alpha = 0;
                     }
                     // The slot goes back to "-1" after it is drawn, so any later result has to
                     // fill it again before it counts as ready.

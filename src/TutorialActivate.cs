@@ -25,15 +25,15 @@ public class TutorialActivate : MonoBehaviour {
 	/// Each counter is the 1-based index of the next hint for its level. HideTutorial increments it
 	/// after each hint. OpenTutorial resets it to 1 when a different level is opened.
 	/// </summary>
-	private int counter1 = 1;
-	private int counter2 = 1;
-	private int counter6 = 1;
-	private int counter7 = 1;
-	private int counter12 = 1;
-	private int counter21 = 1;
-	private int counter26 = 1;
-	private int counter34 = 1;
-	private int counter39 = 1;
+	private int level1Hint = 1;
+	private int level2Hint = 1;
+	private int level6Hint = 1;
+	private int level7Hint = 1;
+	private int level12Hint = 1;
+	private int level21Hint = 1;
+	private int level26Hint = 1;
+	private int level34Hint = 1;
+	private int level39Hint = 1;
 
 	private int cardDepth;
 	public ETypeObject typeObject;
@@ -62,15 +62,15 @@ public class TutorialActivate : MonoBehaviour {
 
 			// The counter of the level being opened is left as is, so reopening that level
 			// continues from its next hint.
-			if (level.CurrentLevel != 1) counter1 = 1;
-			if (level.CurrentLevel != 2) counter2 = 1;
-			if (level.CurrentLevel != 6) counter6 = 1;
-			if (level.CurrentLevel != 7) counter7 = 1;
-			if (level.CurrentLevel != 12) counter12 = 1;
-            if (level.CurrentLevel != 21) counter21 = 1;
-            if (level.CurrentLevel != 26) counter26 = 1;
-            if (level.CurrentLevel != 34) counter34 = 1;
-            if (level.CurrentLevel != 39) counter39 = 1;
+			if (level.CurrentLevel != 1) level1Hint = 1;
+			if (level.CurrentLevel != 2) level2Hint = 1;
+			if (level.CurrentLevel != 6) level6Hint = 1;
+			if (level.CurrentLevel != 7) level7Hint = 1;
+			if (level.CurrentLevel != 12) level12Hint = 1;
+            if (level.CurrentLevel != 21) level21Hint = 1;
+            if (level.CurrentLevel != 26) level26Hint = 1;
+            if (level.CurrentLevel != 34) level34Hint = 1;
+            if (level.CurrentLevel != 39) level39Hint = 1;
 
 			FillTutorials(level.CurrentLevel);
 		}
@@ -111,51 +111,51 @@ public class TutorialActivate : MonoBehaviour {
 		switch (currentLevel) 
 		{
 			case 1: 
-				if (counter1 == 1) TutorialParam (new Vector3 (0f, 594f, 0f), 1138, 414, level.cardsLevel [0], ETypeObject.card, Localization.Get ("TutorialText1_2"));
-				else if (counter1 == 2) TutorialParam (new Vector3 (0f, 592f, 0f), 1138, 418, level.cardsLevel [5], ETypeObject.card, Localization.Get ("TutorialText1_1_mobile"));
-				else if (counter1 == 3) TutorialParam (new Vector3 (0f, 592f, 0f), 1138, 418, level.cardsLevel [6], ETypeObject.card, Localization.Get ("TutorialText1_1_mobile"));
+				if (level1Hint == 1) TutorialParam (new Vector3 (0f, 594f, 0f), 1138, 414, level.cardsLevel [0], ETypeObject.card, Localization.Get ("TutorialText1_2"));
+				else if (level1Hint == 2) TutorialParam (new Vector3 (0f, 592f, 0f), 1138, 418, level.cardsLevel [5], ETypeObject.card, Localization.Get ("TutorialText1_1_mobile"));
+				else if (level1Hint == 3) TutorialParam (new Vector3 (0f, 592f, 0f), 1138, 418, level.cardsLevel [6], ETypeObject.card, Localization.Get ("TutorialText1_1_mobile"));
 				break;
 			case 2:
-				if (counter2 == 1) TutorialParam (new Vector3 (0f, 650f, 0f), 1138, 480, level.cardsLevel [15], ETypeObject.card, Localization.Get ("TutorialText1"));
-				else if (counter2 == 2) TutorialParam (new Vector3 (0f, 592f, 0f), 1138, 418, level.cardsLevel [12], ETypeObject.card, Localization.Get ("TutorialText1_1_mobile"));
+				if (level2Hint == 1) TutorialParam (new Vector3 (0f, 650f, 0f), 1138, 480, level.cardsLevel [15], ETypeObject.card, Localization.Get ("TutorialText1"));
+				else if (level2Hint == 2) TutorialParam (new Vector3 (0f, 592f, 0f), 1138, 418, level.cardsLevel [12], ETypeObject.card, Localization.Get ("TutorialText1_1_mobile"));
 				break;
             case 6:
-				if (counter6 == 1) TutorialParam (new Vector3 (0f, 650f, 0f), 1138, 420, level.bonusCardsLevel [0], ETypeObject.card, Localization.Get ("TutorialText6"));
-				else if (counter6 == 2) TutorialParam (new Vector3 (0f, 400f, 0f), 1138, 260, level.jokerBooster, ETypeObject.booster, Localization.Get ("HelpJokerBooster"));
-				else if (counter6 == 3) TutorialParam (new Vector3 (0f, 400f, 0f), 1138, 250, level.cardsBooster, ETypeObject.booster, Localization.Get ("HelpCardBooster"));
+				if (level6Hint == 1) TutorialParam (new Vector3 (0f, 650f, 0f), 1138, 420, level.bonusCardsLevel [0], ETypeObject.card, Localization.Get ("TutorialText6"));
+				else if (level6Hint == 2) TutorialParam (new Vector3 (0f, 400f, 0f), 1138, 260, level.jokerBooster, ETypeObject.booster, Localization.Get ("HelpJokerBooster"));
+				else if (level6Hint == 3) TutorialParam (new Vector3 (0f, 400f, 0f), 1138, 250, level.cardsBooster, ETypeObject.booster, Localization.Get ("HelpCardBooster"));
 				break;
 			case 7:
-				if (counter7 == 1) TutorialParam (new Vector3 (0f, 400f, 0f), 1138, 260, level.backupMagicCard, ETypeObject.booster, Localization.Get ("Magic_0"));
-				else if (counter7 == 2) TutorialParam (new Vector3 (0f, 400f, 0f), 1138, 260, level.nextMagicCard, ETypeObject.booster, Localization.Get ("Magic_1"));
-				else if (counter7 == 3) TutorialParam (new Vector3 (0f, 400f, 0f), 1138, 260, level.turnMagicCard, ETypeObject.booster, Localization.Get ("Magic_2"));
+				if (level7Hint == 1) TutorialParam (new Vector3 (0f, 400f, 0f), 1138, 260, level.backupMagicCard, ETypeObject.booster, Localization.Get ("Magic_0"));
+				else if (level7Hint == 2) TutorialParam (new Vector3 (0f, 400f, 0f), 1138, 260, level.nextMagicCard, ETypeObject.booster, Localization.Get ("Magic_1"));
+				else if (level7Hint == 3) TutorialParam (new Vector3 (0f, 400f, 0f), 1138, 260, level.turnMagicCard, ETypeObject.booster, Localization.Get ("Magic_2"));
 				break;
             case 8:
                 // Levels 8 and 15 have a single hint and no counter.
                 TutorialParam(new Vector3(0f, 690f, 0f), 1200, 420, level.cardsLevel [0], ETypeObject.card, Localization.Get("TutorialText8"));
                 break;
 			case 12:
-				if (counter12 == 1) TutorialParam (new Vector3 (0f, 650f, 0f), 1138, 340, level.cardsLevel [7], ETypeObject.card, Localization.Get ("TutorialText12"));
-				else if (counter12 == 2) TutorialParam (new Vector3 (0f, 400f, 0f), 1138, 260, level.bandageBooster, ETypeObject.booster, Localization.Get ("HelpBandageBooster"));
-				else if (counter12 == 3) TutorialParam (new Vector3 (0f, 400f, 0f), 1138, 260, level.freeMagicCard, ETypeObject.booster, Localization.Get ("Magic_3"));
+				if (level12Hint == 1) TutorialParam (new Vector3 (0f, 650f, 0f), 1138, 340, level.cardsLevel [7], ETypeObject.card, Localization.Get ("TutorialText12"));
+				else if (level12Hint == 2) TutorialParam (new Vector3 (0f, 400f, 0f), 1138, 260, level.bandageBooster, ETypeObject.booster, Localization.Get ("HelpBandageBooster"));
+				else if (level12Hint == 3) TutorialParam (new Vector3 (0f, 400f, 0f), 1138, 260, level.freeMagicCard, ETypeObject.booster, Localization.Get ("Magic_3"));
 				break;
 			case 15:
 				TutorialParam (new Vector3 (0f, 650f, 0f), 1138, 340, level.cardsLevel [8], ETypeObject.card, Localization.Get ("TutorialText21"));
 				break;
             case 21:
-                if (counter21 == 1) TutorialParam(new Vector3(0f, 650f, 0f), 1138, 420, level.cardsLevel[38], ETypeObject.card, Localization.Get("TutorialText42"));
-                else if (counter21 == 2) TutorialParam(new Vector3(0f, 400f, 0f), 1138, 420, level.lianaBooster, ETypeObject.booster, Localization.Get("HelpLianaBooster"));
+                if (level21Hint == 1) TutorialParam(new Vector3(0f, 650f, 0f), 1138, 420, level.cardsLevel[38], ETypeObject.card, Localization.Get("TutorialText42"));
+                else if (level21Hint == 2) TutorialParam(new Vector3(0f, 400f, 0f), 1138, 420, level.lianaBooster, ETypeObject.booster, Localization.Get("HelpLianaBooster"));
                 break;
 			case 26:
-                if (counter26 == 1) TutorialParam(new Vector3(0f, 680f, 0f), 1138, 380, level.cardsLevel[4], ETypeObject.card, Localization.Get("TutorialText62"));
-                else if (counter26 == 2) TutorialParam(new Vector3(0f, 400f, 0f), 1138, 420, level.lockBooster, ETypeObject.booster, Localization.Get("HelpLockBooster"));
+                if (level26Hint == 1) TutorialParam(new Vector3(0f, 680f, 0f), 1138, 380, level.cardsLevel[4], ETypeObject.card, Localization.Get("TutorialText62"));
+                else if (level26Hint == 2) TutorialParam(new Vector3(0f, 400f, 0f), 1138, 420, level.lockBooster, ETypeObject.booster, Localization.Get("HelpLockBooster"));
                 break;
 			case 34:
-                if (counter34 == 1) TutorialParam(new Vector3(0f, 650f, 0f), 1138, 520, level.cardsLevel[10], ETypeObject.card, Localization.Get("TutorialText82"));
-                else if (counter34 == 2) TutorialParam(new Vector3(0f, 400f, 0f), 1138, 420, level.branchBooster, ETypeObject.booster, Localization.Get("HelpBranchBooster"));
+                if (level34Hint == 1) TutorialParam(new Vector3(0f, 650f, 0f), 1138, 520, level.cardsLevel[10], ETypeObject.card, Localization.Get("TutorialText82"));
+                else if (level34Hint == 2) TutorialParam(new Vector3(0f, 400f, 0f), 1138, 420, level.branchBooster, ETypeObject.booster, Localization.Get("HelpBranchBooster"));
                 break;
 			case 39: 
-                if (counter39 == 1) TutorialParam(new Vector3(0f, 650f, 0f), 1138, 450, level.cardsLevel[16], ETypeObject.card, Localization.Get("TutorialText112"));
-                else if (counter39 == 2) TutorialParam(new Vector3(0f, 400f, 0f), 1138, 420, level.chainBooster, ETypeObject.booster, Localization.Get("HelpChainBooster"));
+                if (level39Hint == 1) TutorialParam(new Vector3(0f, 650f, 0f), 1138, 450, level.cardsLevel[16], ETypeObject.card, Localization.Get("TutorialText112"));
+                else if (level39Hint == 2) TutorialParam(new Vector3(0f, 400f, 0f), 1138, 420, level.chainBooster, ETypeObject.booster, Localization.Get("HelpChainBooster"));
                 break;
         }
 	}
@@ -266,50 +266,50 @@ public class TutorialActivate : MonoBehaviour {
 		switch (level.CurLevel+1) 
         {
 			case 1:
-				if (counter1 == 1) SelectCard(level.cardsLevel [0], false);
-				else if (counter1 == 2) SelectCard(level.cardsLevel [5], false);
-				else if (counter1 == 3) SelectCard(level.cardsLevel [6], false);
+				if (level1Hint == 1) SelectCard(level.cardsLevel [0], false);
+				else if (level1Hint == 2) SelectCard(level.cardsLevel [5], false);
+				else if (level1Hint == 3) SelectCard(level.cardsLevel [6], false);
 				break;
 			case 2:
-				if (counter2 == 1) SelectCard(level.cardsLevel [15], false);
-				else if (counter2 == 2) SelectCard(level.cardsLevel [12], false);
+				if (level2Hint == 1) SelectCard(level.cardsLevel [15], false);
+				else if (level2Hint == 2) SelectCard(level.cardsLevel [12], false);
 				break;
 			case 6:
-				if (counter6 == 1) SelectCard(level.bonusCardsLevel [0], false);
-				else if (counter6 == 2) SelectCard(level.jokerBooster, false);
-				else if (counter6 == 3) SelectCard(level.cardsBooster, false);
+				if (level6Hint == 1) SelectCard(level.bonusCardsLevel [0], false);
+				else if (level6Hint == 2) SelectCard(level.jokerBooster, false);
+				else if (level6Hint == 3) SelectCard(level.cardsBooster, false);
 				break;
 			case 7:
-				if (counter7 == 1) SelectCard(level.backupMagicCard, false); 
-				else if (counter7 == 2) SelectCard(level.nextMagicCard, false);
-				else if (counter7 == 3) SelectCard(level.turnMagicCard, false);
+				if (level7Hint == 1) SelectCard(level.backupMagicCard, false); 
+				else if (level7Hint == 2) SelectCard(level.nextMagicCard, false);
+				else if (level7Hint == 3) SelectCard(level.turnMagicCard, false);
 				break;
             case 8:
                 SelectCard(level.cardsLevel [0], false);
                 break;
 			case 12:
-				if (counter12 == 1) SelectCard(level.cardsLevel [7], false);
-				else if (counter12 == 2) SelectCard(level.bandageBooster, false);
-				else if (counter12 == 3) SelectCard(level.freeMagicCard, false);
+				if (level12Hint == 1) SelectCard(level.cardsLevel [7], false);
+				else if (level12Hint == 2) SelectCard(level.bandageBooster, false);
+				else if (level12Hint == 3) SelectCard(level.freeMagicCard, false);
 				break;
 			case 15: 
 				SelectCard(level.cardsLevel [8], false);
 				break;
             case 21:
-                if (counter21 == 1) SelectCard(level.cardsLevel[38], false);
-                else if (counter21 == 2) SelectCard(level.lianaBooster, false);
+                if (level21Hint == 1) SelectCard(level.cardsLevel[38], false);
+                else if (level21Hint == 2) SelectCard(level.lianaBooster, false);
                 break;
 			case 26:
-				if (counter26 == 1) SelectCard(level.cardsLevel [4], false);
-				else if (counter26 == 2) SelectCard(level.lockBooster, false);
+				if (level26Hint == 1) SelectCard(level.cardsLevel [4], false);
+				else if (level26Hint == 2) SelectCard(level.lockBooster, false);
 				break;
 			case 34:
-				if (counter34 == 1) SelectCard(level.cardsLevel [10], false);
-				else if (counter34 == 2) SelectCard(level.branchBooster, false);
+				if (level34Hint == 1) SelectCard(level.cardsLevel [10], false);
+				else if (level34Hint == 2) SelectCard(level.branchBooster, false);
 				break;
 			case 39: 
-				if (counter39 == 1) SelectCard(level.cardsLevel [16], false);
-				else if (counter39 == 2) SelectCard(level.chainBooster, false);
+				if (level39Hint == 1) SelectCard(level.cardsLevel [16], false);
+				else if (level39Hint == 2) SelectCard(level.chainBooster, false);
                 break;
         }
 	}
@@ -340,27 +340,27 @@ public class TutorialActivate : MonoBehaviour {
         if (hand.activeSelf) hand.SetActive(false);
 			
 		// Advances the current level's counter once per closed hint.
-		if (level.CurrentLevel == 1) counter1++;
-		if (level.CurrentLevel == 2) counter2++;
-		if (level.CurrentLevel == 6) counter6++;
-		if (level.CurrentLevel == 7) counter7++;
-		if (level.CurrentLevel == 12) counter12++;
-        if (level.CurrentLevel == 21) counter21++;
-        if (level.CurrentLevel == 26) counter26++;
-        if (level.CurrentLevel == 34) counter34++;
-        if (level.CurrentLevel == 39) counter39++;
+		if (level.CurrentLevel == 1) level1Hint++;
+		if (level.CurrentLevel == 2) level2Hint++;
+		if (level.CurrentLevel == 6) level6Hint++;
+		if (level.CurrentLevel == 7) level7Hint++;
+		if (level.CurrentLevel == 12) level12Hint++;
+        if (level.CurrentLevel == 21) level21Hint++;
+        if (level.CurrentLevel == 26) level26Hint++;
+        if (level.CurrentLevel == 34) level34Hint++;
+        if (level.CurrentLevel == 39) level39Hint++;
 
 		// Limits are the hint count plus one. For example, level 1 has 3 hints, so it continues
-		// while counter1 < 4. Levels 8 and 15 have no counter and always end after one hint.
-		if ( (level.CurrentLevel == 1 & counter1 < 4) || 
-			(level.CurrentLevel == 2 & counter2 < 3) ||
-			(level.CurrentLevel == 6 & counter6 < 4) ||
-			(level.CurrentLevel == 7 & counter7 < 4) ||
-			(level.CurrentLevel == 12 & counter12 < 4) ||
-            (level.CurrentLevel == 21 & counter21 < 3) ||
-            (level.CurrentLevel == 26 & counter26 < 3) ||
-            (level.CurrentLevel == 34 & counter34 < 3) ||
-            (level.CurrentLevel == 39 & counter39 < 3))
+		// while level1Hint < 4. Levels 8 and 15 have no counter and always end after one hint.
+		if ( (level.CurrentLevel == 1 & level1Hint < 4) || 
+			(level.CurrentLevel == 2 & level2Hint < 3) ||
+			(level.CurrentLevel == 6 & level6Hint < 4) ||
+			(level.CurrentLevel == 7 & level7Hint < 4) ||
+			(level.CurrentLevel == 12 & level12Hint < 4) ||
+            (level.CurrentLevel == 21 & level21Hint < 3) ||
+            (level.CurrentLevel == 26 & level26Hint < 3) ||
+            (level.CurrentLevel == 34 & level34Hint < 3) ||
+            (level.CurrentLevel == 39 & level39Hint < 3))
 		{
 			FillTutorials(level.CurrentLevel);
 		}
@@ -384,17 +384,17 @@ public class TutorialActivate : MonoBehaviour {
 		switch (current_level) 
 		{
 			case 1:
-				if (counter1 == 1) needClosingByCard = false;
-				else if (counter1 == 2) needClosingByCard = true;
-				else if (counter1 == 3) needClosingByCard = true;
+				if (level1Hint == 1) needClosingByCard = false;
+				else if (level1Hint == 2) needClosingByCard = true;
+				else if (level1Hint == 3) needClosingByCard = true;
 				break;
 			case 2:
 				needClosingByCard = true;
 				break;
 			case 6:
-				if (counter6 == 1) needClosingByCard = true;
-				else if (counter6 == 2) needClosingByCard = false;
-				else if (counter6 == 3) needClosingByCard = false;
+				if (level6Hint == 1) needClosingByCard = true;
+				else if (level6Hint == 2) needClosingByCard = false;
+				else if (level6Hint == 3) needClosingByCard = false;
 				break;
 			case 7:
 				needClosingByCard = false;
@@ -403,20 +403,20 @@ public class TutorialActivate : MonoBehaviour {
                 needClosingByCard = false;
                 break;
 			case 12:
-				if (counter12 == 1) needClosingByCard = true;
-				else if (counter12 == 2) needClosingByCard = false;
-				else if (counter12 == 3) needClosingByCard = false;
+				if (level12Hint == 1) needClosingByCard = true;
+				else if (level12Hint == 2) needClosingByCard = false;
+				else if (level12Hint == 3) needClosingByCard = false;
 				break;
 			case 15: 
 				needClosingByCard = true;
 				break;
             case 21:
-                if (counter21 == 1) needClosingByCard = true;
-                else if (counter21 == 2) needClosingByCard = false;
+                if (level21Hint == 1) needClosingByCard = true;
+                else if (level21Hint == 2) needClosingByCard = false;
                 break;
 			case 26:
-				if (counter26 == 1) needClosingByCard = false;
-				else if (counter26 == 2) needClosingByCard = false;
+				if (level26Hint == 1) needClosingByCard = false;
+				else if (level26Hint == 2) needClosingByCard = false;
 				break;
 			case 34:
 				needClosingByCard = false;

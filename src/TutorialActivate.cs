@@ -258,7 +258,7 @@ public class TutorialActivate : MonoBehaviour {
 		}
 	}
 
-	private void ReturnСard()
+	private void ReturnCard()
 	{
 		// Chooses the object by CurLevel+1, while FillTutorials uses CurrentLevel. The per-level
 		// counter still holds the hint being closed, because HideTutorial increments it only
@@ -324,7 +324,7 @@ public class TutorialActivate : MonoBehaviour {
 
 		TweenAlpha.Begin(container, 0.5f, 0f);
 	
-		ReturnСard();
+		ReturnCard();
 
 		// Waits for the 0.5 s fade before hiding and moving to the next hint.
 		StartCoroutine(HideTutorial(0.5f));

@@ -142,7 +142,7 @@ public class Booster : MonoBehaviour
                 // contains the empty new slot.
                 m_level.level.cards[lastCard] = new ItemCard(m_level.level.cards);
                 m_level.level.cards[lastCard].status = StatusCard.CardBack;
-                GameObject cardPack = (GameObject)Instantiate(card);               
+                GameObject cardPack = Instantiate(card);               
                 cardPack.name = m_level.level.cards[lastCard].card.ToString(); 
                 cardPack.GetComponent<Card>().numCard = lastCard;
                 cardPack.GetComponent<UIButton>().enabled = true;
@@ -194,7 +194,7 @@ public class Booster : MonoBehaviour
                 System.Array.Resize<BonusCard>(ref m_level.level.bonusCards, m_level.level.bonusCards.Length + 1);
                 int lastCard = m_level.bonusCardsLevel.Length - 1;
                 m_level.level.bonusCards[lastCard] = new BonusCard();
-                GameObject cardBon = (GameObject)Instantiate(card);
+                GameObject cardBon = Instantiate(card);
                 cardBon.name = m_level.level.bonusCards[lastCard].card.ToString();
                 cardBon.GetComponent<Card>().numCard = lastCard;
                 cardBon.GetComponent<Card>().isBonusCard = true;

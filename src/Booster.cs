@@ -223,8 +223,7 @@ public class Booster : MonoBehaviour
                 }
                 m_level.bonusCardsLevel[lastCard] = cardBon;                  
             }
-            int allCard = m_level.countBonusCard + number;
-            m_level.countBonusCard = allCard;           
+            m_level.countBonusCard += number;           
             m_level.ShowCountBonusCards();
         }
     }

@@ -311,11 +311,11 @@ public class DevtodevSolitaire : MonoBehaviour {
     /// </summary>
     private int GetMaxLevel () {
         int maxLevel = 0;
-        bool tempBool = false;
+        bool found = false;
         for (int i = 0; i < SocialManager.Instance.stars.Length; i++) {
-            if (!tempBool & SocialManager.Instance.stars [i] == 0) {
+            if (!found & SocialManager.Instance.stars [i] == 0) {
                 maxLevel = i;
-                tempBool = true;
+                found = true;
             }
         }
         

@@ -30,7 +30,7 @@ public class SpinWheel : MonoBehaviour
     float target_angle;
     float current_angle;
     float intrigue;
-    bool stoped;
+    bool stopped;
     DevtodevSolitaire analytics;
 
 
@@ -161,7 +161,7 @@ public class SpinWheel : MonoBehaviour
         Animation anim = spinButton.GetComponent<Animation>();
         anim.Play("SWButtonHide");
         while (anim.isPlaying) yield return 0;
-        spinButton.gameObject.SetActive(false);
+        spinButton.SetActive(false);
 
         speed = 0;
 
@@ -173,13 +173,13 @@ public class SpinWheel : MonoBehaviour
             yield return 0;
         }
 
-        stopButton.gameObject.SetActive(true);
+        stopButton.SetActive(true);
         anim = stopButton.GetComponent<Animation>();
         anim.Play("SWButtonShow");
         locker.SetActive(false);
         UpdateCounters();
 
-        while (!stoped)
+        while (!stopped)
         {
             wheel.Rotate(0, 0, -speed * Time.deltaTime);
             yield return 0;
@@ -267,16 +267,16 @@ public class SpinWheel : MonoBehaviour
 
     public void Spin()
     {
-        // The coroutine runs until its first yield before stoped is cleared; it yields before
-        // reading stoped, so the order is harmless.
+        // The coroutine runs until its first yield before stopped is cleared; it yields before
+        // reading stopped, so the order is harmless.
         StartCoroutine(WheelRoutine());
-        stoped = false;
+        stopped = false;
         cursor.SetBool("Play", true);
     }
 
     public void Stop()
     {
-        stoped = true;
+        stopped = true;
     }
 
 

@@ -80,7 +80,7 @@ public class MagicCardUsing : MonoBehaviour {
                 // currentPackCard on, goes to the pack.
                 if (m_level.level.cards[i].status == StatusCard.CardBack)
                 {
-                    if ((int)m_level.level.cards[i].row == 0 && (int)m_level.level.cards[i].column == 0)
+                    if (m_level.level.cards[i].row == RowCard.None && m_level.level.cards[i].column == ColumnCard.None)
                         card.transform.localPosition = (m_level.currentPackCard != -1 && i >= m_level.currentPackCard) ? m_level.positionPackCards : m_level.positionRightCards;
                 }
                 else
@@ -88,7 +88,7 @@ public class MagicCardUsing : MonoBehaviour {
                     if (m_level.level.cards[i].status == StatusCard.RightOpen)
                         card.transform.localPosition = m_level.positionRightCards;
                     // обратная сторона положения карт первого слоя
-                    if ((int)m_level.level.cards[i].row == 0 && (int)m_level.level.cards[i].column == 0)
+                    if (m_level.level.cards[i].row == RowCard.None && m_level.level.cards[i].column == ColumnCard.None)
                         card.transform.localPosition = m_level.positionRightCards;
                 }
             }
@@ -113,7 +113,7 @@ public class MagicCardUsing : MonoBehaviour {
                     GameObject card = m_level.cardsLevel[i];
 
                     if (m_level.level.cards[i].status == StatusCard.CardBack)
-                        if ((int)m_level.level.cards[i].row == 0 && (int)m_level.level.cards[i].column == 0)
+                        if (m_level.level.cards[i].row == RowCard.None && m_level.level.cards[i].column == ColumnCard.None)
                             card.GetComponent<UISprite>().spriteName = card.name + "_";
                 }
             }
@@ -135,7 +135,7 @@ public class MagicCardUsing : MonoBehaviour {
 
                 // Both row and column must be nonzero, so cards with only one of them zero stay
                 // face down.
-                if (((int)m_level.level.cards[i].row != 0 && (int)m_level.level.cards[i].column != 0) && (m_level.level.cards[i].status == StatusCard.CardBack))
+                if ((m_level.level.cards[i].row != RowCard.None && m_level.level.cards[i].column != ColumnCard.None) && (m_level.level.cards[i].status == StatusCard.CardBack))
                 {
                     m_level.level.cards[i].status = StatusCard.Block;
                     card.GetComponent<Card>().turnCardEffect.Play();

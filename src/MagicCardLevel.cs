@@ -106,12 +106,12 @@ public class MagicCardLevel : MonoBehaviour
 
     void OnClick()
     {
-	    TutorialActivate tAtivate = GameObject.Find("TutorialWindow").GetComponent<TutorialActivate>();
+	    TutorialActivate tutorialActivate = GameObject.Find("TutorialWindow").GetComponent<TutorialActivate>();
 	    Level level = GameObject.Find("LevelWindow").GetComponent<Level>();
 	
 	    if (SocialManager.Instance.LevelTutorial(level.CurrentLevel))
 	    {
-		    tAtivate.CloseTutorial();
+		    tutorialActivate.CloseTutorial();
 	    }
 	
         // Clicks do nothing while the card is active or there is no connection, which stops a

@@ -32,29 +32,29 @@ public class CardsSurprise : MonoBehaviour {
 				Vector3 tempPosition;
 
 
-				int counter = 0;
+				int eligibleCount = 0;
 
 				// A card is eligible only when it is not a joker, has nonzero row and column, and
 				// is neither Gold nor Blue type. The same test is repeated below and in the
 				// rejection loop, so all three must stay in step.
 				for (int j = 0; j < m_level.level.cards.Length; j++) {
-						if ((m_level.level.cards [j].card != NameCard.CardJoker) && (m_level.level.cards [j].row != 0) && (m_level.level.cards [j].column != 0) && (m_level.level.cards [j].type != TypeCard.Gold) && (m_level.level.cards [j].type != TypeCard.Blue)) {
-								counter++;
+						if ((m_level.level.cards [j].card != NameCard.CardJoker) && (m_level.level.cards [j].row != RowCard.None) && (m_level.level.cards [j].column != ColumnCard.None) && (m_level.level.cards [j].type != TypeCard.Gold) && (m_level.level.cards [j].type != TypeCard.Blue)) {
+								eligibleCount++;
 						}
 				}
 				// At least two eligible cards are needed, otherwise the retry loop below could
 				// never find a partner different from i and would spin forever.
-				if (counter > 1) {
+				if (eligibleCount > 1) {
 						for (int i = 0; i < m_level.level.cards.Length; i++) {
 				
-								if ((m_level.level.cards [i].card != NameCard.CardJoker) && (m_level.level.cards [i].row != 0) && (m_level.level.cards [i].column != 0) && (m_level.level.cards [i].type != TypeCard.Gold) && (m_level.level.cards [i].type != TypeCard.Blue)) {
+								if ((m_level.level.cards [i].card != NameCard.CardJoker) && (m_level.level.cards [i].row != RowCard.None) && (m_level.level.cards [i].column != ColumnCard.None) && (m_level.level.cards [i].type != TypeCard.Gold) && (m_level.level.cards [i].type != TypeCard.Blue)) {
 										
 										// Rejection sampling: draw indices until one is eligible
 										// and not i itself. With two eligible cards out of many,
 										// this can take many tries but it ends.
 										do {
 												random = Random.Range (0, m_level.level.cards.Length);
-										} while((m_level.level.cards [random].card == NameCard.CardJoker) || (m_level.level.cards [random].row == 0) || (m_level.level.cards [random].column == 0) || (m_level.level.cards [random].type == TypeCard.Gold) || (m_level.level.cards [random].type == TypeCard.Blue) || (i == random));
+										} while((m_level.level.cards [random].card == NameCard.CardJoker) || (m_level.level.cards [random].row == RowCard.None) || (m_level.level.cards [random].column == ColumnCard.None) || (m_level.level.cards [random].type == TypeCard.Gold) || (m_level.level.cards [random].type == TypeCard.Blue) || (i == random));
 										
 										tempName = m_level.level.cards [i].card;
 										tempValue = m_level.level.cards [i].value;
@@ -67,7 +67,7 @@ public class CardsSurprise : MonoBehaviour {
 										// The temporary sprite copies card i's current look and
 										// sits one depth above it, so it covers the real card
 										// while the swap happens underneath.
-										GameObject tempCardMoveEffect = Instantiate (m_level.cardMoveEffect) as GameObject;
+										GameObject tempCardMoveEffect = Instantiate (m_level.cardMoveEffect);
 										tempCardMoveEffect.transform.parent = GameObject.Find ("CardsMoveEffect").transform;
 										tempCardMoveEffect.transform.localPosition = m_level.cardsLevel [i].transform.localPosition;
 										tempCardMoveEffect.transform.localScale = Vector3.one;
@@ -103,17 +103,17 @@ public class CardsSurprise : MonoBehaviour {
 
 
 										if (tempCardMoveEffect.name == i.ToString ()) {
-												TweenPosition tempPos1 = TweenPosition.Begin (tempCardMoveEffect, 0.3f, m_level.cardsLevel [random].transform.localPosition);
-												tempPos1.method = UITweener.Method.EaseOut;
+												TweenPosition moveToPartner = TweenPosition.Begin (tempCardMoveEffect, 0.3f, m_level.cardsLevel [random].transform.localPosition);
+												moveToPartner.method = UITweener.Method.EaseOut;
 												// Each card that moved adds a finish handler, so
 												// FinishMoveEffect can run several times during one
 												// shuffle.
-												EventDelegate.Add (tempPos1.onFinished, FinishMoveEffect);
+												EventDelegate.Add (moveToPartner.onFinished, FinishMoveEffect);
 										}
 
 										if (tempCardMoveEffect.name == random.ToString ()) {
-												TweenPosition tempPos2 = TweenPosition.Begin (tempCardMoveEffect, 0.3f, tempPosition);
-												tempPos2.method = UITweener.Method.EaseOut;
+												TweenPosition moveBack = TweenPosition.Begin (tempCardMoveEffect, 0.3f, tempPosition);
+												moveBack.method = UITweener.Method.EaseOut;
 										}
 
 
@@ -165,16 +165,16 @@ public class CardsSurprise : MonoBehaviour {
 	/// The argument is the number of cards to draw. With the default of 0 one card is still drawn,
 	/// because the count is only checked after the decrement. Drawing stops when the deck is empty.
 	/// </summary>
-	public void StealCards (int stollenCards = 0) {
+	public void StealCards (int cardsToSteal = 0) {
 		if (m_level.countPackCard > 0) {
 			m_level.currentPackCardObj.GetComponent<Card> ().rotateCard = true;
 			m_level.ResetSteps ();
 			m_level.currentCardObj.GetComponent<Card> ().PlaySpecSound ("cards", m_level.currentCard);
 			m_level.VerifyEndLevel ();
 			// Example: 3 draws now, then two more 0.5 s apart through OpenSomeCards.
-			stollenCards--;
-			if (stollenCards > 0) {
-				StartCoroutine (OpenSomeCards (stollenCards));
+			cardsToSteal--;
+			if (cardsToSteal > 0) {
+				StartCoroutine (OpenSomeCards (cardsToSteal));
 			}
 		}
 	}
@@ -182,8 +182,8 @@ public class CardsSurprise : MonoBehaviour {
 	/// <summary>
 	/// The delay lets each card's rotation and sound finish before the next draw.
 	/// </summary>
-	private IEnumerator OpenSomeCards (int stollenCards) {
+	private IEnumerator OpenSomeCards (int cardsToSteal) {
 		yield return new WaitForSeconds (0.5f);
-		StealCards (stollenCards);
+		StealCards (cardsToSteal);
 	}
 }

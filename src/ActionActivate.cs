@@ -83,25 +83,25 @@ public class ActionActivate : MonoBehaviour
 			this.koefs[i] = SocialManager.Instance.ActionData[this.indexActionData.ToString()].Koefs[i];
 		}
 
-		UILabel component = base.gameObject.transform.Find("Container").Find("PopupWindow").Find("ActionDescription").GetComponent<UILabel>();
+		UILabel descriptionLabel = base.gameObject.transform.Find("Container").Find("PopupWindow").Find("ActionDescription").GetComponent<UILabel>();
 
 		// Server text wins; otherwise the Beginner text is used whenever either slot is Beginner,
 		// even if this slot is not.
 		if (this.message != string.Empty)
 		{
 			// Server text carries literal backslash-n sequences; they become real line breaks.
-			component.text = this.message.Replace("\\n", "\n");
+			descriptionLabel.text = this.message.Replace("\\n", "\n");
 		}
 		else if (SocialManager.Instance.ActionData["0"].type == TypeAction.Beginner ||
 			     SocialManager.Instance.ActionData["1"].type == TypeAction.Beginner)
 		{
-			component.text = Localization.Get("ActionMsg102_b");
+			descriptionLabel.text = Localization.Get("ActionMsg102_b");
 		}
 		else
 		{
 			// Code 104 shows the 102 text ("ActionMsg102"); other codes use "ActionMsg" plus the
 			// code.
-			component.text = Localization.Get("ActionMsg" + ((!(this.code == "104")) ? this.code : "102"));
+			descriptionLabel.text = Localization.Get("ActionMsg" + ((this.code != "104") ? this.code : "102"));
 		}
 
 		if (this.buyActionBtn)

@@ -49,7 +49,7 @@ public class BuyBoster : MonoBehaviour
         {
             // The continue window must exist under this exact clone name, or Find returns null and
             // the call throws.
-            GameObject.Find("ContinueLevelWindow(Clone)").gameObject.GetComponent<WindowAnimation>().CloseWindow(true);
+            GameObject.Find("ContinueLevelWindow(Clone)").GetComponent<WindowAnimation>().CloseWindow(true);
             switch (booster)
             {
                 case TypeBooster.CardsBooster:

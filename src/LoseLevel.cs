@@ -47,31 +47,31 @@ public class LoseLevel : MonoBehaviour {
 			// yet received; any other value waits for that friend's photo. SocialData must hold
 			// the current UserId.
 			int result = SocialManager.Instance.SocialData[SocialManager.Instance.UserId].Points;
-			bool tf1, tf2, tf3;
+			bool friend1Ready, friend2Ready, friend3Ready;
 			if(SocialManager.Instance.topFriends[0] == 0.ToString()){
-				tf1 = true;
+				friend1Ready = true;
 			} else if(SocialManager.Instance.topFriends[0] == (-1).ToString()){
-				tf1 = false;
+				friend1Ready = false;
 			} else {
-				tf1 = SocialManager.Instance.SocialData[SocialManager.Instance.topFriends[0]].PhotoImg ? true : false;
+				friend1Ready = SocialManager.Instance.SocialData[SocialManager.Instance.topFriends[0]].PhotoImg ? true : false;
 			}
 			
 			if(SocialManager.Instance.topFriends[1] == 0.ToString()){
-				tf2 = true;
+				friend2Ready = true;
 			} else if(SocialManager.Instance.topFriends[1] == (-1).ToString()){
-				tf2 = false;
+				friend2Ready = false;
 			} else {
-				tf2 = SocialManager.Instance.SocialData[SocialManager.Instance.topFriends[1]].PhotoImg ? true : false;
+				friend2Ready = SocialManager.Instance.SocialData[SocialManager.Instance.topFriends[1]].PhotoImg ? true : false;
 			}
 			
 			if(SocialManager.Instance.topFriends[2] == 0.ToString()){
-				tf3 = true;
+				friend3Ready = true;
 			} else if(SocialManager.Instance.topFriends[2] == (-1).ToString()){
-				tf3 = false;
+				friend3Ready = false;
 			} else {
-				tf3 = SocialManager.Instance.SocialData[SocialManager.Instance.topFriends[2]].PhotoImg ? true : false;
+				friend3Ready = SocialManager.Instance.SocialData[SocialManager.Instance.topFriends[2]].PhotoImg ? true : false;
 			}
-			if(result != -1 && tf1 && tf2 && tf3){
+			if(result != -1 && friend1Ready && friend2Ready && friend3Ready){
 				GameObject.Find ("BestResult").GetComponent<UILabel> ().text = result.ToString();
 				// Markers are reset to -1 so the next request can be told apart from this answer.
 				SocialManager.Instance.SocialData[SocialManager.Instance.UserId].Points = -1;

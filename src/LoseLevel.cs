@@ -53,7 +53,7 @@ public class LoseLevel : MonoBehaviour {
 			} else if(SocialManager.Instance.topFriends[0] == (-1).ToString()){
 				friend1Ready = false;
 			} else {
-				friend1Ready = SocialManager.Instance.SocialData[SocialManager.Instance.topFriends[0]].PhotoImg ? true : false;
+				friend1Ready = SocialManager.Instance.SocialData[SocialManager.Instance.topFriends[0]].PhotoImg;
 			}
 			
 			if(SocialManager.Instance.topFriends[1] == 0.ToString()){
@@ -61,7 +61,7 @@ public class LoseLevel : MonoBehaviour {
 			} else if(SocialManager.Instance.topFriends[1] == (-1).ToString()){
 				friend2Ready = false;
 			} else {
-				friend2Ready = SocialManager.Instance.SocialData[SocialManager.Instance.topFriends[1]].PhotoImg ? true : false;
+				friend2Ready = SocialManager.Instance.SocialData[SocialManager.Instance.topFriends[1]].PhotoImg;
 			}
 			
 			if(SocialManager.Instance.topFriends[2] == 0.ToString()){
@@ -69,7 +69,7 @@ public class LoseLevel : MonoBehaviour {
 			} else if(SocialManager.Instance.topFriends[2] == (-1).ToString()){
 				friend3Ready = false;
 			} else {
-				friend3Ready = SocialManager.Instance.SocialData[SocialManager.Instance.topFriends[2]].PhotoImg ? true : false;
+				friend3Ready = SocialManager.Instance.SocialData[SocialManager.Instance.topFriends[2]].PhotoImg;
 			}
 			if(result != -1 && friend1Ready && friend2Ready && friend3Ready){
 				GameObject.Find ("BestResult").GetComponent<UILabel> ().text = result.ToString();

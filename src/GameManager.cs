@@ -62,7 +62,7 @@ public class GameManager : MonoBehaviour
     /// </summary>
     public GameObject AddWindow(GameObject window, bool shop)
     {
-        GameObject wnd = Instantiate(window) as GameObject;
+        GameObject wnd = Instantiate(window);
         wnd.transform.parent = GameObject.Find("UI Root").transform;
         wnd.transform.localScale = new Vector3(1, 1, 1);
         wnd.transform.localPosition = Vector3.zero;

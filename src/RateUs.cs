@@ -46,11 +46,11 @@ public class RateUs : MonoBehaviour
 
     public void GoToGoogleStore()
     {
-        string gr = GameObject.Find("GameManager").GetComponent<GameManager>().googleUrl;
-        string ar = GameObject.Find("GameManager").GetComponent<GameManager>().appStoreUrl;
+        string googleUrl = GameObject.Find("GameManager").GetComponent<GameManager>().googleUrl;
+        string appStoreUrl = GameObject.Find("GameManager").GetComponent<GameManager>().appStoreUrl;
 
         // Only the Google URL is opened; the App Store URL is read but not used.
-        Application.OpenURL(gr);
+        Application.OpenURL(googleUrl);
 
         Exit(false);
     }

@@ -32,9 +32,9 @@ public class RateUs : MonoBehaviour
     /// The flag picks the analytics label: true means dismissed ("close"), false means rated
     /// ("rate"). Default false, so a parameterless UI binding reports a rating.
     /// </summary>
-    public void Exit(bool flag = false)
+    public void Exit(bool dismissed = false)
     {
-        if (flag)
+        if (dismissed)
             analytics.RateAlert("close");
         else
             analytics.RateAlert("rate");

@@ -42,7 +42,7 @@ public class ActionButton : MonoBehaviour
 		this.wnd.transform.localScale = new Vector3(1f, 1f, 1f);
 
 		// Only the object named "ActionButton" opens slot 0; any other name opens slot 1.
-		this.wnd.GetComponent<ActionActivate>().Init((!(base.name == "ActionButton")) ? 1 : 0);
+		this.wnd.GetComponent<ActionActivate>().Init(base.name != "ActionButton" ? 1 : 0);
 
 		this.wnd.GetComponent<WindowAnimation>().OpenWindow();
 

@@ -68,10 +68,6 @@ public class ActionData
 			www.texture);
 
 		www.Dispose();
-
-		www = null;
-
-		yield break;
 	}
 
 	private void SaveImage(Texture2D img = null)

@@ -416,7 +416,7 @@ public class Level : MonoBehaviour
 			{
 				foreach(ItemAnimation item in levelAnimation.animations[i].items)
 				{
-					Transform prefabInstance = Instantiate(item.animation) as Transform;				
+					Transform prefabInstance = Instantiate(item.animation);				
                     prefabInstance.parent = GameObject.Find("LevelAnimations").transform;
 					prefabInstance.localScale = new Vector3(1,1,1);
 					prefabInstance.localPosition = new Vector3(item.positionAnimation.x, item.positionAnimation.y, item.positionAnimation.z);
@@ -537,7 +537,7 @@ public class Level : MonoBehaviour
 				level.cards[i].value = (int)level.cards[i].card - 13; 
 			
 			
-			GameObject prefabInstance = Instantiate(card) as GameObject;
+			GameObject prefabInstance = Instantiate(card);
 			
 			prefabInstance.name = level.cards[i].card.ToString();
 			
@@ -828,7 +828,7 @@ public class Level : MonoBehaviour
 			
 			if(level.cards[i].under == UnderCard.Drop)
 			{
-				GameObject trackInstance = Instantiate(drop) as GameObject;
+				GameObject trackInstance = Instantiate(drop);
 
 				trackInstance.name = "drop_" + i;
 				trackInstance.GetComponent<UIWidget>().depth = -1;
@@ -836,7 +836,7 @@ public class Level : MonoBehaviour
 				trackInstance.transform.localScale = new Vector2(1f, 1f);
 				trackInstance.transform.localPosition = new Vector2((int)level.cards[i].column * offsetXPutCards + startXPutCards, (int)level.cards[i].row * -offsetYPutCards + startYPutCards);
 				
-				trackInstance = Instantiate(dropTrack) as GameObject;
+				trackInstance = Instantiate(dropTrack);
 
 				trackInstance.name = "dropTrack_" + i;
 				trackInstance.GetComponent<UIWidget>().depth = -1;
@@ -846,7 +846,7 @@ public class Level : MonoBehaviour
 			}
 			else if(level.cards[i].under == UnderCard.BlueFay || level.cards[i].under == UnderCard.GreenFay || level.cards[i].under == UnderCard.RedFay)
 			{
-				GameObject trackInstance = Instantiate(butterflyTrack) as GameObject;
+				GameObject trackInstance = Instantiate(butterflyTrack);
 
 				trackInstance.name = "butterflyTrack_" + i;
 				trackInstance.GetComponent<UIWidget>().depth = -1;
@@ -866,7 +866,7 @@ public class Level : MonoBehaviour
 			else
 				level.bonusCards[i].value = (int)level.bonusCards[i].card - 13; 
 			
-			GameObject prefabInstance = Instantiate(card) as GameObject;
+			GameObject prefabInstance = Instantiate(card);
 			prefabInstance.name = level.bonusCards[i].card.ToString();
 			prefabInstance.GetComponent<UIWidget>().depth = bonusCardsLevel.Length + 100 - i;
 			prefabInstance.GetComponent<Card>().numCard = i;
@@ -1775,7 +1775,7 @@ public class Level : MonoBehaviour
 	
 	private void ContinueLevel()
 	{
-		GameObject wnd = Instantiate(wndContinue) as GameObject;
+		GameObject wnd = Instantiate(wndContinue);
 		wnd.transform.parent = GameObject.Find("UI Root").transform;
 		wnd.transform.localScale = new Vector3(1,1,1);
 		wnd.transform.position = new Vector3(0, 0, 0);
@@ -1870,7 +1870,7 @@ public class Level : MonoBehaviour
 	
 	private void ShowHUDText(int numCard, string text)
 	{
-		GameObject prefabInstance = Instantiate(HUD) as GameObject; 
+		GameObject prefabInstance = Instantiate(HUD); 
 		prefabInstance.name = "HUD_" + numCard;
 		// Child names get a card suffix to keep them unique.
 		Transform[] obj = prefabInstance.transform.GetComponentsInChildren<Transform>(true);

@@ -53,10 +53,10 @@ public class Level : MonoBehaviour
 	public GameObject[] bonusCardsLevel;
 	
 	private int steps = 0;
-	private string cc1 = string.Empty;
+	private string encryptedSteps = string.Empty;
 	
 	private int score = 0;
-	private string cc2 = string.Empty;
+	private string encryptedScore = string.Empty;
 	
 	[HideInInspector]
 	public int scoreBonus = 1000;
@@ -278,15 +278,16 @@ public class Level : MonoBehaviour
 	public int Steps
 	{
 		// Steps and Score are kept encrypted, so every read decrypts and parses. RunLevel must
-		// seed cc1 and cc2 before the first read, or the parse would run on an empty string.
-		get { return int.Parse(Mnemonic.Crypt.Decrypt(cc1, SocialManager.Instance.UserId)); }
-		set { cc1 = Mnemonic.Crypt.Encrypt(value.ToString(), SocialManager.Instance.UserId); }
+		// seed encryptedSteps and encryptedScore before the first read, or the parse would run on
+		// an empty string.
+		get { return int.Parse(Mnemonic.Crypt.Decrypt(encryptedSteps, SocialManager.Instance.UserId)); }
+		set { encryptedSteps = Mnemonic.Crypt.Encrypt(value.ToString(), SocialManager.Instance.UserId); }
 	}
 	
 	public int Score
 	{
-		get { return int.Parse(Mnemonic.Crypt.Decrypt(cc2, SocialManager.Instance.UserId)); }
-		set { cc2 = Mnemonic.Crypt.Encrypt(value.ToString(), SocialManager.Instance.UserId); }
+		get { return int.Parse(Mnemonic.Crypt.Decrypt(encryptedScore, SocialManager.Instance.UserId)); }
+		set { encryptedScore = Mnemonic.Crypt.Encrypt(value.ToString(), SocialManager.Instance.UserId); }
 	}
 	
 	public void RunLevel(bool coroutineTimerCreate = true)
@@ -309,9 +310,9 @@ public class Level : MonoBehaviour
 		steps = 0;
 		// The encrypted fields are reset directly to "0" so that the Steps and Score getters can
 		// parse them.
-		cc1 = Mnemonic.Crypt.Encrypt("0",SocialManager.Instance.UserId);
+		encryptedSteps = Mnemonic.Crypt.Encrypt("0",SocialManager.Instance.UserId);
 		score = 0;
-		cc2 = Mnemonic.Crypt.Encrypt("0",SocialManager.Instance.UserId);
+		encryptedScore = Mnemonic.Crypt.Encrypt("0",SocialManager.Instance.UserId);
 		scoreBonus = 1000;
 		progress = 0.0f;
 		maxCombo = 0;

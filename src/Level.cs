@@ -2225,10 +2225,9 @@ public class Level : MonoBehaviour
 		}
 	}
 	
-	public int NumberВisturbingСards(ItemCard item)
+	public int NumberDisturbingCards(ItemCard item)
 	{
-		List<ItemCard> res = SearchNuisanceCards(item);
-		return res.Count;
+		return SearchNuisanceCards(item).Count;
 	}
 
 	public void FindKey(StateCard state)
@@ -2239,7 +2238,7 @@ public class Level : MonoBehaviour
 		{
 			if(item.state == state)
 			{
-				Dkey.Add(item, NumberВisturbingСards(item));
+				Dkey.Add(item, NumberDisturbingCards(item));
 			}
 		}
 

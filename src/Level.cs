@@ -2082,7 +2082,7 @@ public class Level : MonoBehaviour
 		// vine among them.
 		cardsOnField.Clear();
 		cardsNeedRemote.Clear();
-		Dresult.Clear();
+		comboChains.Clear();
 		isDeleteOldResult = true;
 		isLockCardWereFound = false;
 		isGreenLockCardWereFound = false;
@@ -2232,34 +2232,34 @@ public class Level : MonoBehaviour
 
 	public void FindKey(StateCard state)
 	{
-		Dictionary<ItemCard, int> Dkey = new Dictionary<ItemCard, int>();
+		Dictionary<ItemCard, int> coverCountByKey = new Dictionary<ItemCard, int>();
 
 		foreach (ItemCard item in cardsOnField) 
 		{
 			if(item.state == state)
 			{
-				Dkey.Add(item, NumberDisturbingCards(item));
+				coverCountByKey.Add(item, NumberDisturbingCards(item));
 			}
 		}
 
 		// Chooses the key with the fewest cards covering it. With several equally low, the first
 		// one found wins. If no key lies on the field, there is nothing to add.
-		ItemCard res = Dkey.FirstOrDefault().Key;
-		if(res == null)
+		ItemCard bestKey = coverCountByKey.FirstOrDefault().Key;
+		if(bestKey == null)
 			return;
-		int minValue = Dkey.FirstOrDefault().Value;
+		int minValue = coverCountByKey.FirstOrDefault().Value;
 		
-		foreach (var item in Dkey)
+		foreach (var item in coverCountByKey)
 		{
 			if(item.Value < minValue)
 			{
-				res = item.Key;
+				bestKey = item.Key;
 				minValue = item.Value;
 			}
 		}
 		
-		AddCardToCollection(res, cardsNeedRemote);
-		AddCollectionToCollection(SearchNuisanceCards(res), cardsNeedRemote);
+		AddCardToCollection(bestKey, cardsNeedRemote);
+		AddCollectionToCollection(SearchNuisanceCards(bestKey), cardsNeedRemote);
 	}
 	
 	public void FindMachete()
@@ -2412,22 +2412,22 @@ public class Level : MonoBehaviour
 			} 
 		}
 		
-		List<ItemCard> CoveredCards = new List<ItemCard>();
+		List<ItemCard> openCards = new List<ItemCard>();
 		
 		for (int i = 0; i < Count; i++) 
 		{
 			if(list[i].isOpen && list[i].card != NameCard.CardJoker)
 			{
-				CoveredCards.Add(list[i]);
+				openCards.Add(list[i]);
 			}
 		}
 		
 		int valueCurCard = card.value;
-		Count = CoveredCards.Count;
+		Count = openCards.Count;
 
 		for (int i = 0; i < Count; i++)
 		{ 
-			int valueCard = (int)CoveredCards[i].card;
+			int valueCard = (int)openCards[i].card;
 			
 			if(valueCard > 13)
 				valueCard -= 13;
@@ -2435,16 +2435,16 @@ public class Level : MonoBehaviour
 			if((valueCurCard - valueCard == 1) || (valueCurCard - valueCard == -1) || (valueCurCard - valueCard == 12) || (valueCurCard - valueCard == -12)) 
 			{
 				// A chain stops at a bandaged card, because it cannot be played straight away.
-				if(CoveredCards[i].state == StateCard.Bandage || CoveredCards[i].card == NameCard.CardJoker)
+				if(openCards[i].state == StateCard.Bandage || openCards[i].card == NameCard.CardJoker)
 				{
 					return ResultList;
 				}
 				else
 				{
-					ResultList.Add(CoveredCards[i]);
+					ResultList.Add(openCards[i]);
 					// Only the first matching open card is followed, so the result is one chain
 					// rather than the best one.
-					return ChooseComboCards(CoveredCards[i], list, ResultList);
+					return ChooseComboCards(openCards[i], list, ResultList);
 				}
 			}
 		} 
@@ -2452,7 +2452,7 @@ public class Level : MonoBehaviour
 		return ResultList;
 	}
 	
-	Dictionary<ItemCard, List<ItemCard>> Dresult = new Dictionary<ItemCard, List<ItemCard>>();
+	Dictionary<ItemCard, List<ItemCard>> comboChains = new Dictionary<ItemCard, List<ItemCard>>();
 	
 	[HideInInspector]
 	public bool isDeleteOldResult = true;
@@ -2510,15 +2510,15 @@ public class Level : MonoBehaviour
 	bool isPinkLockCardWereFound = false;
 	bool isLianaCardWereFound = false;
 	
-	ItemCard res;
+	ItemCard suggestedCard;
 	
 	public void SelectOpenCards()
 	{
 		// The candidate map is rebuilt when it is stale or down to one entry. Otherwise the last
 		// suggestion is dropped and the next one is tried.
-		if(isDeleteOldResult || Dresult.Count == 1)
+		if(isDeleteOldResult || comboChains.Count == 1)
 		{
-			Dresult.Clear();
+			comboChains.Clear();
 			int Count = cardsOnField.Count;
 			for (int i = 0; i < Count; i++) 
 			{
@@ -2596,34 +2596,34 @@ public class Level : MonoBehaviour
 				}
 			}
 			
-			List<ItemCard> CoveredCards = new List<ItemCard>();
+			List<ItemCard> openCards = new List<ItemCard>();
 			
 			for (int i = 0; i < Count; i++) 
 			{
 				if(cardsOnField[i].isOpen && cardsOnField[i].card != NameCard.CardJoker)
 				{
-					CoveredCards.Add(cardsOnField[i]);
+					openCards.Add(cardsOnField[i]);
 				}
 			}
 			
-			int Count2 = CoveredCards.Count;
+			int Count2 = openCards.Count;
 			
 			for (int i = 0; i < Count2; i++) { 
 				
-				if(CoveredCards[i].state == StateCard.Bandage)
+				if(openCards[i].state == StateCard.Bandage)
 				{
-					Dresult.Add(CoveredCards[i], new List<ItemCard>());
+					comboChains.Add(openCards[i], new List<ItemCard>());
 				}
 				else
 				{
-					Dresult.Add(CoveredCards[i], ChooseComboCards (CoveredCards[i], cardsOnField , new List<ItemCard>()));
+					comboChains.Add(openCards[i], ChooseComboCards (openCards[i], cardsOnField , new List<ItemCard>()));
 				}
 			}
 			
 			
 			NumberOfCardsSkipped = 0;
 		}
-		else if(!isDeleteOldResult && Dresult.Count > 0)
+		else if(!isDeleteOldResult && comboChains.Count > 0)
 		{
 			NumberOfCardsSkipped++;
 			// After three suggestions in a row are skipped, the assist turns off, the failure
@@ -2636,23 +2636,23 @@ public class Level : MonoBehaviour
 				currentPackCardObj.GetComponent<Card>().OnClickCard();
 				return;
 			}
-			Dresult.Remove(res);
+			comboChains.Remove(suggestedCard);
 		}
 		
 		// Picks the open card whose combo chain holds the most needed cards. With several equally
 		// high, the first one found is kept.
-		if(Dresult.Count > 0)
+		if(comboChains.Count > 0)
 		{
 			//Select dictionary item with highest interference card
-			res = Dresult.FirstOrDefault().Key;
+			suggestedCard = comboChains.FirstOrDefault().Key;
 			int CardCount = 0;
-			foreach (var item in Dresult.FirstOrDefault().Value) 
+			foreach (var item in comboChains.FirstOrDefault().Value) 
 			{
 				if(item.isNuisanceCards)
 					CardCount++;
 			}
 			
-			foreach (var item in Dresult) 
+			foreach (var item in comboChains) 
 			{
 				int CardCount2 = 0;
 				foreach (var item2 in item.Value)
@@ -2663,13 +2663,13 @@ public class Level : MonoBehaviour
 				
 				if(CardCount2 > CardCount)
 				{
-					res = item.Key;
+					suggestedCard = item.Key;
 					CardCount = CardCount2;
 				}
 			}
 			
 			// Swap card
-			CardSubstitution(res);
+			CardSubstitution(suggestedCard);
 		}
 	}
 }

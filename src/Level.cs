@@ -358,8 +358,8 @@ public class Level : MonoBehaviour
 		analytics.StartLevel(levelNumber);
 		analytics.start_level_gold = SocialManager.Instance.gold;
 		
-		GameObject backgroubd_music  = GameObject.Find("BackgroundMusic");
-		backgroubd_music.GetComponent<BackgroundMusic>().ChangeClip("music");		
+		GameObject backgroundMusic  = GameObject.Find("BackgroundMusic");
+		backgroundMusic.GetComponent<BackgroundMusic>().ChangeClip("music");		
 		
 		// The layout is copied into a new LevelObject. Surprises, shuffles and assist swaps change
 		// this copy and leave the stored level data as it was.
@@ -398,9 +398,9 @@ public class Level : MonoBehaviour
 		buttonMusic.GetComponent<AudioOnOff>().InitAudio();
 		
 
-		GameObject numLevelLable = GameObject.Find("NumLevel");
-		numLevelLable.GetComponent<UILabel>().text = Localization.Get("Level") + CurrentLevel;
-		UITweener[] mTween = numLevelLable.GetComponents<UITweener>();
+		GameObject numLevelLabel = GameObject.Find("NumLevel");
+		numLevelLabel.GetComponent<UILabel>().text = Localization.Get("Level") + CurrentLevel;
+		UITweener[] mTween = numLevelLabel.GetComponents<UITweener>();
 		foreach (UITweener tw in mTween)
 		{
 			if (tw.tweenGroup == 0) 
@@ -443,14 +443,14 @@ public class Level : MonoBehaviour
 			for(int i = 0; i < numberField.Length; i++)
 				numberField[i] = i;
 			
-			int rnd;
+			int swapIndex;
 			int temp;
 			for(int n = 0; n < numberField.Length; n++)
 			{
-				rnd = UnityEngine.Random.Range(0, numberField.Length - 1);
+				swapIndex = UnityEngine.Random.Range(0, numberField.Length - 1);
 				temp = numberField[n];
-				numberField[n] = numberField[rnd];
-				numberField[rnd] = temp;
+				numberField[n] = numberField[swapIndex];
+				numberField[swapIndex] = temp;
 			}
 			
 			// Example: with 20 levels per pack, index 45 falls in pack 3.
@@ -465,7 +465,7 @@ public class Level : MonoBehaviour
 						{
 							if(item.cards[i].count > 0)
 							{
-								int mark = 0;
+								int triesUsed = 0;
 								for(int n = 0; n < item.cards[i].count; n++)
 								{
 									switch(item.cards[i].surprise)
@@ -473,7 +473,7 @@ public class Level : MonoBehaviour
 									case SurpriseCard.Mix:
 										for(int j = 0; j < numberField.Length; j++)
 										{
-											if(mark == item.cards[i].count)
+											if(triesUsed == item.cards[i].count)
 												break;
 											
 											// Only ordinary, untouched field cards may become
@@ -494,14 +494,14 @@ public class Level : MonoBehaviour
 													// matches any card.
 													level.cards[numberField[j]].value = 13;
 												}
-												mark++;
+												triesUsed++;
 											}
 										}
 										break; 
 									case SurpriseCard.Steal:
 										for(int j = 0; j < numberField.Length; j++)
 										{
-											if(mark == item.cards[i].count)
+											if(triesUsed == item.cards[i].count)
 												break;
 											
 											if(level.cards[numberField[j]].surprise == SurpriseCard.None && level.cards[numberField[j]].card != NameCard.CardJoker && level.cards[numberField[j]].row != RowCard.None && level.cards[numberField[j]].column != ColumnCard.None && level.cards[numberField[j]].type != TypeCard.Gold && level.cards[numberField[j]].type != TypeCard.Blue)
@@ -513,7 +513,7 @@ public class Level : MonoBehaviour
 													level.cards[numberField[j]].card = NameCard.CardJoker;
 													level.cards[numberField[j]].value = 13;
 												}
-												mark++;
+												triesUsed++;
 											}
 										}
 										break; 
@@ -786,12 +786,12 @@ public class Level : MonoBehaviour
 			
 			if(level.cards[i].state >= (StateCard.BranchUpLeft) && level.cards[i].state <= (StateCard.BranchFull))
 			{
-				int tempCur = (int)level.cards[i].state;
+				int stateValue = (int)level.cards[i].state;
 				// Branch states follow each other in the enum. The offset 13 turns a state into a
 				// stage count, and 14 turns it into a sprite index. Example: a state of 14 gives
 				// stage 1 and sprite 0.
-				currentBranch = countBranch = beginBranch = tempCur - 13;
-				prefabInstance.GetComponent<Card>().branchCard[tempCur-14].SetActive(true);
+				currentBranch = countBranch = beginBranch = stateValue - 13;
+				prefabInstance.GetComponent<Card>().branchCard[stateValue-14].SetActive(true);
 				for(int j = 0; j < countBranchCard; j++)
 				{
 					prefabInstance.GetComponent<Card>().branchCard[j].GetComponent<UIWidget>().depth = level.cards[i].layer * 2 + 1;
@@ -802,10 +802,10 @@ public class Level : MonoBehaviour
 			
 			if(level.cards[i].state >= (StateCard.ChainLeft) && level.cards[i].state <= (StateCard.ChainFull))
 			{
-				int tempCur = (int)level.cards[i].state;
+				int stateValue = (int)level.cards[i].state;
 				// Chains use the same scheme as branches with offsets 21 and 22.
-				currentChain = countChain = beginChain = tempCur - 21;
-				prefabInstance.GetComponent<Card>().chainCard[tempCur-22].SetActive(true);
+				currentChain = countChain = beginChain = stateValue - 21;
+				prefabInstance.GetComponent<Card>().chainCard[stateValue-22].SetActive(true);
 				for(int j = 0; j < countChainCard; j++)
 				{
 					prefabInstance.GetComponent<Card>().chainCard[j].GetComponent<UIWidget>().depth = level.cards[i].layer * 2 + 1;
@@ -1280,19 +1280,19 @@ public class Level : MonoBehaviour
 	
 	public void MixCards()
 	{
-		int rnd;
+		int swapIndex;
 		NameCard temp;
 		for(int i = 0; i < level.cards.Length; i++)
 		{
 			// Only face values are swapped; layout, states and types stay on their slots. Jokers
 			// are never moved, because their value is fixed at 13.
-			rnd = UnityEngine.Random.Range(0, level.cards.Length - 1);
+			swapIndex = UnityEngine.Random.Range(0, level.cards.Length - 1);
 			
-			if(level.cards[i].card != NameCard.CardJoker && level.cards[rnd].card != NameCard.CardJoker)
+			if(level.cards[i].card != NameCard.CardJoker && level.cards[swapIndex].card != NameCard.CardJoker)
 			{
 				temp = level.cards[i].card;
-				level.cards[i].card = level.cards[rnd].card;
-				level.cards[rnd].card = temp;
+				level.cards[i].card = level.cards[swapIndex].card;
+				level.cards[swapIndex].card = temp;
 			}
 		}
 	}
@@ -1453,7 +1453,7 @@ public class Level : MonoBehaviour
 	
 	public void BlockBoster(string name = "")
 	{
-		bool res = true;
+		bool noneLeft = true;
 		switch(name)
 		{
 		case "BandageBooster":
@@ -1461,10 +1461,10 @@ public class Level : MonoBehaviour
 			{
 				if(level.cards[i].state == StateCard.Bandage)
 				{
-					res = false;
+					noneLeft = false;
 				}
 			}
-			if(res)
+			if(noneLeft)
 				bandageBoosterBlock = true;
 			break;
 		case "LockBooster":
@@ -1474,10 +1474,10 @@ public class Level : MonoBehaviour
 				// While any key or lock is left, the lock booster stays usable.
 				if(level.cards[i].state == StateCard.Lock || (level.cards[i].state >= StateCard.KeyGreen && level.cards[i].state <= StateCard.LockBlue))
 				{
-					res = false;
+					noneLeft = false;
 				}
 			}
-			if(res)
+			if(noneLeft)
 				lockBoosterBlock = true;
 			break;
 		case "LianaBooster":
@@ -1485,10 +1485,10 @@ public class Level : MonoBehaviour
 			{
 				if(level.cards[i].state == StateCard.Liana)
 				{
-					res = false;
+					noneLeft = false;
 				}
 			}
-			if(res)
+			if(noneLeft)
 				lianaBoosterBlock = true;
 			break;
 		case "BranchBooster":
@@ -1496,10 +1496,10 @@ public class Level : MonoBehaviour
 			{
 				if(level.cards[i].state >= StateCard.BranchUpLeft && level.cards[i].state <= StateCard.BranchFull)
 				{
-					res = false;
+					noneLeft = false;
 				}
 			}
-			if(res)
+			if(noneLeft)
 				branchBoosterBlock = true;
 			break;
 		case "ChainBooster":
@@ -1507,10 +1507,10 @@ public class Level : MonoBehaviour
 			{
 				if(level.cards[i].state >= StateCard.ChainLeft && level.cards[i].state <= StateCard.ChainFull)
 				{
-					res = false;
+					noneLeft = false;
 				}
 			}
-			if(res)
+			if(noneLeft)
 				chainBoosterBlock = true;
 			break;	
 		}
@@ -1599,19 +1599,19 @@ public class Level : MonoBehaviour
 		ShowProgress();
 	}
 	
-	public void CalculationScoreUndo(UndoData unData)
+	public void CalculationScoreUndo(UndoData undoData)
 	{
 		// Undo restores every scoring field from the snapshot instead of reversing the last play
 		// step by step.
-		scoreBonus = unData.scoreBonus;
-		countPrizeCard = unData.countPrizeCard;
-		cardBlue = unData.cardBlue;
-		cardBlueCombo = unData.cardBlueCombo;
-		Steps = unData.steps;
-		maxCombo = unData.maxCombo;
-		comboBlue = unData.comboBlue;
-		isCombo = unData.isCombo;
-		Score = unData.score;
+		scoreBonus = undoData.scoreBonus;
+		countPrizeCard = undoData.countPrizeCard;
+		cardBlue = undoData.cardBlue;
+		cardBlueCombo = undoData.cardBlueCombo;
+		Steps = undoData.steps;
+		maxCombo = undoData.maxCombo;
+		comboBlue = undoData.comboBlue;
+		isCombo = undoData.isCombo;
+		Score = undoData.score;
 		
 		CalculationProgress();
 		ShowScore();
@@ -1649,7 +1649,7 @@ public class Level : MonoBehaviour
 	
 	public bool VerifyEndLevel()
 	{
-		bool endLevel = false;
+		bool hasMove = false;
 
 		for(int i = 0; i < level.cards.Length; i++)
 		{
@@ -1679,7 +1679,7 @@ public class Level : MonoBehaviour
 					// move.
 					if((valueCard - valueCurCard == 1 || valueCard - valueCurCard == -1 || valueCard - valueCurCard == 12 || valueCard - valueCurCard == -12) || (valueCard - valueCurBonus == 1 || valueCard - valueCurBonus == -1 || valueCard - valueCurBonus == 12 || valueCard - valueCurBonus == -12) || valueCard == 13 || valueCurCard == 13 || valueCurBonus == 13)
 					{
-						endLevel = true;
+						hasMove = true;
 					}
 				}
 			}
@@ -1689,7 +1689,7 @@ public class Level : MonoBehaviour
 		// remain; all prizes taken but a blue card never collected (cardBlue stays negative); the
 		// combo target not reached; or the blue combo not reached. The && operators bind tighter
 		// than ||, so each line is its own case.
-		if(!endLevel && countPackCard == 0 && countPrizeCard != 0 
+		if(!hasMove && countPackCard == 0 && countPrizeCard != 0 
 		   || countPrizeCard == 0 && cardBlue < 0 
 		   || countPrizeCard == 0 && level.combo != 0 && maxCombo < level.combo 
 		   || countPrizeCard == 0 && level.comboBlue && !comboBlue)
@@ -1850,15 +1850,15 @@ public class Level : MonoBehaviour
 		analytics.EndLevel(CurrentLevel, true);
 		analytics.LevelUp(CurrentLevel);
 		analytics.ResetParams();
-		bool mark = false;
+		bool nextLevelSaved = false;
 		for(int i = 0; i < SocialManager.Instance.stars.Length; i++)
 		{
-			// Saves the first level that has no stars as the next level. The mark flag makes this
-			// happen only once.
-			if(!mark && SocialManager.Instance.stars[i] == 0)
+			// Saves the first level that has no stars as the next level. The nextLevelSaved flag makes
+			// this happen only once.
+			if(!nextLevelSaved && SocialManager.Instance.stars[i] == 0)
 			{
 				SocialManager.Instance.SaveNextLevel(i + 1);
-				mark = true;
+				nextLevelSaved = true;
 			}
 		}
 

@@ -245,8 +245,7 @@ public class DevtodevSolitaire : MonoBehaviour {
     public void LevelUp (int level)
     {
 
-        int tempLevel = 0;
-        tempLevel = GetMaxLevel()+1;
+        int tempLevel = GetMaxLevel()+1;
                 
         if (tempLevel > level) {
             Dictionary <string, int> attraction = new Dictionary<string,int> ();
@@ -260,8 +259,7 @@ public class DevtodevSolitaire : MonoBehaviour {
     public void ExitLevelTap ()
     {
         
-        int tempLevel = 0;
-        tempLevel = GameObject.Find ("LevelWindow").GetComponent<Level> ().CurrentLevel;
+        int tempLevel = GameObject.Find ("LevelWindow").GetComponent<Level> ().CurrentLevel;
         
         CustomEventParams tempParams = new CustomEventParams ();
         tempParams.AddParam ("level", tempLevel);
@@ -273,8 +271,7 @@ public class DevtodevSolitaire : MonoBehaviour {
     public void ReturnTap ()
     {
         
-        int tempLevel = 0;
-        tempLevel = GameObject.Find ("LevelWindow").GetComponent<Level> ().CurrentLevel;
+        int tempLevel = GameObject.Find ("LevelWindow").GetComponent<Level> ().CurrentLevel;
         
         CustomEventParams tempParams = new CustomEventParams ();
         tempParams.AddParam ("level", tempLevel);
@@ -286,8 +283,7 @@ public class DevtodevSolitaire : MonoBehaviour {
     public void StoreOpen ()
     {
         int tempLevel = 0;
-        string tempSource = string.Empty;
-        tempSource = GameManager.Instance.source;
+        string tempSource = GameManager.Instance.source;
         
         // Only the "Game" source has a live LevelWindow; any other source reports progress from
         // GetMaxLevel instead.
@@ -326,8 +322,7 @@ public class DevtodevSolitaire : MonoBehaviour {
     public void VideoLife () {
         
         int tempLevel = 0;
-        string tempSource = string.Empty;
-        tempSource = GameManager.Instance.source;
+        string tempSource = GameManager.Instance.source;
         
         if (tempSource == "Game") {
             tempLevel = GameObject.Find ("LevelWindow").GetComponent<Level> ().CurrentLevel;
@@ -346,8 +341,7 @@ public class DevtodevSolitaire : MonoBehaviour {
         // Read before AddVideoGold so the accrued amount matches what was added to video_gold.
         int goldCount = SocialManager.Instance.itemsGold [5];
         int tempLevel = 0;
-        string tempSource = string.Empty;
-        tempSource = GameManager.Instance.source;
+        string tempSource = GameManager.Instance.source;
         
         if (tempSource == "Game") {
             tempLevel = GameObject.Find ("LevelWindow").GetComponent<Level> ().CurrentLevel;
@@ -370,8 +364,7 @@ public class DevtodevSolitaire : MonoBehaviour {
     public void Purchase (bool action = false, string item_name = "") {
         
         int tempLevel = 0;
-        string tempSource = string.Empty;
-        tempSource = GameManager.Instance.source;
+        string tempSource = GameManager.Instance.source;
         
         if (tempSource == "Game") {
             tempLevel = GameObject.Find ("LevelWindow").GetComponent<Level> ().CurrentLevel;
@@ -413,8 +406,7 @@ public class DevtodevSolitaire : MonoBehaviour {
     /* Friends invitation */
     public void FriendsInvitation () {
         int tempLevel = 0;
-        string tempSource = string.Empty;
-        tempSource = GameManager.Instance.source;
+        string tempSource = GameManager.Instance.source;
         
         if (tempSource == "Game") {
             tempLevel = GameObject.Find ("LevelWindow").GetComponent<Level> ().CurrentLevel;
@@ -431,8 +423,7 @@ public class DevtodevSolitaire : MonoBehaviour {
     /* Special offer display */
     public void SpecialOfferDisplay (string reason) {
         int tempLevel = 0;
-        string tempSource = string.Empty;
-        tempSource = GameManager.Instance.source;
+        string tempSource = GameManager.Instance.source;
         
         if (tempSource == "Game") {
             tempLevel = GameObject.Find ("LevelWindow").GetComponent<Level> ().CurrentLevel;
@@ -518,8 +509,7 @@ public class DevtodevSolitaire : MonoBehaviour {
     /* UNDO  */
     public void UndoTap () {
         
-        int tempLevel = 0;
-        tempLevel = GameObject.Find ("LevelWindow").GetComponent<Level> ().CurrentLevel;
+        int tempLevel = GameObject.Find ("LevelWindow").GetComponent<Level> ().CurrentLevel;
         
         CustomEventParams tempParams = new CustomEventParams ();
         tempParams.AddParam ("tap", "true");
@@ -531,8 +521,7 @@ public class DevtodevSolitaire : MonoBehaviour {
 	public void VideoGoldPacks () {
 		int goldCount = SocialManager.Instance.itemsGold [5];
 		int tempLevel = 0;
-		string tempSource = string.Empty;
-		tempSource = GameManager.Instance.source;
+		string tempSource = GameManager.Instance.source;
 		// Always uses overall progress, even though the source is still reported.
 		tempLevel = GetMaxLevel ();
 		

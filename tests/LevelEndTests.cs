@@ -3,7 +3,7 @@ using StandIn;
 using UnityEngine;
 using Xunit;
 
-// The end of a level and leaving it (issue 8, jobs 10 and 11), with the end conditions.
+// The end of a level and leaving it, with the end conditions.
 public class LevelEndTests
 {
     // Level 12 up to its last prize, its hints closed on the way.

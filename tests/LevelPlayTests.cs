@@ -55,8 +55,8 @@ static class Moves
     }
 }
 
-// Playing a level (issue 8): a card on the pile, the pack, the bonus jokers, undo, the tutorial
-// and the level's header (jobs 1-3, 9, 12, 13), with the rules of play they rest on.
+// Playing a level: a card on the pile, the pack, the bonus jokers, undo, the tutorial and the
+// level's header, with the rules of play they rest on.
 public class LevelPlayTests
 {
     [Fact]

@@ -36,7 +36,7 @@ static class Screens
     }
 }
 
-// Lives (issue 9, job 1) and the gold shop (job 2).
+// Lives and the gold shop.
 public class LivesAndShopTests
 {
     [Fact]

@@ -3,8 +3,7 @@ using StandIn;
 using UnityEngine;
 using Xunit;
 
-// Obstacles, boosters, magic cards, surprises and the assist in a level (issue 8, jobs 4-8),
-// with each obstacle's rule.
+// Obstacles, boosters, magic cards, surprises and the assist in a level, with each obstacle's rule.
 public class ObstacleAndBoosterTests
 {
     static Card CardOf(GameRun run, int i)

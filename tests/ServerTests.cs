@@ -5,7 +5,7 @@ using StandIn;
 using UnityEngine;
 using Xunit;
 
-// The jobs that talk to the game server stand-in (issue 6).
+// What talks to the game server stand-in.
 public class ServerTests
 {
     // The localization key of the open services message window (SocialManager.ServicesMessage).

@@ -12,7 +12,7 @@ using UnityEngine.Purchasing;
 using Xunit;
 
 // Magic cards before a level, the leaderboard, Facebook, rate-us, settings, analytics and
-// notifications (issue 9, jobs 3 and 7-12).
+// notifications.
 public class SocialTests
 {
     // The start-level window of a level on the first map, the levels before it won.

@@ -4,7 +4,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-// The start and the way from the menu into a level (issue "The start").
+// The start and the way from the menu into a level.
 public class StartTests
 {
     [Fact]

@@ -6,7 +6,7 @@ using UnityEngine;
 using UnityEngine.Purchasing;
 using Xunit;
 
-// The spin wheel (issue 9, job 4), special offers (job 5) and the daily bonus (job 6).
+// The spin wheel, special offers and the daily bonus.
 public class WheelAndOffersTests
 {
     // Spin, stop, and the wheel's slow ease onto its sector.

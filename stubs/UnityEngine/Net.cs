@@ -8,7 +8,8 @@ namespace UnityEngine
 {
     public class WWW : IDisposable
     {
-        static readonly HttpClient client = new HttpClient { Timeout = TimeSpan.FromSeconds(30) };
+        // One connection per server: requests to one server go out in the order the game makes them.
+        static readonly HttpClient client = new HttpClient(new SocketsHttpHandler { MaxConnectionsPerServer = 1 }) { Timeout = TimeSpan.FromSeconds(30) };
 
         readonly Task<HttpResponseMessage> request;
         byte[] data;
